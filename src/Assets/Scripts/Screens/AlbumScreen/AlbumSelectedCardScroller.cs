@@ -1,0 +1,125 @@
+using System.Collections;
+using System.Collections.Generic;
+using Assets.Scripts.Core.Debugging;
+using Assets.Scripts.Data.Cards;
+using Assets.Scripts.Graphic.LeveledCards;
+using Assets.Scripts.GUI.Alerter;
+using Assets.Scripts.Localizations;
+using Assets.Scripts.Objects.LeveledCards;
+using Assets.Scripts.Objects.LeveledCards.Presets;
+using Assets.Scripts.Playfab;
+using Assets.Scripts.Static_Data;
+using Boomlagoon.JSON;
+using DorlaVia.ExtensionMethods;
+using DorlaVia.Utils;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace Assets.Scripts.Screens.AlbumScreen
+{
+	/// <summary>
+	/// A button that scrolls the album to the first of NewCards and selects it. It hides itself
+	/// when no new cards are left.
+	/// </summary>
+	[RequireComponent(typeof(Button))]
+	public class AlbumSelectedCardScroller : MonoBehaviour
+	{
+		private void Awake()
+		{
+			this._button = base.GetComponent<Button>();
+		}
+
+		private void OnEnable()
+		{
+			// Listeners are added in OnEnable and removed in OnDisable, so a disabled scroller
+			// gets neither clicks nor state events.
+			this._button.onClick.AddListener(new UnityAction(this.ScrollToObject));
+			CardData.OnNewStateCancle += this.OnNewStateCancle;
+		}
+
+		private void OnDisable()
+		{
+			this._button.onClick.RemoveListener(new UnityAction(this.ScrollToObject));
+			CardData.OnNewStateCancle -= this.OnNewStateCancle;
+		}
+
+		/// <summary>
+		/// A null or empty list hides the button. Otherwise the list is kept by reference and
+		/// OnNewStateCancle shrinks it.
+		/// </summary>
+		public void SetNewCards(List<CardController> newCards)
+		{
+			if (newCards == null || newCards.Count == 0)
+			{
+				base.gameObject.SetActive(false);
+				return;
+			}
+			this.NewCards = newCards;
+		}
+
+		private void ScrollToObject()
+		{
+			this.CardToScrollTo = this.NewCards[0];
+			if (this.CardToScrollTo == null)
+			{
+				return;
+			}
+			RectTransform component = this.CardToScrollTo.GetComponent<RectTransform>();
+			// Layout is forced first so that card and content positions are current before they
+			// are measured.
+			Canvas.ForceUpdateCanvases();
+			Vector2 b = this.Scroller.transform.InverseTransformPoint(this.ContentPanel.position) - this.Scroller.transform.InverseTransformPoint(component.position);
+			// The target puts the card 0.7 of its height below the offset point. Example: b.y =
+			// 500 and height 200 give y = 360.
+			base.StartCoroutine(this.ScrollTowardsTheCard(this.ContentPanel.anchoredPosition.WithY(b.y - 0.7f * component.rect.height), this.CardToScrollTo));
+		}
+
+		private IEnumerator ScrollTowardsTheCard(Vector2 to, CardController selectedCard)
+		{
+			// A negative normalized position is nudged to 0.1 before moving. If it goes negative
+			// again the loop stops early, but the card is still selected.
+			if (this.Scroller.verticalNormalizedPosition < 0f)
+			{
+				this.Scroller.verticalNormalizedPosition = 0.1f;
+			}
+			while (Vector2.Distance(this.ContentPanel.anchoredPosition, to) > this.DistanceToStop)
+			{
+				if (this.Scroller.verticalNormalizedPosition < 0f)
+				{
+					break;
+				}
+				// Moves at most ScrollSpeed units per second: 80 at a 0.02 s frame is 1.6 units.
+				this.ContentPanel.anchoredPosition = Vector2.MoveTowards(this.ContentPanel.anchoredPosition, to, this.ScrollSpeed * Time.deltaTime);
+				yield return null;
+			}
+			selectedCard.SelectCard();
+			yield break;
+		}
+
+		private void OnNewStateCancle(CardData data)
+		{
+			// Any card's event drops the head of the list, whichever card the data belongs to.
+			this.NewCards.RemoveAt(0);
+			if (this.NewCards.Count == 0)
+			{
+				base.gameObject.SetActive(false);
+			}
+		}
+
+		public ScrollRect Scroller;
+
+		public RectTransform ContentPanel;
+
+		private Button _button;
+
+		public float ScrollSpeed = 80f;
+
+		public float DistanceToStop = 10f;
+
+		public CardController CardToScrollTo;
+
+		public List<CardController> NewCards;
+	}
+}
