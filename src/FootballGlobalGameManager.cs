@@ -5,17 +5,13 @@ using Assets.Scripts.Data;
 using Assets.Scripts.Photon;
 using strange.extensions.signal.impl;
 using Assets.Scripts.Match.Events;
-using Assets.Scripts.Core.Signals;
 using Assets.Scripts.Match.TeamController;
 using Assets.Scripts.Objects.LeveledCards.Presets;
-using Assets.Scripts.Screens.LevelScreen;
 using Assets.Scripts.Match.Football;
 using Assets.ExternalAssets.DorlaVia.CampaignSystem.MultiplayerSystem;
-using Assets.Scripts.Audio;
 using Assets.Scripts.Match;
 using Assets.Scripts.DorlaVia.Utils;
 using Assets.Scripts.Core.Dough;
-using Assets.Scripts.Analytics;
 
 /// <summary>
 /// Football variant of the match manager. It adds the ball to the shared simulation sync, handles

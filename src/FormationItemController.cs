@@ -6,7 +6,7 @@ using PlayFab;
 
 using DorlaVia.Utils;
 using DorlaVia.Server.Playfab;
-using DorlaVia.View.Window;
+using Assets.ExternalAssets.DorlaVia.View.Window;
 
 using System.Linq;
 
@@ -14,7 +14,7 @@ using Assets.Scripts.Data;
 using Assets.Scripts.Core.Dough;
 using Assets.Scripts.Utils.Analytics;
 using Assets.Scripts.WindowsV2.ShopWindow;
-using Assets.Scripts.Core.Game;
+using static Assets.Scripts.Core.Game;
 
 /// <summary>
 /// A single formation entry. Initialize turns on exactly one of InUse, Select, Buy or Locked.

@@ -1,7 +1,6 @@
 using System;
 using DorlaVia.Utils;
 using DorlaVia.Timer;
-using Assets.Scripts.Utils.Localization.Enums;
 using Assets.SimpleAndroidNotifications;
 using Assets.Scripts.Utils.Analytics;
 using UnityEngine;

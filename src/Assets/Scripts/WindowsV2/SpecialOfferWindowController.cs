@@ -7,7 +7,6 @@ using Assets.Scripts.Core.Dough.Rewarding;
 using Assets.Scripts.Core.View.Screen;
 using Assets.Scripts.Data;
 using Assets.Scripts.Data.Offers;
-using Assets.Scripts.Graphic.Buttons;
 using Assets.Scripts.Graphic.Offers;
 using Assets.Scripts.Objects.Chests;
 using Assets.Scripts.Playfab;
@@ -21,7 +20,7 @@ using I2.Loc;
 using DorlaVia.Purchasing.TMPro;
 using DorlaVia.Timer;
 using DorlaVia.Utils;
-using DorlaVia.View.Window;
+using Assets.ExternalAssets.DorlaVia.View.Window;
 using strange.extensions.signal.impl;
 using TMPro;
 using UnityEngine;
@@ -42,7 +41,7 @@ namespace Assets.Scripts.WindowsV2
     {
         #region Public fields
 
-        [Space(10)] public WindowDefinition SingleOfferWindowDef;
+        [Space(10)] public WindowPrefabLink SingleOfferWindowDef;
 
         public OfferItem Item1;
         public OfferItem Item2;
@@ -229,7 +228,7 @@ namespace Assets.Scripts.WindowsV2
             // This records the app open count at which the offer was last shown.
             GlobalData.ApplicationData.SpecialOfferLastShown = GlobalData.ApplicationData.AppOpenCount;
             GlobalData.ApplicationDS.Save();
-            GlobalAnalytics.LogNewScreen(WindowID.SpecialOffer.ToString(), PuppetScreenClass.Menu);
+            GlobalAnalytics.LogNewScreen(WindowID.SpecialOfferWindow.ToString(), PuppetScreenClass.Menu);
         }
 
         protected internal override void ShowWindow()

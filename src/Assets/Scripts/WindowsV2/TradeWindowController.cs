@@ -1,9 +1,8 @@
 using DorlaVia.View;
-using DorlaVia.View.Window;
+using Assets.ExternalAssets.DorlaVia.View.Window;
 using DorlaVia.Utils;
-using Assets.Scripts.Core.Game;
+using static Assets.Scripts.Core.Game;
 using Assets.Scripts.Data;
-using DorlaVia.Server.Events.Response;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -291,7 +290,7 @@ namespace Assets.Scripts.WindowsV2
 			_card = Card.GetCachedCard(cardID);
 			CardID selcetedCardID = LeveledCardPresets.Instance.GetRandomCardForTradeAtRarity(_card.Definition.RarityTag);
 			// _selectedCard and _price keep their previous values here.
-			if(selcetedCardID == CardID.NULL)
+			if(selcetedCardID == CardID.Undefined)
 			{
 				noAvailableCards = true;
 				return;

@@ -3,7 +3,7 @@ using DorlaVia.Utils;
 using TMPro;
 using UnityEngine.UI;
 using DorlaVia.Server.Playfab;
-using DorlaVia.View.Window;
+using Assets.Scripts.Core.View.Window;
 using PlayFab;
 using PlayFab.ClientModels;
 using Assets.Scripts.Data;

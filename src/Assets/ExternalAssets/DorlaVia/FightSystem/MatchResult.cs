@@ -1,6 +1,5 @@
 using Assets.Scripts.Core;
 using Assets.Scripts.Match;
-using Assets.Scripts.Objects.Units;
 
 namespace Assets.ExternalAssets.DorlaVia.FightSystem
 {

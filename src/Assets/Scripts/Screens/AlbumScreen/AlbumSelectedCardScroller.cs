@@ -1,14 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
-using Assets.Scripts.Core.Debugging;
 using Assets.Scripts.Data.Cards;
 using Assets.Scripts.Graphic.LeveledCards;
-using Assets.Scripts.GUI.Alerter;
-using Assets.Scripts.Localizations;
 using Assets.Scripts.Objects.LeveledCards;
 using Assets.Scripts.Objects.LeveledCards.Presets;
 using Assets.Scripts.Playfab;
-using Assets.Scripts.Static_Data;
 using Boomlagoon.JSON;
 using DorlaVia.ExtensionMethods;
 using DorlaVia.Utils;

@@ -1,9 +1,8 @@
 using System;
-using Assets.Scripts.Core.Game;
+using static Assets.Scripts.Core.Game;
 using Assets.Scripts.Data;
-using Assets.Scripts.Data.GlobalData;
+using static Assets.Scripts.Data.GlobalData;
 using Assets.Scripts.Graphic.LeveledCards;
-using Assets.Scripts.Localizations;
 using Assets.Scripts.Objects.LeveledCards;
 using Assets.Scripts.Objects.LeveledCards.Presets;
 using TMPro;

@@ -1,3 +1,4 @@
+using PlayFab.ClientModels;
 using System.Collections;
 using System.Collections.Generic;
 using I2.Loc;

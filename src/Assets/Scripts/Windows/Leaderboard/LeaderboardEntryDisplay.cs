@@ -1,4 +1,4 @@
-using DorlaVia.View.Window;
+using Assets.ExternalAssets.DorlaVia.View.Window;
 using DorlaVia.Utils;
 using Assets.Scripts.UI;
 using DorlaVia.Server.Playfab;
@@ -204,7 +204,7 @@ namespace Assets.Scripts.Windows.Leaderboard
 
         void OnClicked()
         {
-            WindowManager.Instance.OpenWindowOnRoot(WindowID.PlayerProfile, new Dictionary<string, string> { { "ID", _playfabID }, { "Name", _playerName }, { "Country", _playerCountry } });
+            WindowManager.Instance.OpenWindow(WindowID.PlayerProfileWindow, null, new Dictionary<string, string> { { "ID", _playfabID }, { "Name", _playerName }, { "Country", _playerCountry } });
         }
 
         public void SetIcon(Sprite icon)

@@ -1,8 +1,5 @@
-using Assets.Scripts.Client;
 using Assets.Scripts.UI;
-using Assets.Scripts.Windows.TitleResults;
 using Assets.Scripts.WindowsV2;
-using DorlaVia.UI.Toast;
 using DorlaVia.Utils;
 using UnityEngine;
 using Assets.Scripts.Utils.Analytics;

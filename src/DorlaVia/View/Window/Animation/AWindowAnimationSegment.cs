@@ -1,4 +1,5 @@
 using UnityEngine;
+using Assets.ExternalAssets.DorlaVia.View.Window.Animation;
 using strange.extensions.signal.impl;
 
 namespace DorlaVia.View.Window.Animation

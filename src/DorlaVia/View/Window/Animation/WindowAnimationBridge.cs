@@ -1,4 +1,5 @@
 using UnityEngine;
+using Assets.ExternalAssets.DorlaVia.View.Window.Animation;
 
 namespace DorlaVia.View.Window.Animation
 {

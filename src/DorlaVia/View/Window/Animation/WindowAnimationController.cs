@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using strange.extensions.signal.impl;
 using UnityEngine;
+using Assets.ExternalAssets.DorlaVia.View.Window.Animation;
 
 namespace DorlaVia.View.Window.Animation
 {

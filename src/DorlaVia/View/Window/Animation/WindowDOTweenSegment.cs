@@ -1,5 +1,6 @@
 using DorlaVia.View.Window.Animation.DOTween;
 using UnityEngine;
+using Assets.ExternalAssets.DorlaVia.View.Window.Animation;
 using DG.Tweening;
 
 namespace DorlaVia.View.Window.Animation

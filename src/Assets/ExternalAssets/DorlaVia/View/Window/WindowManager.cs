@@ -1,3 +1,4 @@
+using DorlaVia.Server.Playfab;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,7 +7,7 @@ using UnityEngine.UI;
 using DorlaVia.Utils;
 using DorlaVia.ExtensionMethods;
 using DorlaVia.EditorUtils.EditorAtributes;
-using Assets.Scripts.Core.Game;
+using static Assets.Scripts.Core.Game;
 using strange.extensions.signal.impl;
 using Assets.ExternalAssets.DorlaVia.View;
 using Assets.ExternalAssets.DorlaVia.View.Window;
@@ -385,7 +386,7 @@ namespace Assets.ExternalAssets.DorlaVia.View.Window
 
 			// Walks from the newest window back to the oldest; once one window occludes, every
 			// older window is marked occluded. Example: A, then B (SinceOpened, still Opening),
-			// then C (DoesNotOccludeView): nothing is occluded. When B reaches Opened, A and the
+			// then C (Never): nothing is occluded. When B reaches Opened, A and the
 			// view become occluded, and C stays visible.
 			for (int i = OpenedWindows.Count - 1; i >= 0; i--)
 			{
@@ -395,7 +396,7 @@ namespace Assets.ExternalAssets.DorlaVia.View.Window
 				else
 				{
 					openedWindow.WindowController.IsOccluded = false;
-					if (openedWindow.WindowController.WindowOccludesView == WindowOccludingView.DoesNotOccludeView)
+					if (openedWindow.WindowController.WindowOccludesView == WindowOccludingView.Never)
 						continue;
 
 					if (openedWindow.WindowController.WindowOccludesView == WindowOccludingView.SinceOpening)

@@ -1,9 +1,5 @@
-using Assets.ExternalAssets.DorlaVia.Data.Cache;
-using Assets.ExternalAssets.DorlaVia.Utils;
 using Assets.ExternalAssets.DorlaVia.View.Window;
-using Assets.Scripts.Net;
 using Assets.Scripts.Windows.Extensions;
-using Assets.Scripts.Windows.Helper;
 using UnityEngine;
 
 namespace Assets.Scripts.Core.View.Window

@@ -12,6 +12,7 @@ using Firebase.Analytics;
 using Assets.Scripts.Timers;
 using Assets.Scripts.Data;
 using Assets.Scripts.Windows.Extensions;
+using Assets.Scripts.WindowsV2.ShopWindow;
 
 namespace Assets.Scripts.Core.View.Window
 {

@@ -7,7 +7,7 @@ namespace Assets.ExternalAssets.DorlaVia.View.Window.Animation
     {
         Closed,
         Opening,
-        Open,
+        Opened,
         Closing
     }
 }

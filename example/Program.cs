@@ -1,0 +1,34 @@
+// The start: a console host that does the engine's part for each scene - it builds the GameObjects the Unity scene
+// and prefabs would hold, puts the player's saved data and the server's data in place, steps frames, clicks as a
+// player would, and prints what the game's scripts did.
+// Usage: dotnet run --project example -- <scene>   (no argument: every scene in turn)
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+public static class Program
+{
+    private static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>
+    {
+        ["formation-positions"] = FormationPositionsScene.Run,
+    };
+
+    public static int Main(string[] args)
+    {
+        string[] names = args.Length > 0 ? args : Scenes.Keys.ToArray();
+        foreach (string name in names)
+        {
+            if (!Scenes.TryGetValue(name, out Action run))
+            {
+                Console.Error.WriteLine($"unknown scene '{name}'; scenes: {string.Join(", ", Scenes.Keys)}");
+                return 1;
+            }
+            Console.WriteLine($"== scene {name}");
+            Host.Reset();
+            run();
+            Console.WriteLine();
+        }
+        return 0;
+    }
+}

@@ -1,0 +1,37 @@
+using Assets.Scripts.Data.Cards;
+using TMPro;
+using UnityEngine.UI;
+
+namespace Assets.Scripts.Graphic.LeveledCards
+{
+    /// <summary>
+    /// A won card: the card, the number won, and the copies owned against those its next upgrade needs.
+    /// </summary>
+    public class RewardedCardController : HeroCardController
+    {
+        public TextMeshProUGUI AmountText;
+        public Image ProgressBar;
+        public TextMeshProUGUI ProgressText;
+
+        public void SetNumOfRewardedCards(int numOfCards)
+        {
+            AmountText.text = "x" + numOfCards;
+        }
+
+        /// <summary>
+        /// A card at its max level shows a full bar and only its copies.
+        /// </summary>
+        public void SetProgressBar()
+        {
+            CardData data = CardData.GetCachedCardData(LinkedCardID);
+            int level = data.Owned ? data.Level : 1;
+            bool maxLevel = level > CardController.CardsToUpgrade.Length;
+            int need = maxLevel ? data.NumOfCardsOwned : CardController.CardsToUpgrade[level - 1];
+            ProgressBar.fillAmount = need > 0 ? UnityEngine.Mathf.Clamp01((float)data.NumOfCardsOwned / need) : 1f;
+            if (ProgressText != null)
+            {
+                ProgressText.text = maxLevel ? data.NumOfCardsOwned.ToString() : data.NumOfCardsOwned + "/" + need;
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Graphic.Offers
+{
+    public enum OfferType
+    {
+        CoinsDiamonds,
+        Cards,
+        Chest
+    }
+}

@@ -1,0 +1,7 @@
+namespace DorlaVia.Server.Playfab
+{
+    public class PlayerData
+    {
+        public int Level = 1;
+    }
+}

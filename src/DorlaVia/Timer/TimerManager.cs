@@ -1,0 +1,9 @@
+using DorlaVia.Utils;
+
+namespace DorlaVia.Timer
+{
+	public class TimerManager : Singleton<TimerManager>
+	{
+		public TimerManagerCore tm = new TimerManagerCore();
+	}
+}

@@ -1,0 +1,203 @@
+// Stand-in for PUN classic (Photon Unity Networking v1): the local client's API over the in-memory cloud of PhotonStandIn.
+using System;
+using System.Linq;
+using ExitGames.Client.Photon;
+using UnityEngine;
+
+public enum DisconnectCause { Exception, DisconnectByServerTimeout, DisconnectByClientTimeout }
+
+public enum LobbyType { Default, SqlLobby }
+
+public enum MatchmakingMode { FillRoom }
+
+public enum ServerConnection { MasterServer, GameServer }
+
+public enum PhotonTargets { All, Others, AllViaServer }
+
+[AttributeUsage(AttributeTargets.Method)]
+public class PunRPC : Attribute
+{
+}
+
+public class TypedLobby
+{
+    public string Name;
+    public LobbyType Type;
+
+    public TypedLobby(string name, LobbyType type)
+    {
+        Name = name;
+        Type = type;
+    }
+}
+
+public class RoomOptions
+{
+    public byte MaxPlayers;
+    public bool IsOpen = true;
+    public bool IsVisible = true;
+    public Hashtable CustomRoomProperties;
+    public string[] CustomRoomPropertiesForLobby;
+}
+
+public class RaiseEventOptions
+{
+    public static readonly RaiseEventOptions Default = new RaiseEventOptions();
+}
+
+public class PhotonPlayer
+{
+    public int ID = -1;
+    public string NickName;
+    public Hashtable CustomProperties = new Hashtable();
+    internal Room Room;
+
+    public bool IsMasterClient => this == PhotonNetwork.player ? PhotonNetwork.isMasterClient : Room != null && Room.MasterClientId == ID;
+
+    public bool isMasterClient => IsMasterClient;
+}
+
+public static class PhotonNetwork
+{
+    public delegate void EventCallback(byte eventCode, object content, int senderId);
+
+    /// <summary>Receives the events other clients raise.</summary>
+    public static EventCallback OnEventCall;
+
+    private static int _lastViewId;
+
+    public static bool autoJoinLobby { get; set; } = true;
+
+    public static bool automaticallySyncScene { get; set; }
+
+    public static bool connected { get; internal set; }
+
+    public static ServerConnection Server { get; internal set; }
+
+    public static PhotonPlayer player { get; internal set; } = new PhotonPlayer();
+
+    public static Room room => player.Room;
+
+    public static PhotonPlayer[] otherPlayers => room?.Players.Where(p => p != player).ToArray() ?? new PhotonPlayer[0];
+
+    /// <summary>The master of the current room, unless the host forces it through PhotonStandIn.IsMasterClient.</summary>
+    public static bool isMasterClient => PhotonStandIn.IsMasterClient ?? (room != null && room.MasterClientId == player.ID);
+
+    public static double time => Time.unscaledTime;
+
+    public static bool ConnectUsingSettings(string gameVersion)
+    {
+        if (connected || PhotonStandIn.Connecting)
+            return false;
+        PhotonStandIn.Connecting = true;
+        PhotonStandIn.Later(() =>
+        {
+            PhotonStandIn.Connecting = false;
+            connected = true;
+            Server = ServerConnection.MasterServer;
+            PhotonStandIn.Send(b => b.OnConnectedToMaster());
+        });
+        return true;
+    }
+
+    public static bool JoinLobby(TypedLobby typedLobby)
+    {
+        if (!connected || room != null)
+            return false;
+        PhotonStandIn.Later(() =>
+        {
+            PhotonStandIn.Lobby = typedLobby;
+            PhotonStandIn.Send(b => b.OnJoinedLobby());
+        });
+        return true;
+    }
+
+    /// <summary>Joins the first open, visible, non-full room of the lobby whose lobby properties pass the SQL filter.</summary>
+    public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers, MatchmakingMode matchingType,
+        TypedLobby typedLobby, string sqlLobbyFilter, string[] expectedUsers = null)
+    {
+        if (!connected || room != null)
+            return false;
+        var lobby = typedLobby ?? PhotonStandIn.Lobby;
+        PhotonStandIn.Later(() =>
+        {
+            var filterValid = true;
+            var match = PhotonStandIn.Rooms.FirstOrDefault(r => r.IsOpen && r.IsVisible
+                && (r.MaxPlayers == 0 || r.PlayerCount < r.MaxPlayers)
+                && (expectedMaxPlayers == 0 || r.MaxPlayers == expectedMaxPlayers)
+                && (r.Lobby == null || lobby != null && r.Lobby.Name == lobby.Name && r.Lobby.Type == lobby.Type)
+                && (expectedCustomRoomProperties == null || expectedCustomRoomProperties.All(p => Equals(r.CustomProperties[p.Key], p.Value)))
+                && (PhotonStandIn.SqlFilterMatches(sqlLobbyFilter, r) ?? (filterValid = false)));
+            if (match != null)
+                PhotonStandIn.JoinRoom(match);
+            else
+                PhotonStandIn.Send(b => b.OnPhotonRandomJoinFailed(filterValid
+                    ? new object[] { (short)32760, "No match found" }
+                    : new object[] { (short)-2, "Invalid SQL lobby filter: " + sqlLobbyFilter }));
+        });
+        return true;
+    }
+
+    /// <summary>Creates and joins the room (the creator is its master client).</summary>
+    public static bool CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
+    {
+        if (!connected || room != null)
+            return false;
+        var lobby = typedLobby ?? PhotonStandIn.Lobby;
+        PhotonStandIn.Later(() =>
+        {
+            if (roomName != null && PhotonStandIn.Rooms.Any(r => r.Name == roomName))
+            {
+                PhotonStandIn.Send(b => b.OnPhotonCreateRoomFailed(new object[] { (short)32766, "A game with the specified id already exist." }));
+                return;
+            }
+            var created = new Room(roomName ?? Guid.NewGuid().ToString(), roomOptions ?? new RoomOptions(), lobby);
+            PhotonStandIn.Rooms.Add(created);
+            PhotonStandIn.JoinRoom(created);
+        });
+        return true;
+    }
+
+    public static bool LeaveRoom()
+    {
+        var left = room;
+        if (left == null)
+            return false;
+        PhotonStandIn.Later(() =>
+        {
+            left.Leave(player);
+            Server = ServerConnection.MasterServer;
+            PhotonStandIn.Send(b => b.OnLeftRoom());
+        });
+        return true;
+    }
+
+    /// <summary>Sends the event to the other clients of the room (the Outbox of PhotonStandIn).</summary>
+    public static bool RaiseEvent(byte eventCode, object eventContent, bool sendReliable, RaiseEventOptions options)
+    {
+        if (room == null)
+            return false;
+        PhotonStandIn.Outbox.Add(new PhotonStandIn.Message { Kind = "Event", Code = eventCode, Content = eventContent });
+        return true;
+    }
+
+    /// <summary>Instantiates the Resources prefab and gives its PhotonView a view id owned by the local player.</summary>
+    public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group)
+    {
+        var prefab = Resources.Load<GameObject>(prefabName);
+        if (prefab == null)
+        {
+            Debug.LogError("PhotonNetwork.Instantiate: no prefab in Resources named " + prefabName);
+            return null;
+        }
+        var instance = UnityEngine.Object.Instantiate(prefab, position, rotation) as GameObject;
+        var view = instance.GetComponent<PhotonView>();
+        if (view != null)
+        {
+            view.ownerId = player.ID;
+            view.viewID = Math.Max(1, player.ID) * 1000 + ++_lastViewId;
+        }
+        PhotonStandIn.Outbox.Add(new PhotonStandIn.Message { Kind = "Instantiate", Content = prefabName, View = view });
+        return instance;
+    }
+}

@@ -1,0 +1,101 @@
+// Stand-in for Unity UI (UnityEngine.UI): graphics, selectables, scroll rect, layout groups and canvas helpers hold their values; nothing is drawn.
+using System;
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+    public partial class Graphic : MonoBehaviour
+    {
+        Color _color = Color.white;
+        bool _raycastTarget = true;
+        public virtual Color color { get => _color; set => _color = value; }
+        public virtual bool raycastTarget { get => _raycastTarget; set => _raycastTarget = value; }
+    }
+
+    public partial class Image : Graphic
+    {
+        public Sprite sprite { get; set; }
+        public float fillAmount { get; set; } = 1f;
+    }
+
+    public partial class Text : Graphic
+    {
+        string _text = "";
+        public virtual string text { get => _text; set => _text = value; }
+    }
+
+    public partial class Selectable : MonoBehaviour
+    {
+        public bool interactable { get; set; } = true;
+        public Graphic targetGraphic { get; set; }
+    }
+
+    public partial class Button : Selectable
+    {
+        [Serializable]
+        public partial class ButtonClickedEvent : UnityEvent { }
+
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+    }
+
+    public partial class Toggle : Selectable
+    {
+        [Serializable]
+        public partial class ToggleEvent : UnityEvent<bool> { }
+
+        bool _isOn;
+        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+
+        /// <summary>Raises onValueChanged when the value changes.</summary>
+        public bool isOn
+        {
+            get => _isOn;
+            set
+            {
+                if (_isOn == value) return;
+                _isOn = value;
+                onValueChanged.Invoke(value);
+            }
+        }
+    }
+
+    public partial class Slider : Selectable
+    {
+        float _value;
+        public float minValue { get; set; }
+        public float maxValue { get; set; } = 1f;
+        public float value { get => _value; set => _value = Mathf.Clamp(value, minValue, maxValue); }
+    }
+
+    public partial class ScrollRect : MonoBehaviour
+    {
+        float _vertical = 1f, _horizontal;
+        public RectTransform content { get; set; }
+        public float verticalNormalizedPosition { get => _vertical; set => _vertical = Mathf.Clamp01(value); }
+        public float horizontalNormalizedPosition { get => _horizontal; set => _horizontal = Mathf.Clamp01(value); }
+    }
+
+    public abstract partial class LayoutGroup : MonoBehaviour { }
+    public partial class HorizontalLayoutGroup : LayoutGroup { }
+    public partial class VerticalLayoutGroup : LayoutGroup { }
+    public partial class GridLayoutGroup : LayoutGroup { }
+
+    public partial class RectMask2D : MonoBehaviour
+    {
+        /// <summary>Clipping is not drawn; counts calls for hosts.</summary>
+        public int ClippingCount { get; private set; }
+        public virtual void PerformClipping() => ClippingCount++;
+    }
+
+    public partial class GraphicRaycaster : MonoBehaviour { }
+
+    public partial class CanvasScaler : MonoBehaviour
+    {
+        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+        public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
+
+        public ScaleMode uiScaleMode { get; set; }
+        public ScreenMatchMode screenMatchMode { get; set; }
+        public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
+    }
+}
