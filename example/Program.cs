@@ -12,6 +12,18 @@ public static class Program
     private static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>
     {
         ["formation-positions"] = FormationPositionsScene.Run,
+        ["football"] = FootballScene.Run,
+        ["football-shot"] = FootballShotScene.Run,
+        ["deathmatch"] = DeathmatchScene.Run,
+        ["album"] = AlbumScene.Run,
+        ["formations"] = FormationsScene.Run,
+        ["notifications"] = NotificationsScene.Run,
+        ["chest"] = ChestScene.Run,
+        ["windows"] = WindowsScene.Run,
+        ["trade"] = TradeScene.Run,
+        ["matchmaking"] = MatchmakingScene.Run,
+        ["special-offer"] = SpecialOfferScene.Run,
+        ["leaderboard"] = LeaderboardScene.Run,
     };
 
     public static int Main(string[] args)
@@ -26,7 +38,20 @@ public static class Program
             }
             Console.WriteLine($"== scene {name}");
             Host.Reset();
+            PhotonStandIn.Reset();
+            PlayFab.PlayFabStandIn.Reset();
+            Assets.SimpleAndroidNotifications.NotificationManager.Sent.Clear();
+            Assets.SimpleAndroidNotifications.NotificationManager.CancelAllCount = 0;
+            Assets.SimpleAndroidNotifications.NotificationManager.LaunchCallback = null;
+            SoundManager.Played.Clear();
+            Firebase.Analytics.FirebaseAnalytics.Logged.Clear();
             run();
+            foreach (var (type, message) in Host.Logs)
+            {
+                if (type != LogType.Exception) continue;
+                Console.Error.WriteLine($"exception in scene {name}: {message}");
+                return 1;
+            }
             Console.WriteLine();
         }
         return 0;

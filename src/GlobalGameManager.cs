@@ -321,7 +321,8 @@ public abstract class GlobalGameManager : Photon.PunBehaviour
         {
             _allObjectsHaveStopped = true;
             AddFrameToSimulationList(_simFrame++, IsPvPMatch());
-            if (_allObjectsHaveStopped && CheckBallWasHitted(StopThreshold * StopThreshold))
+            float ballStop = (this as FootballGlobalGameManager)?.BallStopThreshold ?? 0f;
+            if (_allObjectsHaveStopped && CheckBallWasHitted(ballStop * ballStop))
             {
                 _simulating = false;
                 shootHappened = false;

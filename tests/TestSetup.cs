@@ -1,13 +1,29 @@
+using Assets.SimpleAndroidNotifications;
+using Firebase.Analytics;
+using PlayFab;
 using UnityEngine;
 using Xunit;
 
 // The engine stand-in is one process-wide world, so tests run one at a time, each on a fresh world.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public abstract class EngineTest
+public abstract class EngineTest : System.IDisposable
 {
     protected EngineTest()
     {
         Host.Reset();
+        PhotonStandIn.Reset();
+        PlayFabStandIn.Reset();
+        NotificationManager.Sent.Clear();
+        NotificationManager.CancelAllCount = 0;
+        NotificationManager.LaunchCallback = null;
+        SoundManager.Played.Clear();
+        FirebaseAnalytics.Logged.Clear();
+    }
+
+    // The engine logs an exception thrown in a message, coroutine or callback instead of throwing it.
+    public virtual void Dispose()
+    {
+        Assert.DoesNotContain(Host.Logs, log => log.type == LogType.Exception);
     }
 }

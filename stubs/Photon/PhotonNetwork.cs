@@ -72,6 +72,9 @@ public static class PhotonNetwork
 
     public static bool connected { get; internal set; }
 
+    /// <summary>The version given to ConnectUsingSettings (clients of other versions do not meet).</summary>
+    public static string gameVersion { get; set; }
+
     public static ServerConnection Server { get; internal set; }
 
     public static PhotonPlayer player { get; internal set; } = new PhotonPlayer();
@@ -90,6 +93,7 @@ public static class PhotonNetwork
         if (connected || PhotonStandIn.Connecting)
             return false;
         PhotonStandIn.Connecting = true;
+        PhotonNetwork.gameVersion = gameVersion;
         PhotonStandIn.Later(() =>
         {
             PhotonStandIn.Connecting = false;
@@ -119,6 +123,7 @@ public static class PhotonNetwork
         if (!connected || room != null)
             return false;
         var lobby = typedLobby ?? PhotonStandIn.Lobby;
+        PhotonStandIn.SqlFilters.Add(sqlLobbyFilter);
         PhotonStandIn.Later(() =>
         {
             var filterValid = true;

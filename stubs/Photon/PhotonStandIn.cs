@@ -22,7 +22,8 @@ public static class PhotonStandIn
         public PhotonTargets Target;
     }
 
-    internal static TypedLobby Lobby;
+    /// <summary>The lobby the local client joined.</summary>
+    public static TypedLobby Lobby;
     internal static bool Connecting;
     private static int _epoch;
 
@@ -30,6 +31,9 @@ public static class PhotonStandIn
     public static readonly List<Room> Rooms = new List<Room>();
 
     public static readonly List<Message> Outbox = new List<Message>();
+
+    /// <summary>The SQL lobby filters of the local client's JoinRandomRoom calls, in order.</summary>
+    public static readonly List<string> SqlFilters = new List<string>();
 
     /// <summary>When set, overrides PhotonNetwork.isMasterClient.</summary>
     public static bool? IsMasterClient;
@@ -39,12 +43,14 @@ public static class PhotonStandIn
         _epoch++;
         Rooms.Clear();
         Outbox.Clear();
+        SqlFilters.Clear();
         IsMasterClient = null;
         Lobby = null;
         Connecting = false;
         PhotonNetwork.connected = false;
         PhotonNetwork.Server = ServerConnection.MasterServer;
         PhotonNetwork.player = new PhotonPlayer();
+        PhotonNetwork.gameVersion = null;
         PhotonNetwork.OnEventCall = null;
     }
 

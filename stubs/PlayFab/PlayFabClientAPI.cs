@@ -169,10 +169,12 @@ namespace PlayFab
             return data.Where(d => keys == null || keys.Contains(d.Key)).ToDictionary(d => d.Key, d => new UserDataRecord { Value = d.Value });
         }
 
-        /// <summary>Accounts holding the statistic, best first (ties keep the order they were added); a player without it comes last with 0.</summary>
+        /// <summary>Accounts holding the statistic, best first (ties keep the order they were added, except that the player asked
+        /// about leads its ties); a player without it comes last with 0.</summary>
         private static List<PlayerLeaderboardEntry> Ranking(string statistic, PlayerAccount player, PlayerProfileViewConstraints constraints)
         {
-            var ranked = PlayFabStandIn.Players.Where(a => a.Statistics.ContainsKey(statistic)).OrderByDescending(a => a.Statistics[statistic]).ToList();
+            var ranked = PlayFabStandIn.Players.Where(a => a.Statistics.ContainsKey(statistic)).OrderByDescending(a => a.Statistics[statistic])
+                .ThenBy(a => a == player ? 0 : 1).ToList();
             if (player != null && !ranked.Contains(player))
                 ranked.Add(player);
             return ranked.Select((a, i) => new PlayerLeaderboardEntry
@@ -181,7 +183,7 @@ namespace PlayFab
                 DisplayName = a.DisplayName,
                 StatValue = a.Statistics.TryGetValue(statistic, out var value) ? value : 0,
                 Position = i,
-                Profile = constraints == null ? null : Profile(a, constraints),
+                Profile = constraints == null || a.NoProfile ? null : Profile(a, constraints),
             }).ToList();
         }
 

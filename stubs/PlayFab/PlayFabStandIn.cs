@@ -11,6 +11,8 @@ namespace PlayFab
         public string PlayFabId;
         public string DisplayName;
         public string CountryCode;
+        /// <summary>Leaderboard entries of this account carry no Profile.</summary>
+        public bool NoProfile;
         public List<string> Tags = new List<string>();
         public Dictionary<string, int> VirtualCurrency = new Dictionary<string, int>();
         public Dictionary<string, int> Statistics = new Dictionary<string, int>();

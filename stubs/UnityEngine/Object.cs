@@ -94,8 +94,28 @@ namespace UnityEngine
             return g;
         }
 
-        internal static object Create(Type t) => t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
-            ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
+        internal static object Create(Type t)
+        {
+            object o = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
+                ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
+            if (o is Object) FillSerialized(o, 0);
+            return o;
+        }
+
+        /// <summary>Like Unity's serializer, a new object's serialized lists, arrays and plain classes are never null.</summary>
+        static void FillSerialized(object o, int depth)
+        {
+            if (depth >= 7) return;
+            for (Type t = o.GetType(); t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!IsSerialized(f) || f.GetValue(o) != null || f.FieldType == typeof(string) || typeof(Object).IsAssignableFrom(f.FieldType)) continue;
+                    Type ft = f.FieldType;
+                    object v = ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Activator.CreateInstance(ft, true);
+                    if (!ft.IsArray && !(v is IList)) FillSerialized(v, depth + 1);
+                    f.SetValue(o, v);
+                }
+        }
 
         /// <summary>Copies the fields Unity would serialize: public or [SerializeField] (every field of a stand-in type), not [NonSerialized].</summary>
         static void CopyFields(object src, object dst, Dictionary<object, object> map, int depth)

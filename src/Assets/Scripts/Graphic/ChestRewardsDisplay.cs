@@ -179,6 +179,8 @@ namespace Assets.Scripts.Graphic
             }
 
 
+
+
             if (_giftReward != null)
             {
                 Destroy(_giftReward);
@@ -223,7 +225,7 @@ namespace Assets.Scripts.Graphic
 
         /// <summary>
         /// Resets for a fresh round: new empty lists, counter shown, open-chest bonus hidden and
-        /// every per-round flag cleared. Perk card displays are kept and reused.
+        /// every per-round flag cleared.
         /// </summary>
         public void ClearRewards()
 		{
@@ -256,6 +258,7 @@ namespace Assets.Scripts.Graphic
 			}
 
 			_currencyRewardsList = new List<CurrencyDisplay>();
+			_perkCardRewardsList = new List<RewardedPerkCardController>();
 
 			if (_giftReward != null)
 			{
@@ -748,8 +751,7 @@ namespace Assets.Scripts.Graphic
 
         /// <summary>
         /// Needs _rewardsToDisplay set, so call it only after SetRewards. It counts from the first
-        /// inactive reward to the end of the array. Rewards moved to the summary are inactive
-        /// again, so once one has been queued the scan stops at that reward.
+        /// reward that is neither shown nor queued for the summary to the end of the array.
         /// </summary>
         public int GetHiddenCardsCount()
         {
@@ -759,7 +761,7 @@ namespace Assets.Scripts.Graphic
             {
                 GameObject reward = _rewardsToDisplay[i];
 
-                if (!reward.activeSelf)
+                if (!reward.activeSelf && !_rewardsToSummarize.Contains(reward))
                 {
                     break;
                 }

@@ -174,6 +174,14 @@ namespace Assets.Scripts.WindowsV2
 
 			OriginalCardController.LinkCard(_card.CardID);
 			UpdateCountText();
+			if(CloseButton)
+				CloseButton.gameObject.SetActive(true);
+			if(TradeButton)
+				TradeButton.gameObject.SetActive(true);
+			if(RetryButton)
+				RetryButton.gameObject.SetActive(false);
+			if(ClaimButton)
+				ClaimButton.gameObject.SetActive(false);
 
 			// With nothing to win, Trade stays visible but disabled and the method stops before
 			// the scrolling strip is filled.
@@ -191,14 +199,6 @@ namespace Assets.Scripts.WindowsV2
 			}
 
 			PopulateScrollingCards(LeveledCardPresets.Instance.GetPossibleCardsFromTrade(_card.Definition.RarityTag));
-			if(CloseButton)
-				CloseButton.gameObject.SetActive(true);
-			if(TradeButton)
-				TradeButton.gameObject.SetActive(true);
-			if(RetryButton)
-				RetryButton.gameObject.SetActive(false);
-			if(ClaimButton)
-				ClaimButton.gameObject.SetActive(false);
 
 			var readyToTrade = CardUpgradeConstants.IsReadyToTrade(_card);
 			if(readyToTrade)
@@ -288,6 +288,7 @@ namespace Assets.Scripts.WindowsV2
 		void RollCard(CardID cardID)
 		{
 			_card = Card.GetCachedCard(cardID);
+			noAvailableCards = false;
 			CardID selcetedCardID = LeveledCardPresets.Instance.GetRandomCardForTradeAtRarity(_card.Definition.RarityTag);
 			// _selectedCard and _price keep their previous values here.
 			if(selcetedCardID == CardID.Undefined)
@@ -336,6 +337,7 @@ namespace Assets.Scripts.WindowsV2
 
 		void OnTradeClick()
 		{
+			trading10 = false;
 			// This coin check is local only, and a shortfall opens the coin shop instead of
 			// trading.
 			if(Currency.Instance.Coins < _price)

@@ -1,14 +1,13 @@
-using System;
 using System.Collections.Generic;
 using Assets.Scripts.Core.Dough;
+using UnityEngine;
 
 namespace Assets.Scripts.Data.ConditionalReward
 {
 	/// <summary>
-	/// A reward of several currency amounts.
+	/// A reward asset of several currency amounts; a notification without one has none (null).
 	/// </summary>
-	[Serializable]
-	public class MultiReward
+	public class MultiReward : ScriptableObject
 	{
 		public List<CurrencyAmount> Currencies = new List<CurrencyAmount>();
 	}

@@ -1,6 +1,7 @@
 using Assets.ExternalAssets.DorlaVia.View.Window;
 using Assets.Scripts.Data;
 using Assets.Scripts.Data.Cards;
+using Assets.Scripts.Objects.LeveledCards;
 using Assets.Scripts.Objects.LeveledCards.Presets;
 using UnityEngine;
 
@@ -14,11 +15,6 @@ namespace Assets.Scripts.Graphic.LeveledCards
     /// </summary>
     public class CardController : HeroCardController
     {
-        /// <summary>
-        /// Copies needed to upgrade from level i + 1; a card above these levels is at its max level.
-        /// </summary>
-        public static readonly int[] CardsToUpgrade = { 2, 4, 10, 20, 50, 100, 200, 400, 800 };
-
         public CardView View;
         public GameObject LockedOverlay;
         public GameObject UpgradeMarker;
@@ -46,8 +42,8 @@ namespace Assets.Scripts.Graphic.LeveledCards
             {
                 MultiplayerGlobalDataModel team = GlobalData.MultiplayerGlobalData;
                 InTeam = id == team.Slot1ID || id == team.Slot2ID || id == team.Slot3ID || id == team.Slot4ID;
-                MaxLevel = owned && data.Level > CardsToUpgrade.Length;
-                ReadyToUpgrade = owned && !MaxLevel && data.NumOfCardsOwned >= CardsToUpgrade[data.Level - 1];
+                MaxLevel = owned && data.Level > CardUpgradeConstants.CardsToUpgrade.Length;
+                ReadyToUpgrade = owned && !MaxLevel && data.NumOfCardsOwned >= CardUpgradeConstants.CardsToUpgrade[data.Level - 1];
                 gameObject.SetActive(!InTeam);
             }
 

@@ -1,4 +1,5 @@
 using Assets.Scripts.Data.Cards;
+using Assets.Scripts.Objects.LeveledCards;
 using TMPro;
 using UnityEngine.UI;
 
@@ -25,8 +26,8 @@ namespace Assets.Scripts.Graphic.LeveledCards
         {
             CardData data = CardData.GetCachedCardData(LinkedCardID);
             int level = data.Owned ? data.Level : 1;
-            bool maxLevel = level > CardController.CardsToUpgrade.Length;
-            int need = maxLevel ? data.NumOfCardsOwned : CardController.CardsToUpgrade[level - 1];
+            bool maxLevel = level > CardUpgradeConstants.CardsToUpgrade.Length;
+            int need = maxLevel ? data.NumOfCardsOwned : CardUpgradeConstants.CardsToUpgrade[level - 1];
             ProgressBar.fillAmount = need > 0 ? UnityEngine.Mathf.Clamp01((float)data.NumOfCardsOwned / need) : 1f;
             if (ProgressText != null)
             {

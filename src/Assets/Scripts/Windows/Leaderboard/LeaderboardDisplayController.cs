@@ -264,8 +264,7 @@ namespace Assets.Scripts.Windows.Leaderboard
                 MonthlyInactiveShadow.SetActive(!(ShownLeaderboard == LeaderboardType.TournamentMonthly));
             }
             InitializeFromLeaderboard(Leaderboards.Instance.GetLeaderboard(_shownLeaderboard));
-            // Uses the value PosInSroll stored when the player's row was last built. It stays -1
-            // until that has happened.
+            // Uses the player's place that InitializeFromLeaderboard stored for a loaded board.
             if (ShownLeaderboard == LeaderboardType.YourPos)
             {
                 StartCoroutine(setScrollPosition(_posInScrollInLeaderboard));
@@ -389,6 +388,7 @@ namespace Assets.Scripts.Windows.Leaderboard
             else
             {
                 ReorderTiedEntries(leaderboard);
+                PosInSroll(leaderboard.Entries.FindIndex(e => e.PlayFabId == PlayfabManager.Instance.PlayfabId), leaderboard.Entries.Count, 5);
 
                 Sprite statisticIcon = null;
 

@@ -43,9 +43,9 @@ namespace DorlaVia.View.Window.Animation
         private Signal _onCloseAnimationFinishedSignal = new Signal();
 
         /// <summary>
-        /// Gets or sets the state of the window animation.
+        /// Gets or sets the state of the window animation (Opened by default).
         /// </summary>
-        public WindowAnimationState WindowAnimationState { get; private set; }
+        public WindowAnimationState WindowAnimationState { get; private set; } = WindowAnimationState.Opened;
 
         public bool IsOpened { get { return WindowAnimationState == WindowAnimationState.Opened; } }
 
@@ -64,16 +64,6 @@ namespace DorlaVia.View.Window.Animation
         internal Signal OnOpenAnimationFinishedSignal { get { return _onOpenAnimationFinishedSignal; } }
 
         internal Signal OnCloseAnimationFinishedSignal { get { return _onCloseAnimationFinishedSignal; } }
-
-        /// <summary>
-        /// Start runs after Awake and before the first Update, so any state set earlier in that
-        /// frame is overwritten with Opened.
-        /// </summary>
-        private void Start()
-        {
-            // Set default animation state to "Opened".
-            WindowAnimationState = WindowAnimationState.Opened;
-        }
 
         /// <summary>
         /// Segments are subscribed once, here. Segments added to the array later are never counted
