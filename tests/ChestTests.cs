@@ -92,6 +92,14 @@ public class ChestTests : EngineTest
         return clicked;
     }
 
+    // Opens the chest and taps until the summary starts.
+    void Play()
+    {
+        Tap();
+        d.ChestAnimationControll.OnOpenAnimationEnd();
+        while (Tap()) { }
+    }
+
     GameObject Shown => d.RewardPreviewContainerTransform.Cast<Transform>().Select(t => t.gameObject).FirstOrDefault(o => o.activeSelf && o != d.OpenChestVideoReward.gameObject);
     IEnumerable<GameObject> Summary(bool active) => d.RewardContainerTransform.Cast<Transform>().Select(t => t.gameObject).Where(o => o.activeSelf == active);
 
@@ -150,9 +158,7 @@ public class ChestTests : EngineTest
     {
         Open();
         Set(cards: 3, coins: 10);
-        Tap();
-        d.ChestAnimationControll.OnOpenAnimationEnd();
-        while (Tap()) { }
+        Play();
         Assert.Equal(1, Set(cards: 1));
         var cards = window.RootGameObject.GetComponentsInChildren<RewardedCardController>(true);
         Assert.Equal(3, cards.Length);
@@ -214,16 +220,14 @@ public class ChestTests : EngineTest
     {
         Open();
         Set(cards: 1, perks: 1);
-        Tap();
-        d.ChestAnimationControll.OnOpenAnimationEnd();
-        while (Tap()) { }
+        Play();
         d.ClearRewards();
+        Assert.Equal(2, Set(cards: 1, perks: 1));
+        Play();
+        Host.RunFor(1f);
+        Assert.Equal(2, Summary(true).Count());
         Advertisement.MakeReadyForTest();
         Assert.Equal(4, Set(cards: 1, perks: 1, coins: 5, gift: 3));
-        Tap();
-        d.ChestAnimationControll.OnOpenAnimationEnd();
-        for (int i = 0; i < 3; i++) Tap();
-        Assert.Equal(3, Summary(false).Count());
         d.DeleteRewards();
         Host.Step();
         Assert.DoesNotContain(window.RootGameObject.GetComponentsInChildren<Component>(true), c => c is RewardedCardController || c is VideoRewardBehaviour && !(c is OpenChestVideoReward) || c is CurrencyDisplay);

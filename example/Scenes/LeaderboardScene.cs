@@ -65,9 +65,8 @@ public static class LeaderboardScene
 
         Console.WriteLine("back to YourPos (loaded and recent: no server call, no popup)");
         Host.Click(d.YourPosButton);
-        Console.WriteLine($"  loading popup {d.LoadingPopUp.activeSelf}");
         Host.RunFor(0.5f);
-        Board();
+        Console.WriteLine($"  loading popup {d.LoadingPopUp.activeSelf}, {d._displayedEntries.Count} rows rebuilt, scroll {d.scroll.verticalNormalizedPosition:0.00} (the player's row 7 of 13)");
 
         Console.WriteLine("click Leon's row");
         Host.Click(d._displayedEntries[1].ClickButton);
@@ -101,10 +100,10 @@ public static class LeaderboardScene
             Console.WriteLine("    " + Row(row));
     }
 
-    static string Tabs() =>
-        $"Global {(d.GlobalActive.activeSelf ? "on" : "off")}/{(d.GlobalButton.interactable ? "clickable" : "-")}, "
-        + $"YourPos {(d.YourPosActive.activeSelf ? "on" : "off")}/{(d.YourPosButton.interactable ? "clickable" : "-")}, "
-        + $"Daily {(d.DailyInactiveShadow.activeSelf ? "shadowed" : "on")}/{(d.DailyButton.interactable ? "clickable" : "-")}";
+    static string Tabs() => $"Global {On(d.GlobalActive.activeSelf, d.GlobalButton)}, YourPos {On(d.YourPosActive.activeSelf, d.YourPosButton)}, "
+        + $"Daily {On(!d.DailyInactiveShadow.activeSelf, d.DailyButton)}";
+
+    static string On(bool marker, Button b) => (marker ? "on" : "off") + (b.interactable ? "/clickable" : "");
 
     static string Row(LeaderboardEntryDisplay r)
     {

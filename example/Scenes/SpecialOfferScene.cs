@@ -37,16 +37,13 @@ public static class SpecialOfferScene
 
     public static void Run()
     {
-        // Saved data: the app was opened 7 times. The game object holds the managers; the offer timer sits beside OfferManager.
+        // Saved data: the 7th app start. The managers; the reward timer beside OfferManager.
         GlobalData.Load();
         GlobalData.ApplicationData.AppOpenCount = 7;
-        var game = new GameObject("Game");
-        game.AddComponent<Game>();
-        game.AddComponent<PlayfabManager>();
+        var game = new GameObject("Game", typeof(Game), typeof(PlayfabManager), typeof(ServerSpecialOfferTimers));
         TimerManagerCore timers = game.AddComponent<TimerManager>().tm;
-        game.AddComponent<ServerSpecialOfferTimers>();
         game.AddComponent<LeveledCardPresets>().Cards.Add(new CardDefinition { CardID = CardID.Wizzard });
-        // The local bundle contents differ from the server's pack amounts: the local ones win.
+        // The local bundle's amounts (they win over the pack's).
         game.AddComponent<Currency>().Bundles.Add(new BundleInfo { ID = "offer.coins_diamonds", ContentCurrencies =
             { new CurrencyAmount(CurrencyID.Coins, 5000), new CurrencyAmount(CurrencyID.Diamonds, 150) } });
         new GameObject("Offers", typeof(TimerController), typeof(OfferManager));
@@ -54,7 +51,6 @@ public static class SpecialOfferScene
         Host.RegisterPrefab("Windows/SpecialOffer", BuildWindow());
         wm.WindowPrefabLinks.Add(new WindowPrefabLink { Type = WindowID.SpecialOfferWindow, PathToPrefab = "SpecialOffer", Preload = WindowPreloadSetting.LoadAndDestroy });
         Game.Instance.OnGameEventSignal.AddListener((id, enabled, screen) => Console.WriteLine($"    game event {id} enabled={enabled} screen={screen}"));
-        Game.ScreenMgr.OnScreenChangedSignal.AddListener(s => Console.WriteLine($"    screen changed to {s}"));
         Host.Steps(2);
 
         var pack = new RewardPack
@@ -70,9 +66,9 @@ public static class SpecialOfferScene
         Console.WriteLine($"  opened: SpecialOfferLastShown {GlobalData.ApplicationData.SpecialOfferLastShown} (saved: "
             + $"{File.ReadAllText(GlobalData.ApplicationDS.FilePath).Contains("\"SpecialOfferLastShown\": 7")}); analytics {FirebaseAnalytics.Logged.Last()}");
         Host.Step();
-        Console.WriteLine($"  one frame later: countdown {w.TimeText.text}");
+        string first = w.TimeText.text;
         Host.RunFor(65f, 0.5f);
-        Console.WriteLine($"  after 65 s: countdown {w.TimeText.text}");
+        Console.WriteLine($"  countdown one frame later {first}, after 65 s {w.TimeText.text}");
         Console.WriteLine("click close");
         Host.Click(w.CloseButton);
         Console.WriteLine($"  window {window.State}; reward timer {OfferManager.SpecialOfferTimerRef.State}");
@@ -141,8 +137,8 @@ public static class SpecialOfferScene
 
     static string Item(OfferItem item) => $"{item.Display.Amount.Value} {item.Display.Amount.ID}";
 
-    // The window prefab (purchase controls start off): title, countdown, discount, close and purchase buttons (the IAP button on the purchase button),
-    // the tab row, the bundle panel with two items, the chest and card offer displays; the tab prefab.
+    // The window prefab: title, countdown, discount, close, purchase (+ IAP; both start off), tab row, bundle panel with
+    // two items, chest and card offer displays; the tab prefab.
     static GameObject BuildWindow()
     {
         var root = Host.CreatePrefab("SpecialOffer", null, typeof(RectTransform), typeof(SpecialOfferWindowController));

@@ -179,11 +179,12 @@ namespace Assets.Scripts.Graphic
             }
 
 
-
+            _perkCardRewardsList.ForEach(perk => Destroy(perk.gameObject));
+            _perkCardRewardsList.Clear();
 
             if (_giftReward != null)
             {
-                Destroy(_giftReward);
+                Destroy(_giftReward.gameObject);
                 _giftReward = null;
             }
 

@@ -630,7 +630,7 @@ namespace Assets.Scripts.WindowsV2
                 // Server tabs are found by type, and the index is clamped because the lists shrink
                 // as offers expire. With two server offers, once the first is removed a later
                 // index of 1 maps to Mathf.Min(1 - 1, 1) = 0, the one remaining.
-                offerToRemove = serverOffers[0];
+                offerToRemove = serverOffers[Mathf.Min(serverOffers.Count - 1, serverOfferIndex)];
             }
             else
             {
