@@ -201,4 +201,34 @@ public class MatchTests : EngineTest
         Assert.True(ai.GetDifficulty("Expert").UsePredeterminedHero);
         Assert.False(ai.GetDifficulty(null).ClearPathDetectionModule);
     }
+
+    [Theory]
+    [InlineData(true, "playerGoalTrigger", "Player2Trail", false)]
+    [InlineData(true, "opponentGoalTrigger", "Player1Trail", true)]
+    [InlineData(false, "playerGoalTrigger", "Player1Trail", true)]
+    [InlineData(false, "opponentGoalTrigger", "Player2Trail", false)]
+    public void CrushedBallTrailRpcLightsTheScorersTrailMirroredForTheClient(bool master, string tag, string trail, bool playerColor)
+    {
+        F manager = new GameObject("GGM").AddComponent<F>();
+        manager.PlayerColor = Color.green;
+        manager.OpponentColor = Color.red;
+        manager.gameObject.SetActive(false); // GlobalGameManager.Instance is set; no match starts
+        PhotonStandIn.IsMasterClient = master;
+        GameObject ball = new GameObject("CrushedBall");
+        foreach (string child in new[] { "Player1Trail", "Player2Trail", "BallColorCircle" })
+        {
+            var go = new GameObject(child);
+            go.transform.SetParent(ball.transform);
+            go.SetActive(child == "BallColorCircle");
+        }
+        var circle = ball.transform.Find("BallColorCircle").gameObject.AddComponent<SpriteRenderer>();
+        ball.AddComponent<PhotonView>();
+        ball.AddComponent<CrushedBallManager>();
+
+        new PhotonRemotePeer().RPC(ball, "UpdateCrushedBallsTrail", tag);
+        Host.Step();
+
+        Assert.Equal(new[] { trail }, new[] { "Player1Trail", "Player2Trail" }.Where(n => ball.transform.Find(n).gameObject.activeSelf));
+        Assert.Equal(playerColor ? Color.green : Color.red, circle.color);
+    }
 }

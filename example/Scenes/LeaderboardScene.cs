@@ -135,9 +135,7 @@ public static class LeaderboardScene
         d.ColorOdd = new Color(0.9f, 0.9f, 0.9f, 1f);
         d.ColorEven = Color.white;
         d.ColorOwn = new Color(1f, 0.8f, 0.2f, 1f);
-        d.MedalGold = new Sprite { name = "Gold" };
-        d.MedalSilver = new Sprite { name = "Silver" };
-        d.MedalBronze = new Sprite { name = "Bronze" };
+        (d.MedalGold, d.MedalSilver, d.MedalBronze) = (new Sprite { name = "Gold" }, new Sprite { name = "Silver" }, new Sprite { name = "Bronze" });
         Sprite crowns = Host.RegisterSprite("Icons/Crowns");
         Host.RegisterSprite("Icons/Trophy");
         d.EntryPrefab = Entry("Entry", null, crowns).gameObject;
@@ -168,8 +166,7 @@ public static class LeaderboardScene
     static LeaderboardEntryDisplay Entry(string name, Transform parent, Sprite icon)
     {
         var r = Host.CreatePrefab(name, parent, typeof(Image), typeof(Button), typeof(LeaderboardEntryDisplay)).GetComponent<LeaderboardEntryDisplay>();
-        r.Background = r.GetComponent<Image>();
-        r.ClickButton = r.GetComponent<Button>();
+        (r.Background, r.ClickButton) = (r.GetComponent<Image>(), r.GetComponent<Button>());
         r.PositionBg = Child<Image>(r, "Medal");
         r.PositionNumber = Child<TextMeshProUGUI>(r, "Position");
         r.NameText = Child<TextMeshProUGUI>(r, "Name");
@@ -178,19 +175,12 @@ public static class LeaderboardScene
         r.CrownsImage.sprite = icon;
         r.Country = Child<Image>(r, "Flag");
         r.CountryText = Child<TextMeshProUGUI>(r, "CountryText");
-        r.UpdateUp = Child<ValueDisplay>(r, "Up");
-        r.UpdateDown = Child<ValueDisplay>(r, "Down");
+        (r.UpdateUp, r.UpdateDown) = (Child<ValueDisplay>(r, "Up"), Child<ValueDisplay>(r, "Down"));
         foreach (ValueDisplay arrow in new[] { r.UpdateUp, r.UpdateDown })
-        {
             arrow.ValueText = Child<TextMeshProUGUI>(arrow, "Text");
-            arrow.gameObject.SetActive(false);
-        }
-        r.CrownsDaily = Host.CreatePrefab("CrownDaily", r.transform);
-        r.CrownsWeekly = Host.CreatePrefab("CrownWeekly", r.transform);
-        r.CrownsMonthly = Host.CreatePrefab("CrownMonthly", r.transform);
-        r.CrownsDaily.SetActive(false);
-        r.CrownsWeekly.SetActive(false);
-        r.CrownsMonthly.SetActive(false);
+        (r.CrownsDaily, r.CrownsWeekly, r.CrownsMonthly) = (Host.CreatePrefab("Daily", r.transform), Host.CreatePrefab("Weekly", r.transform), Host.CreatePrefab("Monthly", r.transform));
+        foreach (GameObject off in new[] { r.UpdateUp.gameObject, r.UpdateDown.gameObject, r.CrownsDaily, r.CrownsWeekly, r.CrownsMonthly })
+            off.SetActive(false);
         return r;
     }
 

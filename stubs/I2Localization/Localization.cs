@@ -20,8 +20,7 @@ namespace I2.Loc
         {
             if (_languages == null)
             {
-                var path = Path.Combine(AppContext.BaseDirectory, "Resources", "I2Languages.json");
-                if (!File.Exists(path)) path = Path.Combine(AppContext.BaseDirectory, "Assets", "Resources", "I2Languages.json");
+                var path = Path.Combine(AppContext.BaseDirectory, "Assets", "Resources", "I2Languages.json");
                 _languages = File.Exists(path)
                     ? JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(File.ReadAllText(path))
                     : new Dictionary<string, Dictionary<string, string>>();

@@ -82,8 +82,7 @@ namespace UnityEngine
             if (Host.assets.TryGetValue(path, out var asset))
                 return type.IsInstanceOfType(asset) ? asset
                     : asset is GameObject g && typeof(Component).IsAssignableFrom(type) ? g.GetComponent(type) : null;
-            string file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".json");
-            if (!File.Exists(file)) file = Path.Combine(AppContext.BaseDirectory, "Assets", "Resources", path + ".json");
+            string file = Path.Combine(AppContext.BaseDirectory, "Assets", "Resources", path + ".json");
             if (!typeof(ScriptableObject).IsAssignableFrom(type) || !File.Exists(file)) return null;
             var so = (ScriptableObject)Object.Create(type);
             so.name = Path.GetFileName(path);
