@@ -133,7 +133,7 @@ public abstract class GlobalGameManager : Photon.PunBehaviour
             SpawnSingleplayerObjects(numOfPlayers);
         }
 
-        FillTheUI(Ids(HeroControllersMaster, OwnerEnum.MasterPlayer), Ids(HeroControllersClient, OwnerEnum.ClientPlayer),
+        FillTheUI(Ids(HeroControllersMaster), Ids(HeroControllersClient),
             Stats(HeroControllersMaster), Stats(HeroControllersClient));
 
         if (IsPvAIMatch() && _chatBot != null && _chatBot.Settings == null)
@@ -202,9 +202,9 @@ public abstract class GlobalGameManager : Photon.PunBehaviour
         }
     }
 
-    private static List<UniqueUnitID> Ids(List<BaseHeroController> team, OwnerEnum owner)
+    private static List<UniqueUnitID> Ids(List<BaseHeroController> team)
     {
-        return team.Select((hero, i) => new UniqueUnitID { Owner = owner, Index = i }).ToList();
+        return team.Select(hero => new UniqueUnitID()).ToList();
     }
 
     private static List<HeroStats> Stats(List<BaseHeroController> team)

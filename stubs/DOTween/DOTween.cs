@@ -27,8 +27,6 @@ namespace DG.Tweening
 
         public bool IsActive() => _active;
 
-        public bool IsPlaying() => _active;
-
         /// <summary>Applies the eased progress 0..1; the start value is read on the first call.</summary>
         protected abstract void Apply(float t);
 

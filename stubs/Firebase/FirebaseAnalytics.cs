@@ -1,6 +1,5 @@
 // Stand-in for Firebase Analytics: records the events logged as "name k=v ...".
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 
 namespace Firebase.Analytics
@@ -12,16 +11,12 @@ namespace Firebase.Analytics
         public Parameter(string parameterName, string parameterValue) => Text = parameterName + "=" + parameterValue;
 
         public Parameter(string parameterName, long parameterValue) => Text = parameterName + "=" + parameterValue;
-
-        public Parameter(string parameterName, double parameterValue) => Text = parameterName + "=" + parameterValue.ToString(CultureInfo.InvariantCulture);
     }
 
     public static class FirebaseAnalytics
     {
         /// <summary>Every event logged, in order (host side).</summary>
         public static readonly List<string> Logged = new List<string>();
-
-        public static void LogEvent(string name) => Logged.Add(name);
 
         public static void LogEvent(string name, string parameterName, string parameterValue) => LogEvent(name, new Parameter(parameterName, parameterValue));
 

@@ -49,12 +49,7 @@ public class PhotonPlayer
 {
     public int ID = -1;
     public string NickName;
-    public Hashtable CustomProperties = new Hashtable();
     internal Room Room;
-
-    public bool IsMasterClient => this == PhotonNetwork.player ? PhotonNetwork.isMasterClient : Room != null && Room.MasterClientId == ID;
-
-    public bool isMasterClient => IsMasterClient;
 }
 
 public static class PhotonNetwork
@@ -63,8 +58,6 @@ public static class PhotonNetwork
 
     /// <summary>Receives the events other clients raise.</summary>
     public static EventCallback OnEventCall;
-
-    private static int _lastViewId;
 
     public static bool autoJoinLobby { get; set; } = true;
 
@@ -80,8 +73,6 @@ public static class PhotonNetwork
     public static PhotonPlayer player { get; internal set; } = new PhotonPlayer();
 
     public static Room room => player.Room;
-
-    public static PhotonPlayer[] otherPlayers => room?.Players.Where(p => p != player).ToArray() ?? new PhotonPlayer[0];
 
     /// <summary>The master of the current room, unless the host forces it through PhotonStandIn.IsMasterClient.</summary>
     public static bool isMasterClient => PhotonStandIn.IsMasterClient ?? (room != null && room.MasterClientId == player.ID);
@@ -186,7 +177,7 @@ public static class PhotonNetwork
         return true;
     }
 
-    /// <summary>Instantiates the Resources prefab and gives its PhotonView a view id owned by the local player.</summary>
+    /// <summary>Instantiates the Resources prefab (recorded in the Outbox).</summary>
     public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group)
     {
         var prefab = Resources.Load<GameObject>(prefabName);
@@ -196,13 +187,7 @@ public static class PhotonNetwork
             return null;
         }
         var instance = UnityEngine.Object.Instantiate(prefab, position, rotation) as GameObject;
-        var view = instance.GetComponent<PhotonView>();
-        if (view != null)
-        {
-            view.ownerId = player.ID;
-            view.viewID = Math.Max(1, player.ID) * 1000 + ++_lastViewId;
-        }
-        PhotonStandIn.Outbox.Add(new PhotonStandIn.Message { Kind = "Instantiate", Content = prefabName, View = view });
+        PhotonStandIn.Outbox.Add(new PhotonStandIn.Message { Kind = "Instantiate", Content = prefabName });
         return instance;
     }
 }

@@ -41,6 +41,4 @@ public class PhotonRemotePeer
     {
         PhotonStandIn.Later(() => PhotonStandIn.InvokeRpc(target, method, args));
     }
-
-    public void Leave() => Room?.Leave(Player);
 }

@@ -10,14 +10,13 @@ using UnityEngine;
 
 public static class PhotonStandIn
 {
-    /// <summary>Something the local client sent to the other clients: an "Event" (Code, Content), an "RPC" (View, Method, Target,
-    /// Content = the arguments) or an "Instantiate" (Content = the prefab name, View).</summary>
+    /// <summary>Something the local client sent to the other clients: an "Event" (Code, Content), an "RPC" (Method, Target,
+    /// Content = the arguments) or an "Instantiate" (Content = the prefab name).</summary>
     public class Message
     {
         public string Kind;
         public byte Code;
         public object Content;
-        public PhotonView View;
         public string Method;
         public PhotonTargets Target;
     }

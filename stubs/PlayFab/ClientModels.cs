@@ -32,7 +32,6 @@ namespace PlayFab.ClientModels
     public class LoginResult
     {
         public string PlayFabId;
-        public bool NewlyCreated;
         public GetPlayerCombinedInfoResultPayload InfoResultPayload;
     }
 
@@ -58,7 +57,6 @@ namespace PlayFab.ClientModels
 
     public class PlayerProfileModel
     {
-        public string PlayerId;
         public string DisplayName;
         public List<LocationModel> Locations;
         public List<TagModel> Tags;
@@ -80,13 +78,11 @@ namespace PlayFab.ClientModels
         public object FunctionParameter;
         public bool? GeneratePlayStreamEvent;
         public CloudScriptRevisionOption? RevisionSelection;
-        public int? SpecificRevision;
     }
 
     public class ExecuteCloudScriptResult
     {
         public string FunctionName;
-        public object FunctionResult;
         public List<LogStatement> Logs;
         public ScriptExecutionError Error;
     }
@@ -149,15 +145,6 @@ namespace PlayFab.ClientModels
         public Dictionary<string, UserDataRecord> Data;
     }
 
-    public class UpdateUserDataRequest
-    {
-        public Dictionary<string, string> Data;
-    }
-
-    public class UpdateUserDataResult
-    {
-    }
-
     public class SubtractUserVirtualCurrencyRequest
     {
         public string VirtualCurrency;
@@ -166,18 +153,6 @@ namespace PlayFab.ClientModels
 
     public class ModifyUserVirtualCurrencyResult
     {
-        public string VirtualCurrency;
         public int Balance;
-        public int BalanceChange;
-    }
-
-    public class GetTitleDataRequest
-    {
-        public List<string> Keys;
-    }
-
-    public class GetTitleDataResult
-    {
-        public Dictionary<string, string> Data;
     }
 }

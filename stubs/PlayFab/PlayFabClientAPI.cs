@@ -35,7 +35,6 @@ namespace PlayFab
                 return new LoginResult
                 {
                     PlayFabId = id,
-                    NewlyCreated = created,
                     InfoResultPayload = p == null ? null : new GetPlayerCombinedInfoResultPayload
                     {
                         PlayerProfile = p.GetPlayerProfile ? Profile(account, p.ProfileConstraints ?? new PlayerProfileViewConstraints { ShowDisplayName = true }) : null,
@@ -87,22 +86,6 @@ namespace PlayFab
             Answer(resultCallback, errorCallback, () => new GetUserDataResult { Data = Records(Account(request.PlayFabId).UserData, request.Keys) });
         }
 
-        public static void UpdateUserData(UpdateUserDataRequest request, Action<UpdateUserDataResult> resultCallback, Action<PlayFabError> errorCallback)
-        {
-            Answer(resultCallback, errorCallback, () =>
-            {
-                var data = Account(null).UserData;
-                foreach (var pair in request.Data)
-                {
-                    if (pair.Value == null)
-                        data.Remove(pair.Key);
-                    else
-                        data[pair.Key] = pair.Value;
-                }
-                return new UpdateUserDataResult();
-            });
-        }
-
         public static void SubtractUserVirtualCurrency(SubtractUserVirtualCurrencyRequest request, Action<ModifyUserVirtualCurrencyResult> resultCallback, Action<PlayFabError> errorCallback)
         {
             Answer(resultCallback, errorCallback, () =>
@@ -114,18 +97,8 @@ namespace PlayFab
                 wallet[request.VirtualCurrency] = balance - request.Amount;
                 return new ModifyUserVirtualCurrencyResult
                 {
-                    VirtualCurrency = request.VirtualCurrency,
                     Balance = balance - request.Amount,
-                    BalanceChange = -request.Amount,
                 };
-            });
-        }
-
-        public static void GetTitleData(GetTitleDataRequest request, Action<GetTitleDataResult> resultCallback, Action<PlayFabError> errorCallback)
-        {
-            Answer(resultCallback, errorCallback, () => new GetTitleDataResult
-            {
-                Data = PlayFabStandIn.TitleData.Where(d => request.Keys == null || request.Keys.Contains(d.Key)).ToDictionary(d => d.Key, d => d.Value),
             });
         }
 
@@ -191,7 +164,6 @@ namespace PlayFab
         {
             return new PlayerProfileModel
             {
-                PlayerId = account.PlayFabId,
                 DisplayName = constraints.ShowDisplayName ? account.DisplayName : null,
                 Locations = constraints.ShowLocations && account.CountryCode != null
                     ? new List<LocationModel> { new LocationModel { CountryCode = Enum.Parse<CountryCode>(account.CountryCode) } }

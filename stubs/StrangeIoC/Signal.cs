@@ -28,12 +28,6 @@ namespace strange.extensions.signal.impl
             _once.Remove(callback);
         }
 
-        public void RemoveAllListeners()
-        {
-            _listeners.Clear();
-            _once.Clear();
-        }
-
         protected void Send(Action<D> call)
         {
             var snapshot = new List<D>(_listeners);

@@ -4,19 +4,15 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
-
     [Serializable]
     public partial class AnimatorControllerParameter
     {
         public string name { get; set; }
-        public AnimatorControllerParameterType type { get; set; }
     }
 
     public partial struct AnimatorStateInfo
     {
         internal string state;
-        public float normalizedTime { get; internal set; }
         public bool IsName(string name) => state == name;
     }
 
@@ -25,7 +21,6 @@ namespace UnityEngine
     {
         List<AnimatorControllerParameter> controllerParameters = new List<AnimatorControllerParameter>();
         string state = "";
-        float normalizedTime;
         [NonSerialized] Dictionary<string, object> values = new Dictionary<string, object>();
         /// <summary>Host side: every trigger name set, in order.</summary>
         [NonSerialized] public List<string> TriggersSet = new List<string>();
@@ -33,21 +28,12 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         public AnimatorControllerParameter[] parameters => controllerParameters.ToArray();
 
-        /// <summary>Host side: declares a parameter of the animator controller.</summary>
-        public void AddParameter(string name, AnimatorControllerParameterType type = AnimatorControllerParameterType.Trigger) =>
-            controllerParameters.Add(new AnimatorControllerParameter { name = name, type = type });
-
         /// <summary>Host side: sets the current state (e.g. when an animation ends).</summary>
-        public void SetState(string stateName, float normalizedTime = 0f)
-        {
-            state = stateName;
-            this.normalizedTime = normalizedTime;
-        }
+        public void SetState(string stateName) => state = stateName;
 
         public void Play(string stateName) => SetState(stateName);
-        public string CurrentState => state;
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
-            new AnimatorStateInfo { state = state, normalizedTime = normalizedTime };
+            new AnimatorStateInfo { state = state };
 
         public void SetTrigger(string name)
         {
@@ -58,15 +44,12 @@ namespace UnityEngine
         public void ResetTrigger(string name) => values[name] = false;
         public void SetBool(string name, bool value) => values[name] = value;
         public bool GetBool(string name) => values.TryGetValue(name, out var v) && v is bool b && b;
-        public void SetInteger(string name, int value) => values[name] = value;
-        public void SetFloat(string name, float value) => values[name] = value;
     }
 
     /// <summary>Moves on fixed steps (Host.Step): position += velocity*dt, velocity *= 1 - drag*dt; no gravity or collisions.</summary>
     public partial class Rigidbody : Component
     {
         public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
         public bool isKinematic { get; set; }
         public bool useGravity { get; set; } = true;
         public float drag { get; set; }
@@ -75,7 +58,6 @@ namespace UnityEngine
         public void Sleep()
         {
             velocity = Vector3.zero;
-            angularVelocity = Vector3.zero;
         }
 
         internal void Integrate(float dt)
@@ -89,14 +71,11 @@ namespace UnityEngine
     public partial class SpriteRenderer : Component
     {
         public Color color { get; set; } = Color.white;
-        public Sprite sprite { get; set; }
     }
 
     public partial class CanvasGroup : Behaviour
     {
         public float alpha { get; set; } = 1f;
-        public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }

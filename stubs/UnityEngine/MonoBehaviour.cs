@@ -77,9 +77,6 @@ namespace UnityEngine
 
         public void CancelInvoke(string methodName = null) =>
             Host.invokes.RemoveAll(i => i.owner == this && (methodName == null || i.method == methodName));
-
-        public bool IsInvoking(string methodName = null) =>
-            Host.invokes.Exists(i => i.owner == this && (methodName == null || i.method == methodName));
     }
 
     public partial class YieldInstruction { }
@@ -171,12 +168,5 @@ namespace UnityEngine
                 return wait;
             }
         }
-    }
-
-    public sealed partial class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) => this.predicate = predicate;
-        public override bool keepWaiting => !predicate();
     }
 }

@@ -27,17 +27,13 @@ namespace UnityEngine
     public static partial class Debug
     {
         public static void Log(object message) => Host.Log(LogType.Log, message);
-        public static void Log(object message, Object context) => Host.Log(LogType.Log, message);
         public static void LogWarning(object message) => Host.Log(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Host.Log(LogType.Warning, message);
         public static void LogError(object message) => Host.Log(LogType.Error, message);
         public static void LogError(object message, Object context) => Host.Log(LogType.Error, message);
-        public static void LogFormat(string format, params object[] args) => Host.Log(LogType.Log, string.Format(format, args));
         public static void LogWarningFormat(string format, params object[] args) => Host.Log(LogType.Warning, string.Format(format, args));
         public static void LogErrorFormat(string format, params object[] args) => Host.Log(LogType.Error, string.Format(format, args));
         public static void LogErrorFormat(Object context, string format, params object[] args) => LogErrorFormat(format, args);
         public static void LogException(Exception exception) => Host.Log(LogType.Exception, exception);
-        public static void LogException(Exception exception, Object context) => Host.Log(LogType.Exception, exception);
     }
 
     public static partial class Application
@@ -97,22 +93,18 @@ namespace UnityEngine
     /// <summary>Unity's field rules (public or [SerializeField]); an engine-object field holds a Resources path.</summary>
     public static partial class JsonUtility
     {
-        public static string ToJson(object obj) => ToJson(obj, false);
-        public static string ToJson(object obj, bool prettyPrint) =>
-            obj == null ? "" : JsonConvert.SerializeObject(obj, Settings(obj.GetType(), prettyPrint));
-        public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, Settings(typeof(T), false));
+        public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, Settings(typeof(T)));
         public static void FromJsonOverwrite(string json, object objectToOverwrite) => Populate(json, objectToOverwrite);
         internal static void Populate(string json, object target) =>
-            JsonConvert.PopulateObject(json, target, Settings(target.GetType(), false));
+            JsonConvert.PopulateObject(json, target, Settings(target.GetType()));
 
         static readonly FieldResolver resolver = new FieldResolver();
 
-        static JsonSerializerSettings Settings(Type root, bool pretty) => new JsonSerializerSettings
+        static JsonSerializerSettings Settings(Type root) => new JsonSerializerSettings
         {
             ContractResolver = resolver,
             Converters = { new AssetConverter { root = root } },
             ObjectCreationHandling = ObjectCreationHandling.Replace,
-            Formatting = pretty ? Formatting.Indented : Formatting.None,
         };
 
         sealed class FieldResolver : DefaultContractResolver

@@ -4,28 +4,20 @@ using UnityEngine;
 
 namespace UnityEngine.Purchasing
 {
-    public class ProductDefinition
-    {
-        public string id;
-    }
-
     public class Product
     {
-        public ProductDefinition definition;
-        public string transactionID;
     }
 
     public static class PurchasingStandIn
     {
         private static bool _payNext;
-        private static int _transactions;
 
         /// <summary>Buys the product; on a later frame reports (product, paid, error message).</summary>
         public static void InitiatePurchase(string productId, Action<Product, bool, string> onValidationResult)
         {
             var paid = _payNext;
             _payNext = false;
-            var product = new Product { definition = new ProductDefinition { id = productId }, transactionID = paid ? "T" + ++_transactions : null };
+            var product = new Product();
             Host.NextFrame(() => onValidationResult(product, paid, paid ? null : "PaymentDeclined"));
         }
 

@@ -20,20 +20,11 @@ namespace DorlaVia.Timer
 
 		public string TimerID;
 
-		readonly Signal<TimerState> _signalOnTimerStateChange = new Signal<TimerState>();
-		readonly Signal<double> _signalOnTimeChange = new Signal<double>();
-
 		public TimerState State { get; private set; }
 
-		public Signal<TimerState> SignalOnTimerStateChange
-		{
-			get { return _signalOnTimerStateChange; }
-		}
+		public Signal<TimerState> SignalOnTimerStateChange { get; } = new Signal<TimerState>();
 
-		public Signal<double> SignalOnTimeChange
-		{
-			get { return _signalOnTimeChange; }
-		}
+		public Signal<double> SignalOnTimeChange { get; } = new Signal<double>();
 
 		static TimerManagerCore Core
 		{

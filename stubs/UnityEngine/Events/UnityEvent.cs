@@ -5,7 +5,6 @@ using System.Collections.Generic;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     /// <summary>Runtime listeners; RemoveListener removes every equal delegate; Invoke runs over a snapshot.</summary>
@@ -15,7 +14,6 @@ namespace UnityEngine.Events
         [NonSerialized] protected List<TAction> calls = new List<TAction>();
         public void AddListener(TAction call) => calls.Add(call);
         public void RemoveListener(TAction call) => calls.RemoveAll(c => c.Equals(call));
-        public void RemoveAllListeners() => calls.Clear();
     }
 
     [Serializable]
@@ -24,15 +22,6 @@ namespace UnityEngine.Events
         public void Invoke()
         {
             foreach (var c in calls.ToArray()) c();
-        }
-    }
-
-    [Serializable]
-    public partial class UnityEvent<T0> : UnityEventBase<UnityAction<T0>>
-    {
-        public void Invoke(T0 arg0)
-        {
-            foreach (var c in calls.ToArray()) c(arg0);
         }
     }
 

@@ -38,47 +38,15 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
     }
 
-    public partial class Toggle : Selectable
-    {
-        [Serializable]
-        public partial class ToggleEvent : UnityEvent<bool> { }
-
-        bool _isOn;
-        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-
-        /// <summary>Raises onValueChanged when the value changes.</summary>
-        public bool isOn
-        {
-            get => _isOn;
-            set
-            {
-                if (_isOn == value) return;
-                _isOn = value;
-                onValueChanged.Invoke(value);
-            }
-        }
-    }
-
-    public partial class Slider : Selectable
-    {
-        float _value;
-        public float minValue { get; set; }
-        public float maxValue { get; set; } = 1f;
-        public float value { get => _value; set => _value = Mathf.Clamp(value, minValue, maxValue); }
-    }
-
     public partial class ScrollRect : MonoBehaviour
     {
-        float _vertical = 1f, _horizontal;
+        float _vertical = 1f;
         public RectTransform content { get; set; }
         public float verticalNormalizedPosition { get => _vertical; set => _vertical = Mathf.Clamp01(value); }
-        public float horizontalNormalizedPosition { get => _horizontal; set => _horizontal = Mathf.Clamp01(value); }
     }
 
     public abstract partial class LayoutGroup : MonoBehaviour { }
     public partial class HorizontalLayoutGroup : LayoutGroup { }
-    public partial class VerticalLayoutGroup : LayoutGroup { }
-    public partial class GridLayoutGroup : LayoutGroup { }
 
     public partial class RectMask2D : MonoBehaviour
     {
@@ -86,8 +54,6 @@ namespace UnityEngine.UI
         public int ClippingCount { get; private set; }
         public virtual void PerformClipping() => ClippingCount++;
     }
-
-    public partial class GraphicRaycaster : MonoBehaviour { }
 
     public partial class CanvasScaler : MonoBehaviour
     {

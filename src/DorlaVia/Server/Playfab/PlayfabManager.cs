@@ -21,8 +21,6 @@ namespace DorlaVia.Server.Playfab
         public string CustomId = "player";
         public CloudScriptRevisionOption CloudScriptRevision = CloudScriptRevisionOption.Live;
 
-        readonly Signal _signalOnCurrencySubtract = new Signal();
-
         public bool IsLoading { get; private set; } = true;
         public string PlayfabId { get; private set; }
         public string PlayerName { get; private set; }
@@ -35,10 +33,7 @@ namespace DorlaVia.Server.Playfab
         /// <summary>
         /// Fires when a server-side currency subtraction succeeded.
         /// </summary>
-        public Signal SignalOnCurrencySubtract
-        {
-            get { return _signalOnCurrencySubtract; }
-        }
+        public Signal SignalOnCurrencySubtract { get; } = new Signal();
 
         void Start()
         {

@@ -1,11 +1,9 @@
 namespace Assets.Scripts.Match.Data
 {
     /// <summary>
-    /// A hero of a match: its team and its place in that team.
+    /// A hero of a match (the UI's list entry for it).
     /// </summary>
     public class UniqueUnitID
     {
-        public OwnerEnum Owner;
-        public int Index;
     }
 }

@@ -1,14 +1,12 @@
 using System;
-using UnityEngine;
 
 namespace Assets.Scripts.Utils.I2Utils
 {
 	/// <summary>
-	/// A localization term with the colour to show it in.
+	/// A localization term shown in a colour of its own.
 	/// </summary>
 	[Serializable]
 	public class I2ColoredTermSelector : I2TermSelector
 	{
-		public Color Color = Color.white;
 	}
 }
