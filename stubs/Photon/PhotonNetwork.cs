@@ -68,7 +68,8 @@ public static class PhotonNetwork
     /// <summary>The version given to ConnectUsingSettings (clients of other versions do not meet).</summary>
     public static string gameVersion { get; set; }
 
-    public static ServerConnection Server { get; internal set; }
+    /// <summary>In a room the client is on its game server, otherwise on the master server.</summary>
+    public static ServerConnection Server => room != null ? ServerConnection.GameServer : ServerConnection.MasterServer;
 
     public static PhotonPlayer player { get; internal set; } = new PhotonPlayer();
 
@@ -89,7 +90,6 @@ public static class PhotonNetwork
         {
             PhotonStandIn.Connecting = false;
             connected = true;
-            Server = ServerConnection.MasterServer;
             PhotonStandIn.Send(b => b.OnConnectedToMaster());
         });
         return true;
@@ -154,6 +154,7 @@ public static class PhotonNetwork
         return true;
     }
 
+    /// <summary>Leaves the room (OnLeftRoom); back on the master server the client gets OnConnectedToMaster again, as in PUN.</summary>
     public static bool LeaveRoom()
     {
         var left = room;
@@ -162,8 +163,8 @@ public static class PhotonNetwork
         PhotonStandIn.Later(() =>
         {
             left.Leave(player);
-            Server = ServerConnection.MasterServer;
             PhotonStandIn.Send(b => b.OnLeftRoom());
+            PhotonStandIn.Later(() => PhotonStandIn.Send(b => b.OnConnectedToMaster()));
         });
         return true;
     }

@@ -47,7 +47,6 @@ public static class PhotonStandIn
         Lobby = null;
         Connecting = false;
         PhotonNetwork.connected = false;
-        PhotonNetwork.Server = ServerConnection.MasterServer;
         PhotonNetwork.player = new PhotonPlayer();
         PhotonNetwork.gameVersion = null;
         PhotonNetwork.OnEventCall = null;
@@ -73,7 +72,6 @@ public static class PhotonStandIn
         PhotonNetwork.room?.Leave(PhotonNetwork.player);
         Connecting = false;
         PhotonNetwork.connected = false;
-        PhotonNetwork.Server = ServerConnection.MasterServer;
         Lobby = null;
     }
 
@@ -99,7 +97,6 @@ public static class PhotonStandIn
     internal static void JoinRoom(Room room)
     {
         room.Join(PhotonNetwork.player);
-        PhotonNetwork.Server = ServerConnection.GameServer;
         Send(b => b.OnJoinedRoom());
     }
 

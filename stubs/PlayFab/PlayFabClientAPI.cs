@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace PlayFab
 {
-    public enum PlayFabErrorCode { AccountNotFound, InsufficientFunds, CloudScriptAPIRequestError }
+    public enum PlayFabErrorCode { AccountNotFound, CloudScriptAPIRequestError }
 
     public class PlayFabError
     {
@@ -25,16 +25,13 @@ namespace PlayFab
         {
             Answer(resultCallback, errorCallback, () =>
             {
-                var id = PlayFabStandIn.LocalPlayerId ??= PlayFabStandIn.NewId();
-                var account = PlayFabStandIn.Find(id);
-                var created = account == null;
-                if (created && request.CreateAccount == false)
+                if (request.CreateAccount == false && PlayFabStandIn.Find(PlayFabStandIn.LocalPlayerId) == null)
                     throw Fail(PlayFabErrorCode.AccountNotFound, "User not found");
-                account ??= PlayFabStandIn.AddPlayer(id, null);
+                var account = Account(null);
                 var p = request.InfoRequestParameters;
                 return new LoginResult
                 {
-                    PlayFabId = id,
+                    PlayFabId = account.PlayFabId,
                     InfoResultPayload = p == null ? null : new GetPlayerCombinedInfoResultPayload
                     {
                         PlayerProfile = p.GetPlayerProfile ? Profile(account, p.ProfileConstraints ?? new PlayerProfileViewConstraints { ShowDisplayName = true }) : null,
@@ -86,19 +83,15 @@ namespace PlayFab
             Answer(resultCallback, errorCallback, () => new GetUserDataResult { Data = Records(Account(request.PlayFabId).UserData, request.Keys) });
         }
 
+        /// <summary>Like PlayFab, the balance may go negative.</summary>
         public static void SubtractUserVirtualCurrency(SubtractUserVirtualCurrencyRequest request, Action<ModifyUserVirtualCurrencyResult> resultCallback, Action<PlayFabError> errorCallback)
         {
             Answer(resultCallback, errorCallback, () =>
             {
                 var wallet = Account(null).VirtualCurrency;
                 wallet.TryGetValue(request.VirtualCurrency, out var balance);
-                if (balance < request.Amount)
-                    throw Fail(PlayFabErrorCode.InsufficientFunds, $"Insufficient funds: {balance} {request.VirtualCurrency}, {request.Amount} needed");
-                wallet[request.VirtualCurrency] = balance - request.Amount;
-                return new ModifyUserVirtualCurrencyResult
-                {
-                    Balance = balance - request.Amount,
-                };
+                wallet[request.VirtualCurrency] = balance -= request.Amount;
+                return new ModifyUserVirtualCurrencyResult { Balance = balance };
             });
         }
 
@@ -130,6 +123,7 @@ namespace PlayFab
             });
         }
 
+        /// <summary>The account of that id; null: the local player's, created when missing.</summary>
         private static PlayerAccount Account(string playFabId)
         {
             var id = playFabId ?? (PlayFabStandIn.LocalPlayerId ??= PlayFabStandIn.NewId());

@@ -38,9 +38,12 @@ namespace UnityEngine
             {
                 if (_enabled == value) return;
                 _enabled = value;
-                (this as MonoBehaviour)?.Refresh();
+                Refresh();
             }
         }
+
+        /// <summary>Follows a change of active-and-enabled (MonoBehaviour messages, Animator reset).</summary>
+        internal virtual void Refresh() { }
     }
 
     public partial class Transform : Component, IEnumerable

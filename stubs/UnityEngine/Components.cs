@@ -1,4 +1,4 @@
-// Stand-in for Unity's built-in components: Animator (parameters and a host-set current state), Rigidbody, SpriteRenderer, CanvasGroup, Canvas, Camera.
+// Stand-in for Unity's built-in components: Animator (parameters and a host-set current state, reset on deactivation), Rigidbody, SpriteRenderer, CanvasGroup, Canvas, Camera.
 using System;
 using System.Collections.Generic;
 
@@ -20,7 +20,7 @@ namespace UnityEngine
     public partial class Animator : Behaviour
     {
         List<AnimatorControllerParameter> controllerParameters = new List<AnimatorControllerParameter>();
-        string state = "";
+        [NonSerialized] string state = "";
         [NonSerialized] Dictionary<string, object> values = new Dictionary<string, object>();
         /// <summary>Host side: every trigger name set, in order.</summary>
         [NonSerialized] public List<string> TriggersSet = new List<string>();
@@ -39,6 +39,14 @@ namespace UnityEngine
         {
             values[name] = true;
             TriggersSet.Add(name);
+        }
+
+        /// <summary>Like Unity, leaving active-and-enabled resets the current state and the parameters.</summary>
+        internal override void Refresh()
+        {
+            if (enabled && go.activeInHierarchy) return;
+            state = "";
+            values.Clear();
         }
 
         public void ResetTrigger(string name) => values[name] = false;

@@ -19,9 +19,12 @@ namespace UnityEngine
 
         public GameObject(string name) : this(name, Array.Empty<Type>()) { }
 
-        public GameObject(string name, params Type[] components) : this(name, Array.Exists(components, NeedsRect))
+        public GameObject(string name, params Type[] components) : this(name, components, true) { }
+
+        /// <summary>A live object, or a template (Host.CreatePrefab).</summary>
+        internal GameObject(string name, Type[] components, bool live) : this(name, Array.Exists(components, NeedsRect))
         {
-            SetLive(true);
+            SetLive(live);
             foreach (var t in components)
                 if (!typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
         }
@@ -121,7 +124,7 @@ namespace UnityEngine
         {
             if (!live || destroyed) return;
             foreach (var c in components.ToArray())
-                if (c is MonoBehaviour m) m.Refresh();
+                if (c is Behaviour b) b.Refresh();
             foreach (var child in transform.children.ToArray())
                 child.gameObject.Refresh();
         }
@@ -142,8 +145,8 @@ namespace UnityEngine
         internal override void DestroyNow()
         {
             if (destroyed) return;
+            DestroyTree(); // OnDisable/OnDestroy still see the parent, as in Unity
             transform.Attach(null);
-            DestroyTree();
         }
 
         void DestroyTree()

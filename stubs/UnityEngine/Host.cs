@@ -148,10 +148,8 @@ namespace UnityEngine
         /// Instantiate makes live copies. UI component types give it a RectTransform.</summary>
         public static GameObject CreatePrefab(string name, Transform parent = null, params Type[] components)
         {
-            var g = new GameObject(name, Array.Exists(components, GameObject.NeedsRect));
+            var g = new GameObject(name, components, false);
             g.transform.Attach(parent);
-            foreach (var t in components)
-                if (!typeof(Transform).IsAssignableFrom(t)) g.AddComponent(t);
             return g;
         }
 

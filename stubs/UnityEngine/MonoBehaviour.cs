@@ -9,11 +9,13 @@ namespace UnityEngine
     {
         [NonSerialized] internal bool awoken, running, started;
 
-        /// <summary>Runs Awake on first activation, then OnEnable/OnDisable as active-and-enabled changes.</summary>
-        internal void Refresh()
+        /// <summary>Runs Awake on first activation, then OnEnable/OnDisable as active-and-enabled changes; an inactive
+        /// object runs no coroutines (a disabled behaviour on an active one keeps them).</summary>
+        internal override void Refresh()
         {
             if (destroyed || go == null || !go.live) return;
-            if (!awoken && go.activeInHierarchy)
+            if (!go.activeInHierarchy) StopAllCoroutines();
+            else if (!awoken)
             {
                 awoken = true;
                 Host.Call(this, "Awake");
@@ -22,13 +24,7 @@ namespace UnityEngine
             bool should = enabled && go.activeInHierarchy;
             if (should == running) return;
             running = should;
-            if (should)
-                Host.Call(this, "OnEnable");
-            else
-            {
-                Host.Call(this, "OnDisable");
-                if (!go.activeInHierarchy) StopAllCoroutines();
-            }
+            Host.Call(this, should ? "OnEnable" : "OnDisable");
         }
 
         internal override void DestroyNow()

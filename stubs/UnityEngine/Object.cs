@@ -56,8 +56,7 @@ namespace UnityEngine
                 map[original] = asset;
                 CopyFields(original, asset, map, 0);
                 asset.name = original.name + "(Clone)";
-                if (asset is ScriptableObject) { Host.Call(asset, "Awake"); Host.Call(asset, "OnEnable"); }
-                return asset;
+                return asset is ScriptableObject so ? so.Wake() : asset;
             }
             GameObject root = CloneTree(src, map);
             foreach (var pair in new List<KeyValuePair<object, object>>(map))
@@ -166,12 +165,14 @@ namespace UnityEngine
     {
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
 
-        public static ScriptableObject CreateInstance(Type type)
+        public static ScriptableObject CreateInstance(Type type) => ((ScriptableObject)Create(type)).Wake();
+
+        /// <summary>Awake and OnEnable, as Unity sends them to a created or loaded asset.</summary>
+        internal ScriptableObject Wake()
         {
-            var so = (ScriptableObject)Create(type);
-            Host.Call(so, "Awake");
-            Host.Call(so, "OnEnable");
-            return so;
+            Host.Call(this, "Awake");
+            Host.Call(this, "OnEnable");
+            return this;
         }
 
         internal override void DestroyNow()

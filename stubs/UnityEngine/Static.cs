@@ -84,9 +84,7 @@ namespace UnityEngine
             so.name = Path.GetFileName(path);
             JsonUtility.Populate(File.ReadAllText(file), so);
             Host.assets[path] = so;
-            Host.Call(so, "Awake");
-            Host.Call(so, "OnEnable");
-            return so;
+            return so.Wake();
         }
     }
 

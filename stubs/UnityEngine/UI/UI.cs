@@ -50,9 +50,8 @@ namespace UnityEngine.UI
 
     public partial class RectMask2D : MonoBehaviour
     {
-        /// <summary>Clipping is not drawn; counts calls for hosts.</summary>
-        public int ClippingCount { get; private set; }
-        public virtual void PerformClipping() => ClippingCount++;
+        /// <summary>Clipping is not drawn; nothing to update.</summary>
+        public virtual void PerformClipping() { }
     }
 
     public partial class CanvasScaler : MonoBehaviour

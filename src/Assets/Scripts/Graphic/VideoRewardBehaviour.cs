@@ -32,9 +32,9 @@ namespace Assets.Scripts.Graphic
 
         private void OnEnable()
         {
-            if (AutoActivateSelfAllowed && VideoButton)
+            if (AutoActivateSelfAllowed)
             {
-                VideoButton.gameObject.SetActive(Advertisement.IsReady(PlacementId));
+                ActivateIfReady(true);
             }
         }
 

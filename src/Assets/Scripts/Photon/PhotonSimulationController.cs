@@ -112,8 +112,7 @@ namespace Assets.Scripts.Photon
         {
             if (HasEndPos)
             {
-                transform.position = _endPos;
-                Body.velocity = Vector3.zero;
+                SetOriginalPosition();
             }
         }
 

@@ -15,7 +15,7 @@ namespace Assets.Scripts.Data.Offers
 
         public bool RewardTimerRunning
         {
-            get { return GetComponent<TimerController>().State == TimerController.TimerState.Running; }
+            get { return SpecialOfferTimerRef.State == TimerController.TimerState.Running; }
         }
     }
 }

@@ -42,8 +42,9 @@ namespace Assets.Scripts.Graphic.LeveledCards
             {
                 MultiplayerGlobalDataModel team = GlobalData.MultiplayerGlobalData;
                 InTeam = id == team.Slot1ID || id == team.Slot2ID || id == team.Slot3ID || id == team.Slot4ID;
-                MaxLevel = owned && data.Level > CardUpgradeConstants.CardsToUpgrade.Length;
-                ReadyToUpgrade = owned && !MaxLevel && data.NumOfCardsOwned >= CardUpgradeConstants.CardsToUpgrade[data.Level - 1];
+                int need = CardUpgradeConstants.GetCardsToUpgrade(data.Level);
+                MaxLevel = owned && need == 0;
+                ReadyToUpgrade = owned && !MaxLevel && data.NumOfCardsOwned >= need;
                 gameObject.SetActive(!InTeam);
             }
 

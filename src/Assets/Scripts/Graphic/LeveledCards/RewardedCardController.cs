@@ -26,9 +26,9 @@ namespace Assets.Scripts.Graphic.LeveledCards
         {
             CardData data = CardData.GetCachedCardData(LinkedCardID);
             int level = data.Owned ? data.Level : 1;
-            bool maxLevel = level > CardUpgradeConstants.CardsToUpgrade.Length;
-            int need = maxLevel ? data.NumOfCardsOwned : CardUpgradeConstants.CardsToUpgrade[level - 1];
-            ProgressBar.fillAmount = need > 0 ? UnityEngine.Mathf.Clamp01((float)data.NumOfCardsOwned / need) : 1f;
+            int need = CardUpgradeConstants.GetCardsToUpgrade(level);
+            bool maxLevel = need == 0;
+            ProgressBar.fillAmount = maxLevel ? 1f : UnityEngine.Mathf.Clamp01((float)data.NumOfCardsOwned / need);
             if (ProgressText != null)
             {
                 ProgressText.text = maxLevel ? data.NumOfCardsOwned.ToString() : data.NumOfCardsOwned + "/" + need;

@@ -15,7 +15,15 @@ namespace Assets.Scripts.Objects.LeveledCards
 		// Damage by card level; index 0 is a card not owned (or an empty slot).
 		static readonly float[] DamageByLevel = { 0f, 10f, 11f, 12f, 13.5f, 15f, 17f, 19f, 21.5f, 24f, 27f };
 		// Copies needed to upgrade from level i + 1; a card above these levels is at its max level.
-		public static readonly int[] CardsToUpgrade = { 2, 4, 10, 20, 50, 100, 200, 400, 800 };
+		static readonly int[] CardsToUpgrade = { 2, 4, 10, 20, 50, 100, 200, 400, 800 };
+
+		/// <summary>
+		/// Copies needed to upgrade from the level; 0 at the max level.
+		/// </summary>
+		public static int GetCardsToUpgrade(int level)
+		{
+			return level > CardsToUpgrade.Length ? 0 : CardsToUpgrade[level - 1];
+		}
 
 		public static int GetTradeCardPrice(PlayerRarityTag rarity)
 		{
