@@ -41,15 +41,7 @@ public static class FootballScene
 
         Console.WriteLine();
         Console.WriteLine("-- as the PvP client, the remote peer is the master");
-        Host.Reset();
-        Services("playerUnit-c#");
-        PhotonRemotePeer remote = JoinAsClient();
-        MultiplayerData.PvP = true;
-        GlobalData.ApplicationData.FormationID = 2;
-        MultiplayerData.OpponentFormationID = 0;
-        m = Football(null);
-        m.gameObject.SetActive(true);
-        Host.Step();
+        m = PvpClientFootball(out PhotonRemotePeer remote);
         SetUp(m);
         m.SignalLocalPlayerScored.AddListener(() => Console.WriteLine("  signal LocalPlayerScored"));
         m.SignalOpponentScored.AddListener(() => Console.WriteLine("  signal OpponentScored"));

@@ -63,15 +63,7 @@ public static class FootballShotScene
 
         Console.WriteLine();
         Console.WriteLine("-- replay on the PvP client: the remote peer (master) sends the recorded shot");
-        Host.Reset();
-        Services("playerUnit-c#");
-        PhotonRemotePeer remote = JoinAsClient();
-        MultiplayerData.PvP = true;
-        GlobalData.ApplicationData.FormationID = 2;
-        MultiplayerData.OpponentFormationID = 0;
-        m = Football(null);
-        m.gameObject.SetActive(true);
-        Host.Step();
+        m = PvpClientFootball(out PhotonRemotePeer remote);
         sims = m.HeroControllersMaster.Concat(m.HeroControllersClient).Select(h => h.SimController).Append(m.BallPhotonController).ToArray();
         Transform replayShooter = m.HeroControllersMaster[1].transform, replayBall = m.ball.transform;
         Console.WriteLine($"client sees the shooter at {V(replayShooter.position)}, the ball at {V(replayBall.position)}; my turn {m.RoundTurnManager.IsMyTurn}");

@@ -118,6 +118,21 @@ public static class MatchWorld
         return m;
     }
 
+    /// <summary>A fresh world in which this device is the PvP client of the remote peer's football match, started.</summary>
+    public static FootballGlobalGameManager PvpClientFootball(out PhotonRemotePeer remote)
+    {
+        Host.Reset();
+        Services("playerUnit-c#");
+        remote = JoinAsClient();
+        MultiplayerData.PvP = true;
+        GlobalData.ApplicationData.FormationID = 2;
+        MultiplayerData.OpponentFormationID = 0;
+        FootballGlobalGameManager m = Football(null);
+        m.gameObject.SetActive(true);
+        Host.Step();
+        return m;
+    }
+
     public static GameObject Goal(string tag)
     {
         GameObject goal = new GameObject(tag);
