@@ -393,16 +393,8 @@ public class FootballGlobalGameManager : GlobalGameManager
         shootHappened = false;
 
         int damage;
-        // PvP always uses the master team's damage. Against AI the damage is picked by which side
-        // scored.
-        if(IsPvPMatch())
-        {
-            damage = (int) MasterPlayerTeamDamage;
-        }
-        else
-        {
-            damage = goalBy == "Player" ? (int) MasterPlayerTeamDamage : (int) ClientPlayerTeamDamage;
-        }
+        // The damage is picked by which side scored, in PvP as against AI.
+        damage = goalBy == "Player" ? (int) MasterPlayerTeamDamage : (int) ClientPlayerTeamDamage;
 
         PhotonView ballPV = ball.gameObject.GetComponent<PhotonView>();
         if(IsPvPMatch())

@@ -84,9 +84,9 @@ public class FormationItemController : MonoBehaviour
 
         Select.SetActive(false);
         InUse.SetActive(true);
-        // This changes the local value only. FormationManager.UpdateFormation sends it to the
-        // server.
+        // The local value changes at once; FormationManager.UpdateFormation sends it to the server.
         GlobalData.ApplicationData.FormationID = System.Convert.ToInt32(_id);
+        FormationManager.Instance.UpdateFormation(null, error => Debug.LogError("Formation update unsuccessful!: " + error));
     }
 
     public void Deselect()

@@ -100,20 +100,18 @@ public class FormationTests : EngineTest
     }
 
     [Fact]
-    public void SelectingPutsTheOldFormationBackToSelectAndUpdateFormationSendsTheNewOne()
+    public void SelectingPutsTheOldFormationBackToSelectAndSendsTheNewOne()
     {
         var entries = Board(100);
         Assert.True(Host.Click(entries[1].SelectButton));
         Assert.Equal(("S U B L", 1), (States(entries), GlobalData.ApplicationData.FormationID));
-
-        var answers = new List<string>();
-        FormationManager.Instance.UpdateFormation(r => answers.Add(r.FunctionName), e => answers.Add("error"));
         Host.Step();
         PlayFabStandIn.RefuseCloudScript = true;
-        FormationManager.Instance.UpdateFormation(r => answers.Add(r.FunctionName), e => answers.Add("error"));
+        Host.Click(entries[0].SelectButton);
         Host.Step();
-        Assert.Equal(new[] { "UpdateFormationInfo", "error" }, answers);
-        Assert.Equal("{\"formationID\":1}", JsonConvert.SerializeObject(PlayFabStandIn.CloudScriptCalls[0].FunctionParameter));
+        Assert.Equal(new[] { "UpdateFormationInfo {\"formationID\":1}", "UpdateFormationInfo {\"formationID\":0}" },
+            PlayFabStandIn.CloudScriptCalls.Select(c => c.FunctionName + " " + JsonConvert.SerializeObject(c.FunctionParameter)));
+        Assert.StartsWith("Formation update unsuccessful!", Host.Logs.Single(l => l.type == LogType.Error).message);
     }
 
     [Fact]

@@ -138,11 +138,11 @@ public class MatchTests : EngineTest
 
         (m.ShootingHero = m.HeroControllersClient[0]).RBody.velocity = Vector3.up;
         m.shootHappened = true;
-        m.selfGoal = false;
+        (m.selfGoal, m.ClientPlayerTeamDamage) = (false, 12f);
         m.StartPostGoalCoroutine("Player_2", Genie, Goal("player2GoalTrigger"));
         Host.RunFor(2f);
         var sent = PhotonStandIn.Outbox;
-        Assert.Equal(new object[] { "Goal", 20, "Player", "Genie", true, false }, sent.Single(o => o.Code == (byte)E.Goal).Content);
+        Assert.Equal(new object[] { "Goal", 12, "Player", "Genie", true, false }, sent.Single(o => o.Code == (byte)E.Goal).Content);
         Assert.Contains(sent, o => o.Method == "SetAfterGoalBall" && o.Target == PhotonTargets.All);
         Assert.Equal((2, V(1, -2, -0.5f)), (_local, m.ShootingHero.transform.position));
     }

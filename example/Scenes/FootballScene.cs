@@ -46,6 +46,7 @@ public static class FootballScene
         m.SignalLocalPlayerScored.AddListener(() => Console.WriteLine("  signal LocalPlayerScored"));
         m.SignalOpponentScored.AddListener(() => Console.WriteLine("  signal OpponentScored"));
         Console.WriteLine($"sent at start-up: {Sent()}; room CS = {PhotonNetwork.room.CustomProperties["CS"]}");
+        PhotonStandIn.Outbox.Clear();
         FootballRoundTurnManager turns = (FootballRoundTurnManager)m.RoundTurnManager;
 
         Receive(remote, m, EEventType.ShootBall, new object[] { "ShootBall" }, () => $"ball marker active {m.ball.Marker.activeSelf}");
@@ -60,7 +61,9 @@ public static class FootballScene
         Receive(remote, m, (EEventType)99, null, () => $"log: {Host.Logs.Last().message}");
         Host.RunFor(1.1f);
 
-        Console.WriteLine("my turn: my hero shoots the ball into the opponent's goal (player2GoalTrigger)");
+        // My team's cards hit softer than the master's: the goal event carries my team's damage.
+        m.ClientPlayerTeamDamage = 12f;
+        Console.WriteLine($"my turn: my hero shoots the ball into the opponent's goal (player2GoalTrigger); goal damage master/my team {m.MasterPlayerTeamDamage}/{m.ClientPlayerTeamDamage}");
         m.ShootingHero = m.HeroControllersClient[0];
         m.ShootingHero.RBody.velocity = new Vector3(0f, 6f, 0f);
         m.ball.RBody.velocity = new Vector3(0f, 8f, 0f);

@@ -12,7 +12,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>Scene formations: the login, the formations board, choosing a formation, sending it, buying one.</summary>
+/// <summary>Scene formations: the login, the formations board, choosing a formation (which sends it), buying one.</summary>
 public static class FormationsScene
 {
     public static void Run()
@@ -55,18 +55,17 @@ public static class FormationsScene
         Show("the board", board);
 
         Click(board, 1, e => e.SelectButton, "select formation 1 (bought)");
-        FormationManager.Instance.UpdateFormation(
-            r => Console.WriteLine($"  server: {r.FunctionName} accepted"),
-            e => Console.WriteLine("  server error: " + e.ErrorMessage));
-        Host.Step();
-        Console.WriteLine($"  sent: {PlayFabStandIn.CloudScriptCalls.Last().FunctionName} {Newtonsoft.Json.JsonConvert.SerializeObject(PlayFabStandIn.CloudScriptCalls.Last().FunctionParameter)}");
+        Console.WriteLine($"  sent: {Sent()}; errors logged: {Host.Logs.Count(l => l.type == LogType.Error)}");
 
         PlayFabStandIn.RefuseCloudScript = true;
         Click(board, 2, e => e.BuyButton, "buy formation 2 (80 coins), the server refuses", popup);
         Console.WriteLine("  logged: " + Host.Logs.Last(l => l.type == LogType.Error).message);
         PlayFabStandIn.RefuseCloudScript = false;
         Click(board, 2, e => e.BuyButton, "buy formation 2 (80 coins)", popup);
-        Click(board, 2, e => e.SelectButton, "select formation 2 (just bought)");
+        PlayFabStandIn.RefuseCloudScript = true;
+        Click(board, 2, e => e.SelectButton, "select formation 2 (just bought), the server refuses");
+        Console.WriteLine($"  sent: {Sent()}; logged: {Host.Logs.Last(l => l.type == LogType.Error).message}");
+        PlayFabStandIn.RefuseCloudScript = false;
 
         Click(board, 4, e => e.BuyButton, "buy formation 4 (120 coins) with 20 coins", popup);
         WindowDetail shop = wm.GetOpenedWindow(WindowID.ShopWindow);
@@ -129,6 +128,9 @@ public static class FormationsScene
         }
         Console.WriteLine("  " + State());
     }
+
+    private static string Sent() =>
+        PlayFabStandIn.CloudScriptCalls.Last().FunctionName + " " + Newtonsoft.Json.JsonConvert.SerializeObject(PlayFabStandIn.CloudScriptCalls.Last().FunctionParameter);
 
     private static string State() =>
         (Currency.Instance ? $"coins {Currency.Instance.Coins}, " : "") + $"FormationID {GlobalData.ApplicationData.FormationID}, boughtFormations [{string.Join(",", GlobalData.ApplicationData.boughtFormations)}]";

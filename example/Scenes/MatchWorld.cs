@@ -18,7 +18,7 @@ using UnityEngine.UI;
 /// <summary>What the match scenes share: the services, the hero and ball prefabs and the manager of a match scene.</summary>
 public static class MatchWorld
 {
-    /// <summary>The server account (crowns), the services a match reads, the hero prefab at heroPath and the "BallMP" prefab.</summary>
+    /// <summary>The server account (crowns) logged in, the services a match reads, the hero prefab at heroPath and the "BallMP" prefab.</summary>
     public static GameObject Services(string heroPath, int crowns = 120)
     {
         PhotonStandIn.Reset();
@@ -27,7 +27,8 @@ public static class MatchWorld
         PlayFabStandIn.LocalPlayerId = "me";
         PlayFabStandIn.AddPlayer("me", "Me").Statistics["Crowns"] = crowns;
         new GameObject("PlayfabManager").AddComponent<PlayfabManager>();
-        Host.Step();
+        while (PlayfabManager.Instance.IsLoading)
+            Host.Step();
 
         new GameObject("FormationManager").AddComponent<FormationManager>().Formations = new List<Formation> { Formation(0, 2f), Formation(2, 3f) };
         new GameObject("Leagues").AddComponent<MultiplayerLeaguesManager>().Leagues = new List<MultiplayerLeague>
