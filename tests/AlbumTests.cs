@@ -83,7 +83,6 @@ public class AlbumTests : EngineTest
             s[i].AttachedCard = Card(s[i].gameObject);
             s[i].ShineObject = Child(s[i].gameObject, "Shine");
             s[i].ShineObject.SetActive(false);
-            s[i].LockedSlot = Child(s[i].gameObject, "Lock");
         }
         (team.Slot1, team.Slot2, team.Slot3, team.Slot4) = (s[0], s[1], s[2], s[3]);
         return team;
@@ -148,8 +147,6 @@ public class AlbumTests : EngineTest
         team.UpdateSlot(CardID.Goblin);
         Assert.Equal("5", team.Slot3.AttachedCard.LevelText.text);
         Assert.Equal(10f + 12f + 15f, team.GetTeamAttack());
-        team.UpdateLockedSlots();
-        Assert.False(team.Slot1.LockedSlot.activeSelf);
     }
 
     [Fact]

@@ -146,7 +146,7 @@ public class FormationTests : EngineTest
         Host.Step();
 
         WindowDetail shop = WindowManager.Instance.GetOpenedWindow(WindowID.ShopWindow);
-        Assert.Equal(ShopWindowController.Tab.Coins, ((ShopWindowController)shop.WindowController).CurrentTab);
+        Assert.Equal(ShopWindowController.Tab.Coins, ((ShopWindowController)shop.WindowController).ContextObj);
         Assert.Same(shop.WindowController, WindowManager.Instance.GetOpenedWindow(WindowID.TestWnd).WindowController.GetChildAt(0));
         Assert.Equal("shop_screen_show tab=Coins screen=FormationWindow", FirebaseAnalytics.Logged.Last());
         Assert.Equal((false, 79L, "0,1", 0), (Popup.activeSelf, Currency.Instance.Coins, Bought, PlayFabStandIn.CloudScriptCalls.Count));

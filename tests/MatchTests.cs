@@ -156,12 +156,14 @@ public class MatchTests : EngineTest
         hero.RBody.velocity = V(0, 2);
         m.shootHappened = true;
         Host.Steps(3, 0.02f);
-        Assert.Empty(m.BallPhotonController.Recorded);
         m.ball.RBody.velocity = V(0, 2);
+        float before = 0f, last = 0f;
         while (m.shootHappened)
+        {
+            (before, last) = (last, m.ball.RBody.velocity.magnitude);
             Host.Step(0.02f);
-        var ball = m.BallPhotonController.Recorded;
-        Assert.True(ball[^1].Velocity.magnitude < 0.1f && ball[^2].Velocity.magnitude >= 0.1f);
+        }
+        Assert.True(last < 0.1f && before >= 0.1f);
         Assert.Equal((Vector3.zero, true), (m.ball.RBody.velocity, m.RoundTurnManager.IsMyTurn));
         Host.RunFor(0.6f);
         Assert.False(m.RoundTurnManager.IsMyTurn);
@@ -196,7 +198,7 @@ public class MatchTests : EngineTest
         MultiplayerData.CurrentOpponent = new OpponentData { DMPoints = 37 };
         var m = Match<DeathmatchGlobalGameManager>();
         TMP_Text crowns = m.OpponentCardsBar.CrownsText;
-        Assert.Equal((8, "37", true), (m.HeroControllersClient.Count * 2, crowns.text, crowns.gameObject.activeSelf));
+        Assert.Equal((4, "37", true), (m.HeroControllersClient.Count, crowns.text, crowns.gameObject.activeSelf));
         AIManager ai = AIManager.Instance;
         Assert.True(ai.GetDifficulty("Expert").UsePredeterminedHero);
         Assert.False(ai.GetDifficulty(null).ClearPathDetectionModule);

@@ -20,7 +20,7 @@ public class MatchmakingTests : EngineTest
 {
     PhotonManager mm;
     int ai, phase1, phase2 = -1;
-    readonly PhotonRemotePeer rival = new PhotonRemotePeer("Rival");
+    readonly PhotonRemotePeer rival = new PhotonRemotePeer();
 
     // 300 crowns (2nd league: range .5..1.5), the rival, windows, the Game object with PhotonManager.
     public MatchmakingTests()
@@ -28,7 +28,7 @@ public class MatchmakingTests : EngineTest
         PlayFabStandIn.LocalPlayerId = "me";
         PlayFabStandIn.AddPlayer("me", "Me").Statistics["Crowns"] = 300;
         PlayerAccount r = PlayFabStandIn.AddPlayer("rival", "Rival");
-        r.UserData["Heroes"] = "{\"Heroes\":[{\"CardID\":1,\"Level\":3}]}";
+        r.UserData["DMPoints"] = "40";
         r.UserData["FormationID"] = "2";
         new GameObject("P").AddComponent<PlayfabManager>();
         new GameObject("L").AddComponent<MultiplayerLeaguesManager>().Leagues = new List<MultiplayerLeague> { League(0, .8f), League(200, .5f) };
@@ -119,13 +119,12 @@ public class MatchmakingTests : EngineTest
     [Fact]
     public void JoinerPublishesItselfAndLoadsCreator()
     {
-        rival.OpenRoom("r", 280, new Hashtable { { "MP", "rival" }, { "MN", "Rival" }, { "ML", "7" } });
+        rival.OpenRoom("r", 280, new Hashtable { { "MP", "rival" } });
         Search(6);
         Assert.Equal(("r", false), (PhotonNetwork.room.Name, PhotonNetwork.isMasterClient));
         Assert.Equal(new object[] { "Preloading", "me", "Me", "1" }, new[] { "CS", "CP", "CN", "CL" }.Select(Prop));
         Assert.Equal((double)Prop("ST"), mm.MatchStartTime);
-        OpponentData o = MultiplayerData.CurrentOpponent;
-        Assert.Equal(("Rival", 7, 1, 2), (o.Name, o.Level, (int)o.Heroes[0].CardID, MultiplayerData.OpponentFormationID));
+        Assert.Equal((40, 2), (MultiplayerData.CurrentOpponent.DMPoints, MultiplayerData.OpponentFormationID));
         Host.RunFor(11f);
         Assert.Equal(0, ai);
     }
@@ -142,7 +141,7 @@ public class MatchmakingTests : EngineTest
     public void CreatorLoadsJoinerAndStopsWaiting()
     {
         CreatorMeetsRival();
-        Assert.Equal("Rival", MultiplayerData.CurrentOpponent.Name);
+        Assert.Equal(40, MultiplayerData.CurrentOpponent.DMPoints);
         Host.RunFor(11f);
         Assert.Equal(0, ai);
         Assert.True(Searching);

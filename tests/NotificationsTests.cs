@@ -140,14 +140,4 @@ public class NotificationsTests : EngineTest
         Assert.Null(Launch(new NotificationCallback { Id = 99, Data = "x" }, Base(1, Coins(1))).ClickReward);
         Assert.Equal(new[] { "d10", "b10", "x" }, FirebaseAnalytics.Logged.Select(e => e.Split('=')[1]));
     }
-
-    [Fact]
-    public void DailyRewardOpenedTicksIsKeptInTheSavedApplicationData()
-    {
-        Launch(null).DailyRewardOpenedTicks = 638500000000000000;
-        GlobalData.ApplicationDS.Save();
-        GlobalData.Load();
-
-        Assert.Equal(638500000000000000, Launch(null).DailyRewardOpenedTicks);
-    }
 }

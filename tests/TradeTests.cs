@@ -82,7 +82,7 @@ public class TradeTests : EngineTest
     ShopWindowController.Tab? ShopTab()
     {
         var shop = wm.GetOpenedWindow(WindowID.ShopWindow);
-        return shop == null || w.GetChildAt(0).Context != shop.WindowController ? null : ((ShopWindowController)shop.WindowController).CurrentTab;
+        return shop == null || w.GetChildAt(0).Context != shop.WindowController ? null : (ShopWindowController.Tab?)((ShopWindowController)shop.WindowController).ContextObj;
     }
 
     [Fact]

@@ -196,14 +196,14 @@ public class WindowTests : EngineTest
     public void ShopButtonPicksTabByFreeOfferTimer()
     {
         var button = OpenButton(ShopWindow);
-        Game.ScreenMgr.ChangeScreen(ScreenIDs.ALBUM_SCREEN);
+        Game.ScreenMgr.ChangeScreen("Album");
         TimerManager.Instance.tm.StartTimer(FreeOfferTimerController.FreeOfferTimerID, 5);
         var tabs = new List<ShopWindowController.Tab>();
         for (int i = 0; i < 2; i++)
         {
             Host.Click(button);
             var shop = wm.GetOpenedWindow(ShopWindow);
-            tabs.Add(((ShopWindowController)shop.WindowController).CurrentTab);
+            tabs.Add((ShopWindowController.Tab)((ShopWindowController)shop.WindowController).ContextObj);
             Assert.EndsWith("screen=Album", FirebaseAnalytics.Logged.Last());
             wm.CloseWindow(shop);
             Host.RunFor(6f);

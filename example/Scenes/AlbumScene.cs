@@ -57,8 +57,8 @@ public static class AlbumScene
         root.SetActive(false);
         var screen = root.AddComponent<AlbumScreenController>();
         var scroll = Child(root, "Scroll").AddComponent<ScrollRect>();
-        scroll.content = Child(scroll.gameObject, "Content").GetComponent<RectTransform>();
-        _stack = Child(scroll.content.gameObject, "Stack").AddComponent<AlbumCardsStack>();
+        var content = Child(scroll.gameObject, "Content").GetComponent<RectTransform>();
+        _stack = Child(content.gameObject, "Stack").AddComponent<AlbumCardsStack>();
         _stack.FoundCardsLayoutGroup = Child(_stack.gameObject, "Found").transform;
         _stack.LockedCardsLayoutGroup = Child(_stack.gameObject, "Locked").transform;
         _stack.CardStats = Child(_stack.gameObject, "Stats").AddComponent<Text>();
@@ -79,7 +79,7 @@ public static class AlbumScene
         (_team.Slot1, _team.Slot2, _team.Slot3, _team.Slot4) = (slots[0], slots[1], slots[2], slots[3]);
         var scrollerGo = Child(root, "NewCardsButton");
         var scroller = scrollerGo.AddComponent<AlbumSelectedCardScroller>();
-        (scroller.Scroller, scroller.ContentPanel, scroller.ScrollSpeed) = (scroll, scroll.content, 2000f);
+        (scroller.Scroller, scroller.ContentPanel, scroller.ScrollSpeed) = (scroll, content, 2000f);
 
         Game.ScreenMgr.ChangeScreen(ScreenID.Album.ToStringID());
         root.SetActive(true);
@@ -121,7 +121,7 @@ public static class AlbumScene
                 Host.Step();
                 frames++;
             }
-            Console.WriteLine($"click {n + 1}: scrolled to {scroller.CardToScrollTo.LinkedCardID} in {frames} frames, content y {scroll.content.anchoredPosition.y:0.#}, "
+            Console.WriteLine($"click {n + 1}: scrolled to {scroller.CardToScrollTo.LinkedCardID} in {frames} frames, content y {content.anchoredPosition.y:0.#}, "
                 + $"upgrade windows {wm.OpenedWindows.Count}, still new {CardData.GetCachedCardData(scroller.CardToScrollTo.LinkedCardID).IsNew}, "
                 + $"list [{string.Join(", ", scroller.NewCards.Select(c => c.LinkedCardID))}], scroller shown {scrollerGo.activeSelf}");
         }
@@ -137,7 +137,7 @@ public static class AlbumScene
         return go;
     }
 
-    // The card prefab: controller, clickable view with selector, level text, locked overlay, upgrade marker.
+    // The card prefab: controller, clickable view with selector, level text.
     private static CardController Card(GameObject parent)
     {
         var card = Child(parent, "Card").AddComponent<CardController>();
@@ -147,8 +147,6 @@ public static class AlbumScene
         card.View.Selector = Child(card.View.gameObject, "Selector");
         card.View.Selector.SetActive(false);
         card.LevelText = Child(card.gameObject, "Level").AddComponent<TMPro.TextMeshProUGUI>();
-        card.LockedOverlay = Child(card.gameObject, "LockedOverlay");
-        card.UpgradeMarker = Child(card.gameObject, "UpgradeMarker");
         return card;
     }
 
@@ -165,13 +163,21 @@ public static class AlbumScene
         }
     }
 
+    // Copies enough for the next level (the upgrade table); a card at its max level needs none.
+    private static bool Upgradable(CardID id)
+    {
+        CardData data = CardData.GetCachedCardData(id);
+        int need = CardUpgradeConstants.GetCardsToUpgrade(data.Level);
+        return need > 0 && data.NumOfCardsOwned >= need;
+    }
+
     private static void Print()
     {
         foreach (Transform group in new[] { _stack.FoundCardsLayoutGroup, _stack.LockedCardsLayoutGroup })
         {
             Console.WriteLine($"  {group.name}{(group.gameObject.activeSelf ? "" : " (hidden)")}: " + string.Join(", ", group.Cast<Transform>()
-                .Select(t => t.GetComponent<CardController>()).Select(c => c.LinkedCardID + (c.LevelText.text == "" ? "" : " L" + c.LevelText.text) + (c.UpgradeMarker.activeSelf ? " upgrade" : "")
-                    + (c.LockedOverlay.activeSelf ? " locked" : "") + (c.gameObject.activeSelf ? "" : " (hidden: in team)"))));
+                .Select(t => t.GetComponent<CardController>()).Select(c => c.LinkedCardID + (c.LevelText.text == "" ? " locked" : " L" + c.LevelText.text + (Upgradable(c.LinkedCardID) ? " upgrade" : ""))
+                    + (c.gameObject.activeSelf ? "" : " (hidden: in team)"))));
         }
         Console.WriteLine($"  stats {_stack.CardStats.text}, upgrades {_stack.GetNumOfUpgrades()}, team attack {_team.GetTeamAttack()}");
         Console.WriteLine("  slots: " + string.Join(", ", new[] { _team.Slot1, _team.Slot2, _team.Slot3, _team.Slot4 }.Select(s =>

@@ -15,7 +15,7 @@ public static class DeathmatchScene
         Services("DeathPlayerUnit-c#");
         MultiplayerData.PvP = false;
         MultiplayerData.MatchType = MatchType.Campaign;
-        MultiplayerData.CurrentOpponent = new OpponentData { Name = "Rival", DMPoints = 37 };
+        MultiplayerData.CurrentOpponent = new OpponentData { DMPoints = 37 };
         GlobalData.ApplicationData.FormationID = 2;
         MultiplayerData.OpponentFormationID = 0;
         DeathmatchGlobalGameManager m = Manager<DeathmatchGlobalGameManager>();
@@ -24,7 +24,7 @@ public static class DeathmatchScene
         crowns.transform.SetParent(m.OpponentCardsBar.transform);
         crowns.SetActive(false);
         m.OpponentCardsBar.CrownsText = crowns.AddComponent<TextMeshProUGUI>();
-        Console.WriteLine($"opponent {MultiplayerData.CurrentOpponent.Name} has {MultiplayerData.CurrentOpponent.DMPoints} deathmatch points; crowns text shown {crowns.activeSelf}");
+        Console.WriteLine($"opponent has {MultiplayerData.CurrentOpponent.DMPoints} deathmatch points; crowns text shown {crowns.activeSelf}");
 
         m.gameObject.SetActive(true);
         Console.WriteLine($"Awake: Instance is this manager {GlobalGameManager.Instance == m}, DeathmatchSettings UseFixedTurnOrder {PrototypeSettings.Instance.UseFixedTurnOrder}, NumOfPlayers {PrototypeSettings.Instance.NumOfPlayers}");
@@ -34,7 +34,7 @@ public static class DeathmatchScene
         Console.WriteLine($"my heroes ({m.HeroControllersMaster[0].name}, {m.HeroControllersMaster[0].tag}): {Team(m.HeroControllersMaster)}");
         Console.WriteLine($"AI heroes ({m.HeroControllersClient[0].name}, {m.HeroControllersClient[0].tag}): {Team(m.HeroControllersClient)}");
         Console.WriteLine($"opponent crowns shown: \"{m.OpponentCardsBar.CrownsText.text}\", active {crowns.activeSelf}; goal damage {m.MasterPlayerTeamDamage}/{m.ClientPlayerTeamDamage}");
-        Console.WriteLine($"campaign chatbot: {m.GetComponentInChildren<ChatBot>().Settings.BotName} (AIManager's CampaignChatbot {AIManager.Instance.GetCampaignChatBot().BotName})");
+        Console.WriteLine($"campaign chatbot: {m.GetComponentInChildren<ChatBot>().Settings.name} (AIManager's CampaignChatbot {AIManager.Instance.GetCampaignChatBot().name})");
         AIDifficulty hard = AIManager.Instance.GetDifficulty("Hard");
         Console.WriteLine($"AI {hard.name} under DeathmatchSettings: predetermined hero {hard.UsePredeterminedHero}, clear-path detection {hard.ClearPathDetectionModule}");
         m.SpawnBall();

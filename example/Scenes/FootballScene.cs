@@ -104,7 +104,7 @@ public static class FootballScene
         Console.WriteLine($"arena: {string.Join(", ", m.ArenaParent.Cast<Transform>().Select(t => t.name))} (crowns {DorlaVia.Server.Playfab.PlayfabManager.Instance.Crowns})");
         Console.WriteLine($"teams: {m.PlayerTeamControllerMaster.GetType().Name} / {m.PlayerTeamControllerClient.GetType().Name}");
         Console.WriteLine($"master heroes ({m.HeroControllersMaster[0].tag}): {Team(m.HeroControllersMaster)}; client heroes ({m.HeroControllersClient[0].tag}): {Team(m.HeroControllersClient)}");
-        Console.WriteLine($"ball {m.ballObj.name}, sim controller set {m.BallPhotonController != null}, AI target is ball {m.AITeamController?.target == m.ballObj}, chatbot {m.GetComponentInChildren<Assets.Scripts.AI.ChatBot>().Settings?.BotName}, "
+        Console.WriteLine($"ball {m.ballObj.name}, sim controller set {m.BallPhotonController != null}, AI target is ball {m.AITeamController?.target == m.ballObj}, chatbot {m.GetComponentInChildren<Assets.Scripts.AI.ChatBot>().Settings?.name}, "
             + $"goal damage {m.MasterPlayerTeamDamage}/{m.ClientPlayerTeamDamage}, my turn {m.RoundTurnManager.IsMyTurn}");
     }
 
@@ -117,7 +117,7 @@ public static class FootballScene
         Console.WriteLine(what + ":");
         m.selfGoal = selfGoal;
         m.StartPostGoalCoroutine(goalBy, CardID.Wizzard, goal);
-        Console.WriteLine($"  goal text/stripes {C(m.GoalText.color)}/{C(m.GoalStripe1.color)}/{C(m.GoalStripe2.color)}, triggers {Triggers(m)}, sounds {Sounds()}, chatbot \"{m.GetComponentInChildren<Assets.Scripts.AI.ChatBot>().LastLine}\"");
+        Console.WriteLine($"  goal text/stripes {C(m.GoalText.color)}/{C(m.GoalStripe1.color)}/{C(m.GoalStripe2.color)}, triggers {Triggers(m)}, sounds {Sounds()}, chatbot \"{m.GetComponentInChildren<Assets.Scripts.AI.ChatBot>().Bubble.text}\"");
         Console.WriteLine($"  ball: GoalHappened {m.ball.GoalHappened}, marker {m.ball.Marker.activeSelf}, effects {m.ball.Effects.activeSelf}; goalHappened {FootballGlobalGameManager.goalHappened}, my turn {m.RoundTurnManager.IsMyTurn}, ChangingFormation {m.ChangingFormation}");
         Host.RunFor(0.5f);
         Console.WriteLine($"  0.5 s: player {Team(m.HeroControllersMaster)}; AI {Team(m.HeroControllersClient)}");

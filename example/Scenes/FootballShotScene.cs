@@ -7,8 +7,8 @@ using Assets.Scripts.Photon;
 using UnityEngine;
 using static MatchWorld;
 
-/// <summary>Scene football-shot: a shot against the AI recorded frame by frame, then replayed on a PvP client's manager
-/// from frames the remote peer sends.</summary>
+/// <summary>Scene football-shot: a shot against the AI taken frame by frame (each object's position and velocity at the
+/// manager's fixed steps; the ball's once it was hit), then replayed on a PvP client's manager from frames the remote peer sends.</summary>
 public static class FootballShotScene
 {
     private const float Step = 0.02f;
@@ -31,10 +31,19 @@ public static class FootballShotScene
         shooter.RBody.velocity = (ball.position - shooter.transform.position).normalized * 12f;
         m.shootHappened = true;
         Console.WriteLine($"flick: shooter velocity {V(shooter.RBody.velocity)}");
+        PhotonSimulationController[] sims = m.HeroControllersMaster.Concat(m.HeroControllersClient).Select(h => h.SimController).Append(m.BallPhotonController).ToArray();
+        List<PhotonSimulationController.SimFrame>[] shot = sims.Select(s => new List<PhotonSimulationController.SimFrame>()).ToArray();
         int frame = 0;
         bool ballStopped = false;
         while (m.shootHappened)
         {
+            for (int i = 0; i < sims.Length; i++)
+            {
+                if (i < sims.Length - 1 || m.ball.wasHitted)
+                {
+                    shot[i].Add(new PhotonSimulationController.SimFrame { Position = sims[i].transform.position, Velocity = sims[i].GetComponent<Rigidbody>().velocity });
+                }
+            }
             Host.Step(Step);
             frame++;
             if (ball.velocity == Vector3.zero && Vector3.Distance(shooter.transform.position, ball.position) < 0.6f)
@@ -51,13 +60,11 @@ public static class FootballShotScene
             }
         }
         Console.WriteLine($"fixed step {frame}: simulation over (shootHappened false); ball velocity {V(ball.velocity)}, shooter velocity {V(shooter.RBody.velocity)}");
-        PhotonSimulationController[] sims = m.HeroControllersMaster.Concat(m.HeroControllersClient).Select(h => h.SimController).Append(m.BallPhotonController).ToArray();
-        Console.WriteLine("frames recorded per object (heroes master order, then ball): " + string.Join(" ", sims.Select(s => s.Recorded.Count)));
+        Console.WriteLine("frames recorded per object (heroes master order, then ball): " + string.Join(" ", shot.Select(s => s.Count)));
         Console.WriteLine($"final positions: shooter {V(shooter.transform.position)}, ball {V(ball.position)}; my turn {m.RoundTurnManager.IsMyTurn}");
         Host.RunFor(m.PostShootDelay + 0.1f);
         Console.WriteLine($"after the post-shoot delay: my turn {m.RoundTurnManager.IsMyTurn}");
 
-        List<PhotonSimulationController.SimFrame>[] shot = sims.Select(s => s.Recorded.ToList()).ToArray();
         Vector3[] ends = sims.Select(s => s.transform.position).ToArray();
         int ballFirst = shot[0].Count - shot[sims.Length - 1].Count;
 

@@ -70,7 +70,7 @@ public static class FormationsScene
 
         Click(board, 4, e => e.BuyButton, "buy formation 4 (120 coins) with 20 coins", popup);
         WindowDetail shop = wm.GetOpenedWindow(WindowID.ShopWindow);
-        Console.WriteLine($"  shop open: {shop != null}, tab {((ShopWindowController)shop.WindowController).CurrentTab}, "
+        Console.WriteLine($"  shop open: {shop != null}, tab {((ShopWindowController)shop.WindowController).ContextObj}, "
             + $"child of the formations window: {window.WindowController.ChildCount() == 1 && window.WindowController.GetChildAt(0).Context == shop.WindowController}, "
             + $"drawn above it: {shop.WindowRectTransform.GetSiblingIndex() == window.WindowRectTransform.GetSiblingIndex() + 1}");
         Console.WriteLine("  analytics: " + FirebaseAnalytics.Logged.Last());

@@ -71,7 +71,7 @@ public static class MatchWorld
     /// <summary>The local client joins the remote peer's room as its second player; the game's Photon manager is in place.</summary>
     public static PhotonRemotePeer JoinAsClient()
     {
-        PhotonRemotePeer remote = new PhotonRemotePeer("Rival");
+        PhotonRemotePeer remote = new PhotonRemotePeer();
         remote.OpenRoom("match", 50);
         PhotonNetwork.ConnectUsingSettings("1");
         Host.Step();
@@ -178,7 +178,7 @@ public static class MatchWorld
     private static ChatBotSettings Bot(string name, string playerGoal, string opponentGoal)
     {
         ChatBotSettings s = ScriptableObject.CreateInstance<ChatBotSettings>();
-        s.BotName = name;
+        s.name = name;
         s.PlayerGoalLines = new[] { playerGoal };
         s.OpponentGoalLines = new[] { opponentGoal };
         return s;

@@ -33,14 +33,13 @@ public static class MatchmakingScene
         Console.WriteLine();
         Console.WriteLine("-- a remote player (Rival, PlayFab id rival) has an open room with C0 280");
         mm = Session();
-        PhotonRemotePeer remote = new PhotonRemotePeer("Rival");
+        PhotonRemotePeer remote = new PhotonRemotePeer();
         remote.OpenRoom("rival-room", 280, new Hashtable { { "GS", "Preloading" }, { "MS", "Preloading" }, { "MP", "rival" }, { "MN", "Rival" }, { "ML", "7" } });
         mm.Connect();
         Host.Steps(3);
         Say($"joined \"{PhotonNetwork.room.Name}\" with filter {PhotonStandIn.SqlFilters.Last()}: master {PhotonNetwork.isMasterClient}, {Props("CS", "CP", "CN", "CL")}");
         Host.Steps(2);
-        OpponentData o = MultiplayerData.CurrentOpponent;
-        Say($"opponent loaded: {o.Name} level {o.Level}, heroes {string.Join(", ", o.Heroes.Select(h => h.CardID + " L" + h.Level))}, formation {MultiplayerData.OpponentFormationID}, DMPoints {o.DMPoints}; MatchStartTime {mm.MatchStartTime:0.00}");
+        Say($"opponent in the room {Props("MN", "ML")}, loaded: formation {MultiplayerData.OpponentFormationID}, DMPoints {MultiplayerData.CurrentOpponent.DMPoints}; MatchStartTime {mm.MatchStartTime:0.00}");
 
         MultiplayerData.PvP = true;
         GlobalData.ApplicationData.FormationID = 0;
@@ -114,7 +113,6 @@ public static class MatchmakingScene
         MultiplayerData.CurrentOpponent = new OpponentData();
         MultiplayerLeaguesManager.Instance.Leagues[1].LobbyThresholdRange = new PhotonManager.SearchRange { Low = 0.5f, High = 1.5f };
         PlayerAccount rival = PlayFabStandIn.AddPlayer("rival", "Rival");
-        rival.UserData["Heroes"] = "{\"Heroes\":[{\"CardID\":1,\"Level\":3},{\"CardID\":2,\"Level\":1}]}";
         rival.UserData["FormationID"] = "2";
         rival.UserData["DMPoints"] = "40";
 

@@ -154,7 +154,7 @@ public static class SpecialOfferScene
         c.PurchaseButton = buy.GetComponent<Button>();
         c.IAPPurchaseButton = buy.GetComponent<PurchaseButtonTMP>();
         c.PurchaseButton.interactable = c.IAPPurchaseButton.enabled = false;
-        c.OfferButtonsRoot = Host.CreatePrefab("Tabs", t, typeof(HorizontalLayoutGroup)).transform;
+        c.OfferButtonsRoot = Host.CreatePrefab("Tabs", t).transform;
         c.SpecialOfferGO = Host.CreatePrefab("Bundle", t);
         c.Item1 = Item("Item1", c.SpecialOfferGO.transform);
         c.Item2 = Item("Item2", c.SpecialOfferGO.transform);

@@ -124,7 +124,7 @@ public static class TradeScene
     static void Shop()
     {
         WindowDetail shop = wm.GetOpenedWindow(WindowID.ShopWindow);
-        Console.WriteLine($"  shop opened on {((ShopWindowController)shop.WindowController).CurrentTab}, child of the trade window: "
+        Console.WriteLine($"  shop opened on {((ShopWindowController)shop.WindowController).ContextObj}, child of the trade window: "
             + (w.ChildCount() == 1 && w.GetChildAt(0).Context == shop.WindowController) + "; close it");
         shop.WindowController.CloseWindow();
         Host.Step();

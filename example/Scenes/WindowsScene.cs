@@ -113,7 +113,7 @@ public static class WindowsScene
         {
             Host.Click(shopButton);
             WindowDetail shop = wm.GetOpenedWindow(WindowID.ShopWindow);
-            Console.WriteLine($"  t={Time.time:0} tab {((ShopWindowController)shop.WindowController).CurrentTab}; analytics {FirebaseAnalytics.Logged.Last()}");
+            Console.WriteLine($"  t={Time.time:0} tab {((ShopWindowController)shop.WindowController).ContextObj}; analytics {FirebaseAnalytics.Logged.Last()}");
             wm.CloseWindow(shop);
         }
 

@@ -7,7 +7,7 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public enum Ease { Unset, Linear, InQuad, OutQuad, InOutQuad, InBack, OutBack }
+    public enum Ease { Unset, Linear, InQuad, OutQuad }
 
     public abstract class Tween
     {
@@ -61,14 +61,10 @@ namespace DG.Tweening
 
         private static float Evaluate(Ease ease, float t)
         {
-            const float s = 1.70158f;
             switch (ease)
             {
                 case Ease.Linear: return t;
                 case Ease.InQuad: return t * t;
-                case Ease.InOutQuad: return t < 0.5f ? 2f * t * t : 1f - 2f * (1f - t) * (1f - t);
-                case Ease.InBack: return t * t * ((s + 1f) * t - s);
-                case Ease.OutBack: { var u = t - 1f; return u * u * ((s + 1f) * u + s) + 1f; }
                 default: return 1f - (1f - t) * (1f - t);
             }
         }

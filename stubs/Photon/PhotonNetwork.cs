@@ -6,13 +6,13 @@ using UnityEngine;
 
 public enum DisconnectCause { Exception, DisconnectByServerTimeout, DisconnectByClientTimeout }
 
-public enum LobbyType { Default, SqlLobby }
+public enum LobbyType { SqlLobby }
 
 public enum MatchmakingMode { FillRoom }
 
 public enum ServerConnection { MasterServer, GameServer }
 
-public enum PhotonTargets { All, Others, AllViaServer }
+public enum PhotonTargets { All, Others }
 
 [AttributeUsage(AttributeTargets.Method)]
 public class PunRPC : Attribute
@@ -34,8 +34,6 @@ public class TypedLobby
 public class RoomOptions
 {
     public byte MaxPlayers;
-    public bool IsOpen = true;
-    public bool IsVisible = true;
     public Hashtable CustomRoomProperties;
     public string[] CustomRoomPropertiesForLobby;
 }
@@ -48,7 +46,6 @@ public class RaiseEventOptions
 public class PhotonPlayer
 {
     public int ID = -1;
-    public string NickName;
     internal Room Room;
 }
 
@@ -107,7 +104,7 @@ public static class PhotonNetwork
         return true;
     }
 
-    /// <summary>Joins the first open, visible, non-full room of the lobby whose lobby properties pass the SQL filter.</summary>
+    /// <summary>Joins the first non-full room of the lobby whose lobby properties pass the SQL filter.</summary>
     public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers, MatchmakingMode matchingType,
         TypedLobby typedLobby, string sqlLobbyFilter, string[] expectedUsers = null)
     {
@@ -118,8 +115,7 @@ public static class PhotonNetwork
         PhotonStandIn.Later(() =>
         {
             var filterValid = true;
-            var match = PhotonStandIn.Rooms.FirstOrDefault(r => r.IsOpen && r.IsVisible
-                && (r.MaxPlayers == 0 || r.PlayerCount < r.MaxPlayers)
+            var match = PhotonStandIn.Rooms.FirstOrDefault(r => (r.MaxPlayers == 0 || r.PlayerCount < r.MaxPlayers)
                 && (expectedMaxPlayers == 0 || r.MaxPlayers == expectedMaxPlayers)
                 && (r.Lobby == null || lobby != null && r.Lobby.Name == lobby.Name && r.Lobby.Type == lobby.Type)
                 && (expectedCustomRoomProperties == null || expectedCustomRoomProperties.All(p => Equals(r.CustomProperties[p.Key], p.Value)))

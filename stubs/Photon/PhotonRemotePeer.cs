@@ -4,12 +4,7 @@ using UnityEngine;
 
 public class PhotonRemotePeer
 {
-    public readonly PhotonPlayer Player;
-
-    public PhotonRemotePeer(string nickName = "Remote")
-    {
-        Player = new PhotonPlayer { NickName = nickName };
-    }
+    public readonly PhotonPlayer Player = new PhotonPlayer();
 
     public Room Room => Player.Room;
 

@@ -1,12 +1,10 @@
 // Stand-in for PUN classic's PhotonView: RPCs (recorded in the Outbox; All also runs the local [PunRPC] method).
-public class PhotonView : Photon.MonoBehaviour
+public class PhotonView : UnityEngine.MonoBehaviour
 {
     public void RPC(string methodName, PhotonTargets target, params object[] parameters)
     {
         PhotonStandIn.Outbox.Add(new PhotonStandIn.Message { Kind = "RPC", Method = methodName, Target = target, Content = parameters });
         if (target == PhotonTargets.All)
             PhotonStandIn.InvokeRpc(gameObject, methodName, parameters);
-        else if (target == PhotonTargets.AllViaServer)
-            PhotonStandIn.Later(() => PhotonStandIn.InvokeRpc(gameObject, methodName, parameters));
     }
 }

@@ -1,13 +1,9 @@
-// Stand-in for PUN classic's Photon.MonoBehaviour and Photon.PunBehaviour: the callbacks the Photon stand-in delivers.
+// Stand-in for PUN classic's Photon.PunBehaviour: the callbacks the Photon stand-in delivers.
 using ExitGames.Client.Photon;
 
 namespace Photon
 {
-    public class MonoBehaviour : UnityEngine.MonoBehaviour
-    {
-    }
-
-    public class PunBehaviour : MonoBehaviour
+    public class PunBehaviour : UnityEngine.MonoBehaviour
     {
         public virtual void OnConnectedToMaster() { }
 

@@ -15,8 +15,6 @@ public class Room
         Name = name;
         Lobby = lobby;
         MaxPlayers = options.MaxPlayers;
-        IsOpen = options.IsOpen;
-        IsVisible = options.IsVisible;
         LobbyProperties = options.CustomRoomPropertiesForLobby ?? new string[0];
         if (options.CustomRoomProperties != null)
             foreach (var pair in options.CustomRoomProperties)
@@ -28,10 +26,6 @@ public class Room
     public Hashtable CustomProperties { get; } = new Hashtable();
 
     public int MaxPlayers { get; set; }
-
-    public bool IsOpen { get; set; }
-
-    public bool IsVisible { get; set; }
 
     public int PlayerCount => Players.Count;
 

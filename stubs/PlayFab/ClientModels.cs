@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace PlayFab.ClientModels
 {
-    public enum CloudScriptRevisionOption { Live, Latest, Specific }
+    public enum CloudScriptRevisionOption { Live }
 
     public class GetPlayerCombinedInfoRequestParams
     {
@@ -12,7 +12,6 @@ namespace PlayFab.ClientModels
         public bool GetPlayerStatistics;
         public bool GetUserData;
         public bool GetTitleData;
-        public PlayerProfileViewConstraints ProfileConstraints;
     }
 
     public class PlayerProfileViewConstraints
@@ -116,7 +115,6 @@ namespace PlayFab.ClientModels
     {
         public string StatisticName;
         public int? MaxResultsCount;
-        public string PlayFabId;
         public PlayerProfileViewConstraints ProfileConstraints;
     }
 
@@ -137,7 +135,6 @@ namespace PlayFab.ClientModels
     public class GetUserDataRequest
     {
         public string PlayFabId;
-        public List<string> Keys;
     }
 
     public class GetUserDataResult

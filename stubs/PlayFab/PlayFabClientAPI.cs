@@ -34,10 +34,10 @@ namespace PlayFab
                     PlayFabId = account.PlayFabId,
                     InfoResultPayload = p == null ? null : new GetPlayerCombinedInfoResultPayload
                     {
-                        PlayerProfile = p.GetPlayerProfile ? Profile(account, p.ProfileConstraints ?? new PlayerProfileViewConstraints { ShowDisplayName = true }) : null,
+                        PlayerProfile = p.GetPlayerProfile ? Profile(account, new PlayerProfileViewConstraints { ShowDisplayName = true }) : null,
                         UserVirtualCurrency = p.GetUserVirtualCurrency ? new Dictionary<string, int>(account.VirtualCurrency) : null,
                         PlayerStatistics = p.GetPlayerStatistics ? account.Statistics.Select(s => new StatisticValue { StatisticName = s.Key, Value = s.Value }).ToList() : null,
-                        UserData = p.GetUserData ? Records(account.UserData, null) : null,
+                        UserData = p.GetUserData ? Records(account.UserData) : null,
                         TitleData = p.GetTitleData ? new Dictionary<string, string>(PlayFabStandIn.TitleData) : null,
                     },
                 };
@@ -69,7 +69,7 @@ namespace PlayFab
         {
             Answer(resultCallback, errorCallback, () =>
             {
-                var player = Account(request.PlayFabId);
+                var player = Account(null);
                 var ranking = Ranking(request.StatisticName, player, request.ProfileConstraints);
                 var max = request.MaxResultsCount ?? 10;
                 var index = ranking.FindIndex(e => e.PlayFabId == player.PlayFabId);
@@ -80,7 +80,7 @@ namespace PlayFab
 
         public static void GetUserData(GetUserDataRequest request, Action<GetUserDataResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            Answer(resultCallback, errorCallback, () => new GetUserDataResult { Data = Records(Account(request.PlayFabId).UserData, request.Keys) });
+            Answer(resultCallback, errorCallback, () => new GetUserDataResult { Data = Records(Account(request.PlayFabId).UserData) });
         }
 
         /// <summary>Like PlayFab, the balance may go negative.</summary>
@@ -131,9 +131,9 @@ namespace PlayFab
                    ?? (playFabId == null ? PlayFabStandIn.AddPlayer(id, null) : throw Fail(PlayFabErrorCode.AccountNotFound, "User not found: " + id));
         }
 
-        private static Dictionary<string, UserDataRecord> Records(Dictionary<string, string> data, List<string> keys)
+        private static Dictionary<string, UserDataRecord> Records(Dictionary<string, string> data)
         {
-            return data.Where(d => keys == null || keys.Contains(d.Key)).ToDictionary(d => d.Key, d => new UserDataRecord { Value = d.Value });
+            return data.ToDictionary(d => d.Key, d => new UserDataRecord { Value = d.Value });
         }
 
         /// <summary>Accounts holding the statistic, best first (ties keep the order they were added, except that the player asked

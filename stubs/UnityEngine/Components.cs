@@ -86,7 +86,7 @@ namespace UnityEngine
         public float alpha { get; set; } = 1f;
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceCamera }
 
     public partial class Canvas : Behaviour
     {

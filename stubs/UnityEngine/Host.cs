@@ -29,13 +29,11 @@ namespace UnityEngine
 
         /// <summary>Every Debug message in order.</summary>
         public static readonly List<(LogType type, string message)> Logs = new List<(LogType, string)>();
-        /// <summary>Also print Debug messages to the console.</summary>
-        public static bool EchoLogs;
         /// <summary>Every Application.OpenURL.</summary>
         public static readonly List<string> OpenedUrls = new List<string>();
         /// <summary>Application.version.</summary>
         public static string AppVersion = "1.0.0";
-        /// <summary>Raised once per Step with the scaled delta time (survives Reset).</summary>
+        /// <summary>Raised once per Step with the delta time (survives Reset).</summary>
         public static event Action<float> FrameTick;
 
         /// <summary>Destroys every object, clears registries, logs and time; Screen 1080x1920, a fresh persistentDataPath.</summary>
@@ -53,9 +51,8 @@ namespace UnityEngine
             Logs.Clear();
             OpenedUrls.Clear();
             AppVersion = "1.0.0";
-            Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = Time.realtimeSinceStartup = fixedTime = 0f;
+            Time.time = Time.deltaTime = Time.unscaledTime = Time.realtimeSinceStartup = fixedTime = 0f;
             Time.frameCount = 0;
-            Time.timeScale = 1f;
             Time.fixedDeltaTime = 0.02f;
             SetScreen(1080, 1920);
             Application.NewDataPath();
@@ -69,16 +66,15 @@ namespace UnityEngine
         }
 
         /// <summary>One frame: time, Start, fixed steps (FixedUpdate, Rigidbody), Update, coroutines, Invoke timers, FrameTick,
-        /// LateUpdate, NextFrame callbacks queued earlier, end-of-frame coroutines, end-of-frame Destroy.</summary>
+        /// LateUpdate, NextFrame callbacks queued earlier, end-of-frame Destroy.</summary>
         public static void Step(float dt = 1f / 60)
         {
             var due = nextFrame;
             nextFrame = new List<Action>();
             Time.frameCount++;
-            Time.unscaledDeltaTime = dt;
             Time.unscaledTime += dt;
             Time.realtimeSinceStartup += dt;
-            Time.deltaTime = dt * Time.timeScale;
+            Time.deltaTime = dt;
             Time.time += Time.deltaTime;
 
             foreach (var b in behaviours.ToArray())
@@ -98,14 +94,12 @@ namespace UnityEngine
             Time.deltaTime = frameDelta;
             Send("Update");
             foreach (var c in coroutines.ToArray())
-                if (c.Ready(false)) c.Advance();
+                if (c.Ready()) c.Advance();
             foreach (var i in invokes.ToArray())
                 if (Time.time >= i.due && Time.frameCount > i.frame && invokes.Remove(i)) Call(i.owner, i.method);
             FrameTick?.Invoke(Time.deltaTime);
             Send("LateUpdate");
             foreach (var a in due) Guard(a);
-            foreach (var c in coroutines.ToArray())
-                if (c.Ready(true)) c.Advance();
             while (destroyQueue.Count > 0)
             {
                 var o = destroyQueue[0];
@@ -178,7 +172,6 @@ namespace UnityEngine
         {
             string text = message?.ToString() ?? "Null";
             Logs.Add((type, text));
-            if (EchoLogs) Console.WriteLine($"[{type}] {text}");
         }
 
         static void Send(string message)

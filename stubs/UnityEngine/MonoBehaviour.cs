@@ -99,12 +99,10 @@ namespace UnityEngine
             Host.coroutines.Remove(this);
         }
 
-        /// <summary>Whether the awaited instruction is over (endOfFrame: the pass after LateUpdate).</summary>
-        internal bool Ready(bool endOfFrame)
+        /// <summary>Whether the awaited instruction is over.</summary>
+        internal bool Ready()
         {
-            if (done) return false;
-            if (wait is WaitForEndOfFrame) return endOfFrame;
-            if (endOfFrame || Time.frameCount <= frame) return false;
+            if (done || Time.frameCount <= frame) return false;
             if (wait is Coroutine c) return c.done;
             return !(wait is WaitForSeconds) || Time.time >= until;
         }
@@ -135,8 +133,6 @@ namespace UnityEngine
         internal readonly float seconds;
         public WaitForSeconds(float seconds) => this.seconds = seconds;
     }
-
-    public sealed partial class WaitForEndOfFrame : YieldInstruction { }
 
     /// <summary>Polled once per frame through keepWaiting (Unity runs it as a nested IEnumerator).</summary>
     public abstract partial class CustomYieldInstruction : IEnumerator

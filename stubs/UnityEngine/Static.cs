@@ -14,16 +14,14 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
         public static int frameCount { get; internal set; }
-        public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning, Log, Exception }
 
-    /// <summary>Every message goes to Host.Logs (and the console when Host.EchoLogs).</summary>
+    /// <summary>Every message goes to Host.Logs.</summary>
     public static partial class Debug
     {
         public static void Log(object message) => Host.Log(LogType.Log, message);

@@ -41,12 +41,8 @@ namespace UnityEngine.UI
     public partial class ScrollRect : MonoBehaviour
     {
         float _vertical = 1f;
-        public RectTransform content { get; set; }
         public float verticalNormalizedPosition { get => _vertical; set => _vertical = Mathf.Clamp01(value); }
     }
-
-    public abstract partial class LayoutGroup : MonoBehaviour { }
-    public partial class HorizontalLayoutGroup : LayoutGroup { }
 
     public partial class RectMask2D : MonoBehaviour
     {
@@ -56,8 +52,8 @@ namespace UnityEngine.UI
 
     public partial class CanvasScaler : MonoBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-        public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
+        public enum ScaleMode { ScaleWithScreenSize }
+        public enum ScreenMatchMode { Expand }
 
         public ScaleMode uiScaleMode { get; set; }
         public ScreenMatchMode screenMatchMode { get; set; }

@@ -11,8 +11,6 @@ namespace Assets.Scripts.AI
         public ChatBotSettings Settings;
         public TMP_Text Bubble;
 
-        public string LastLine { get; private set; }
-
         public void PlayerGoalReaction()
         {
             Say(Settings.PlayerGoalLines);
@@ -30,8 +28,7 @@ namespace Assets.Scripts.AI
                 return;
             }
 
-            LastLine = lines[Random.Range(0, lines.Length)];
-            Bubble.text = LastLine;
+            Bubble.text = lines[Random.Range(0, lines.Length)];
         }
     }
 }

@@ -1,5 +1,4 @@
 using Assets.Scripts.Match;
-using Assets.Scripts.Photon.CustomPhotonTypes;
 
 namespace Assets.Scripts.Data
 {
@@ -17,9 +16,6 @@ namespace Assets.Scripts.Data
 
     public class OpponentData
     {
-        public string Name;
-        public int Level;
         public int DMPoints;
-        public HeroInfoType[] Heroes = new HeroInfoType[0];
     }
 }

@@ -30,31 +30,21 @@ namespace Assets.Scripts.Photon
         }
 
         /// <summary>
-        /// Fills MultiplayerData's opponent from that player's user data ("Heroes": HeroesInfoType JSON,
-        /// "FormationID", "DMPoints") and the name and level the opponent put in the room (MN/ML or CN/CL).
+        /// Fills MultiplayerData's opponent from that player's user data ("FormationID", "DMPoints").
         /// </summary>
         public void LoadOpponentHeroes(string id)
         {
             PlayFabClientAPI.GetUserData(new GetUserDataRequest { PlayFabId = id }, result =>
             {
-                OpponentData opponent = MultiplayerData.CurrentOpponent;
                 UserDataRecord record;
-                if (result.Data.TryGetValue("Heroes", out record))
-                {
-                    opponent.Heroes = JsonUtility.FromJson<PhotonManager.HeroesInfoType>(record.Value).Heroes;
-                }
                 if (result.Data.TryGetValue("FormationID", out record))
                 {
                     MultiplayerData.OpponentFormationID = int.Parse(record.Value);
                 }
                 if (result.Data.TryGetValue("DMPoints", out record))
                 {
-                    opponent.DMPoints = int.Parse(record.Value);
+                    MultiplayerData.CurrentOpponent.DMPoints = int.Parse(record.Value);
                 }
-
-                string prefix = PhotonNetwork.isMasterClient ? "C" : "M";
-                opponent.Name = PhotonNetwork.room.CustomProperties[prefix + "N"] as string;
-                int.TryParse(PhotonNetwork.room.CustomProperties[prefix + "L"] as string, out opponent.Level);
             }, error => Debug.LogError("Loading the opponent failed: " + error.GenerateErrorReport()));
         }
     }

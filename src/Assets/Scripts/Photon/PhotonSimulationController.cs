@@ -4,7 +4,7 @@ using UnityEngine;
 namespace Assets.Scripts.Photon
 {
     /// <summary>
-    /// The shot simulation of one hero or ball. The turn owner records a frame (position, velocity)
+    /// The shot simulation of one hero or ball. The turn owner takes a frame (position, velocity)
     /// per physics step and, when asked, sends it to the other client by RPC; the other client
     /// buffers the received frames (mirrored, as each client sees its own team on the positive
     /// side) and replays them.
@@ -17,7 +17,6 @@ namespace Assets.Scripts.Photon
             public Vector3 Velocity;
         }
 
-        public readonly List<SimFrame> Recorded = new List<SimFrame>();
         private readonly Dictionary<int, SimFrame> _received = new Dictionary<int, SimFrame>();
         private Vector3 _endPos;
         private Vector3 _lastVelocity;
@@ -34,18 +33,16 @@ namespace Assets.Scripts.Photon
 
         public void MarkStartSimPos()
         {
-            Recorded.Clear();
             _sending = false;
             _endPos = transform.position;
         }
 
         /// <summary>
-        /// Records frame i and returns whether the object counts as stopped (speed under the stop threshold).
+        /// Takes frame i (sent when send) and returns whether the object counts as stopped (speed under the stop threshold).
         /// </summary>
         public bool AddFrameToSimulationList(int i, bool send)
         {
             SimFrame frame = new SimFrame { Position = transform.position, Velocity = Body.velocity };
-            Recorded.Add(frame);
             if (send)
             {
                 _sending = true;
@@ -118,7 +115,6 @@ namespace Assets.Scripts.Photon
 
         public void ClearDataBuffers()
         {
-            Recorded.Clear();
             _received.Clear();
             HasEndPos = false;
             _lastVelocity = Vector3.zero;

@@ -1,17 +1,10 @@
-using DorlaVia.Timer;
-
 namespace Assets.Scripts.Timers
 {
 	/// <summary>
-	/// The timer of the shop's free offer.
+	/// The id of the shop's free offer timer.
 	/// </summary>
-	public class FreeOfferTimerController : TimerController
+	public static class FreeOfferTimerController
 	{
 		public const string FreeOfferTimerID = "FreeOffer";
-
-		void Awake()
-		{
-			TimerID = FreeOfferTimerID;
-		}
 	}
 }

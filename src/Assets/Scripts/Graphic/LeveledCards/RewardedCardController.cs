@@ -6,13 +6,12 @@ using UnityEngine.UI;
 namespace Assets.Scripts.Graphic.LeveledCards
 {
     /// <summary>
-    /// A won card: the card, the number won, and the copies owned against those its next upgrade needs.
+    /// A won card: the card, the number won, and a bar of the copies owned against those its next upgrade needs.
     /// </summary>
     public class RewardedCardController : HeroCardController
     {
         public TextMeshProUGUI AmountText;
         public Image ProgressBar;
-        public TextMeshProUGUI ProgressText;
 
         public void SetNumOfRewardedCards(int numOfCards)
         {
@@ -20,7 +19,7 @@ namespace Assets.Scripts.Graphic.LeveledCards
         }
 
         /// <summary>
-        /// A card at its max level shows a full bar and only its copies.
+        /// A card at its max level shows a full bar.
         /// </summary>
         public void SetProgressBar()
         {
@@ -29,10 +28,6 @@ namespace Assets.Scripts.Graphic.LeveledCards
             int need = CardUpgradeConstants.GetCardsToUpgrade(level);
             bool maxLevel = need == 0;
             ProgressBar.fillAmount = maxLevel ? 1f : UnityEngine.Mathf.Clamp01((float)data.NumOfCardsOwned / need);
-            if (ProgressText != null)
-            {
-                ProgressText.text = maxLevel ? data.NumOfCardsOwned.ToString() : data.NumOfCardsOwned + "/" + need;
-            }
         }
     }
 }

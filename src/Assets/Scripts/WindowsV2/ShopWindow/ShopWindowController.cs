@@ -14,14 +14,5 @@ namespace Assets.Scripts.WindowsV2.ShopWindow
             Chests,
             Offers
         }
-
-        public Tab CurrentTab { get; private set; }
-
-        protected internal override void PrepareToOpenWindow(object context)
-        {
-            base.PrepareToOpenWindow(context);
-            if (context is Tab tab)
-                CurrentTab = tab;
-        }
     }
 }

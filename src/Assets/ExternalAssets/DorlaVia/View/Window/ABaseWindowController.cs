@@ -98,13 +98,10 @@ namespace Assets.ExternalAssets.DorlaVia.View.Window
 		}
 
 		/// <summary>
-		/// Runs before the window is activated: its animation starts from the closed pose.
+		/// Runs before the window is activated; the open animation itself starts from the closed pose.
 		/// </summary>
 		internal void WindowWillOpen()
 		{
-			var animation = GetComponent<WindowAnimationController>();
-			if (animation != null && animation.AnimationSegments != null)
-				animation.SetToClosedState();
 		}
 
 		internal void WindowOpeningHandler(Action onOpened)

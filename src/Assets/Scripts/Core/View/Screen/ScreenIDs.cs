@@ -7,7 +7,6 @@ namespace Assets.Scripts.Core.View.Screen
 	{
 		public const string MENU_SCREEN = nameof(ScreenID.Menu);
 		public const string MULTIPLAYER_SCREEN = nameof(ScreenID.Multiplayer);
-		public const string ALBUM_SCREEN = nameof(ScreenID.Album);
 		public const string UNDEFINED_SCREEN = nameof(ScreenID.Undefined);
 	}
 }
