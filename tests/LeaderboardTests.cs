@@ -143,6 +143,7 @@ public class LeaderboardTests : EngineTest
         Assert.True(d.YourPosButton.interactable && d.YourPosNonActive.activeSelf && !d.YourPosActive.activeSelf);
         Assert.Empty(d._displayedEntries);
         Assert.True(d.LoadingPopUp.activeSelf);
+        Assert.StartsWith("--- N5 --- ", Text(d.PlayerEntryDisplay));
         yourPos.SignalOnLoaded.Dispatch();
         Assert.True(d.LoadingPopUp.activeSelf);
         Host.Steps(2);
@@ -163,7 +164,7 @@ public class LeaderboardTests : EngineTest
     {
         Open(last);
         Host.Steps(2);
-        Assert.Equal("3 N5 500 Flag_ES", Text(d.PlayerEntryDisplay));
+        Assert.Equal("3 N5 500 Flag_ES" + arrow, Text(d.PlayerEntryDisplay));
         Assert.Equal("3 N5 500 Flag_ES" + arrow, Text(Rows()[2]));
         Host.Click(d.GlobalButton);
         Host.Steps(2);

@@ -149,13 +149,15 @@ public class SpecialOfferTests : EngineTest
     }
 
     [Fact]
-    public void NoContextExpiresTimerAndBuildsNothing()
+    public void NoContextExpiresTimerBuildsNothingAndCloses()
     {
         Open(Pack());
         Host.Click(w.CloseButton);
         Open(null);
         Assert.Equal(TimerController.TimerState.Expired, OfferManager.SpecialOfferTimerRef.State);
         Assert.Null(d.RootGameObject.GetComponentInChildren<OffersTabButton>());
+        Host.Click(w.CloseButton);
+        Assert.Equal(S.Closed, d.State);
     }
 
     [Fact]

@@ -36,6 +36,7 @@ public class WindowTests : EngineTest
     }
 
     readonly WindowManager wm;
+    Animator glow;
     readonly List<string> events = new List<string>(), closed = new List<string>();
 
     public WindowTests()
@@ -69,12 +70,12 @@ public class WindowTests : EngineTest
     static T Child<T>(Transform parent, params System.Type[] more) where T : Component =>
         Host.CreatePrefab(typeof(T).Name, parent, more.Append(typeof(T)).ToArray()).GetComponent<T>();
 
-    // Segments: scale and group fade 1 s, image fade 1.5 s, an Animator bridge without "isOpen".
-    static void Animated(Transform root)
+    // Segments: scale and group fade 1 s, image fade 1.5 s, an Animator bridge (its controller has no "isOpen" unless a test gives it).
+    void Animated(Transform root)
     {
         root.gameObject.AddComponent<CanvasGroup>();
         var bridge = Child<WindowAnimationBridge>(root, typeof(Animator));
-        bridge.Animator = bridge.GetComponent<Animator>();
+        glow = bridge.Animator = bridge.GetComponent<Animator>();
         var alpha = ScriptableObject.CreateInstance<DOTweenGraphicAlphaAnimation>();
         alpha.OpenAnimDuration = alpha.CloseAnimDuration = 1.5f;
         AWindowAnimationSegment Segment(Component target, ADOTweenAnimation animation)
@@ -117,15 +118,16 @@ public class WindowTests : EngineTest
         var preloaded = wm.MainUI.GetComponentInChildren<DefaultWindowController>(true);
         var first = wm.OpenWindow(TestWnd, null);
         Assert.Same(preloaded, first.WindowController);
-        Assert.NotSame(preloaded, wm.OpenWindow(TestWnd, null).WindowController);
+        var extra = wm.OpenWindow(TestWnd, null);
+        Assert.NotSame(preloaded, extra.WindowController);
         var trade = wm.OpenWindow(PlayerUpgradeWindow, null);
         var shop = wm.OpenWindow(ShopWindow, null);
-        var shopObject = shop.RootGameObject;
+        var (shopObject, extraObject) = (shop.RootGameObject, extra.RootGameObject);
         wm.CloseAllWindows();
         Host.Step();
-        Assert.Equal(new[] { State.Pooled, State.Pooled, State.Closed }, new[] { first.State, trade.State, shop.State });
+        Assert.Equal(new[] { State.Pooled, State.Closed, State.Pooled, State.Closed }, new[] { first.State, extra.State, trade.State, shop.State });
         Assert.False(preloaded.gameObject.activeSelf);
-        Assert.True(shopObject == null);
+        Assert.True(shopObject == null && extraObject == null);
         Assert.Same(first, wm.OpenWindow(TestWnd, null));
         Assert.Same(trade, wm.OpenWindow(PlayerUpgradeWindow, null));
     }
@@ -172,12 +174,14 @@ public class WindowTests : EngineTest
     }
 
     [Fact]
-    public void AnimatedWindowWaitsForEverySegment()
+    public void AnimatedWindowWaitsForEverySegmentAndTheClipEnd()
     {
+        glow.SetParameters("isOpen", "skipAnim");
         var window = wm.OpenWindow(CreditsWindow, null);
         var root = window.RootGameObject;
         var group = root.GetComponent<CanvasGroup>();
         var image = root.GetComponentInChildren<Image>();
+        var clip = root.GetComponentInChildren<Animator>();
         Assert.False(wm.CloseWindow(window));
         Host.RunFor(0.5f);
         root.GetComponent<WindowAnimationController>().FinishAnimation();
@@ -187,8 +191,19 @@ public class WindowTests : EngineTest
         Host.RunFor(1.1f);
         Assert.Equal(0f, group.alpha + root.transform.localScale.x, 3);
         Assert.InRange(image.color.a, 0.01f, 0.5f);
+        clip.FireEvent("OnCloseAnimationFinished");
         Assert.Equal(State.Closing, window.State);
         Host.RunFor(0.5f);
+        Assert.Equal(State.Pooled, window.State);
+        wm.OpenWindow(CreditsWindow, null);
+        Host.RunFor(1.6f);
+        Assert.Equal((State.Opening, true), (window.State, clip.GetBool("isOpen")));
+        clip.FireEvent("OnOpenAnimationFinished");
+        Assert.Equal(State.Opened, window.State);
+        wm.CloseWindow(window);
+        Host.RunFor(1.6f);
+        Assert.Equal(State.Closing, window.State);
+        clip.FireEvent("OnCloseAnimationFinished");
         Assert.Equal(State.Pooled, window.State);
     }
 
@@ -204,7 +219,7 @@ public class WindowTests : EngineTest
             Host.Click(button);
             var shop = wm.GetOpenedWindow(ShopWindow);
             tabs.Add(((ShopWindowController)shop.WindowController).CurrentTab);
-            Assert.EndsWith("screen=Album", FirebaseAnalytics.Logged.Last());
+            Assert.Equal($"shop_screen_show tab={tabs.Last()} screen=Album", FirebaseAnalytics.Logged.Last());
             wm.CloseWindow(shop);
             Host.RunFor(6f);
         }

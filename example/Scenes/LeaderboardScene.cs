@@ -87,7 +87,7 @@ public static class LeaderboardScene
     static void Switch(Button button, string name)
     {
         Console.WriteLine($"click {name}: clicked {Host.Click(button)}");
-        Console.WriteLine($"  shown {d.ShownLeaderboard}; tabs: {Tabs()}; loading popup {d.LoadingPopUp.activeSelf}");
+        Console.WriteLine($"  shown {d.ShownLeaderboard}; tabs: {Tabs()}; loading popup {d.LoadingPopUp.activeSelf}; pinned (no entry yet): {Row(d.PlayerEntryDisplay)}");
         Host.Steps(2);
         Host.RunFor(0.5f);
         Board();

@@ -106,6 +106,9 @@ public static class SpecialOfferScene
         Console.WriteLine("open with no context while the reward timer runs");
         Open(null);
         Console.WriteLine($"  reward timer {OfferManager.SpecialOfferTimerRef.State}; tabs under the root {w.OfferButtonsRoot.childCount}");
+        Console.WriteLine("click close");
+        Host.Click(w.CloseButton);
+        Console.WriteLine($"  window {window.State}");
     }
 
     static void Open(object context)

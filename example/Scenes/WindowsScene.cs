@@ -57,7 +57,7 @@ public static class WindowsScene
         Game.ScreenMgr.ChangeScreen(ScreenIDs.MENU_SCREEN);
         Console.WriteLine($"first screen {Game.ScreenMgr.CurrentScreenID}: {Bars()}");
 
-        Console.WriteLine("click Credits (Preload, animated: scale + fade segments, Animator without 'isOpen')");
+        Console.WriteLine("click Credits (Preload, animated: scale + fade segments and an Animator bridge)");
         Host.Click(creditsButton);
         WindowDetail credits = wm.GetOpenedWindow(WindowID.CreditsWindow);
         Console.WriteLine($"  sound {SoundManager.Played.Last().name}; chest button interactable after OnShowView: {credits.RootGameObject.GetComponentInChildren<ChestRewardsDisplay>(true).ChestButton.interactable}");
@@ -66,8 +66,9 @@ public static class WindowsScene
         {
             Host.RunFor(0.15f);
             Console.WriteLine($"  t={Time.time:0.00} scale {credits.WindowRectTransform.localScale.x:0.00} alpha {credits.RootGameObject.GetComponent<CanvasGroup>().alpha:0.00} "
-                + $"title alpha {credits.RootGameObject.GetComponentInChildren<Image>().color.a:0.00} -> {credits.State}");
+                + $"title alpha {credits.RootGameObject.GetComponentInChildren<Image>().color.a:0.00}, Glow isOpen {Glow(credits).GetBool("isOpen")} -> {credits.State}");
         }
+        ClipEnds(credits, "OnOpenAnimationFinished");
         Console.WriteLine($"  {Name(credits)}; view occluded {wm.ViewOccludedByWindow}");
 
         Console.WriteLine("click CardTrade (LoadAndStore, occludes since opening)");
@@ -84,17 +85,20 @@ public static class WindowsScene
         credits.ShowShop(ShopWindowController.Tab.Diamonds);
         Console.WriteLine($"  MainUI order: {Children()}; focus {Name(wm.FocusWindowDetail)}");
 
-        Console.WriteLine("close the second CardTrade with result \"later\", the first by its controller");
+        Console.WriteLine("close the second CardTrade with result \"later\" (destroyed), the first (stored) by its controller (pooled)");
         wm.CloseWindow(trade2, "later");
         trade1.WindowController.CloseWindow();
+        Host.Step();
         Console.WriteLine($"  focus {Name(wm.FocusWindowDetail)}; MainUI order: {Children()}");
         Console.WriteLine("CloseAllWindows");
         wm.CloseAllWindows();
         Console.WriteLine($"  {Name(credits)} closing, scale {credits.WindowRectTransform.localScale.x:0.00}");
         Host.RunFor(0.5f);
-        Console.WriteLine($"  after 0.5 s: {Name(credits)} active {credits.RootGameObject.activeSelf}; view occluded {wm.ViewOccludedByWindow}");
+        Console.WriteLine($"  after 0.5 s (tweens done): {Name(credits)}");
+        ClipEnds(credits, "OnCloseAnimationFinished");
+        Console.WriteLine($"  {Name(credits)} active {credits.RootGameObject.activeSelf}; view occluded {wm.ViewOccludedByWindow}");
 
-        Console.WriteLine("click Credits again: the pooled instance is reused; FinishAnimation ends its tweens");
+        Console.WriteLine("click Credits again: the pooled instance is reused; FinishAnimation ends its tweens and the Glow clip");
         Host.Click(creditsButton);
         Host.Steps(3);
         credits.RootGameObject.GetComponent<WindowAnimationController>().FinishAnimation();
@@ -106,6 +110,7 @@ public static class WindowsScene
         Console.WriteLine("close Credits with result \"done\"");
         wm.CloseWindow(WindowID.CreditsWindow, "done");
         Host.RunFor(0.5f);
+        ClipEnds(credits, "OnCloseAnimationFinished");
 
         Console.WriteLine("shop button with the free-offer timer running, then after it expires");
         timers.StartTimer(FreeOfferTimerController.FreeOfferTimerID, 5);
@@ -127,6 +132,17 @@ public static class WindowsScene
         wm.CloseWindow(updateWindow);
         updateButton.onClick.Invoke();
         Console.WriteLine($"  hidden, click: cloud script calls {PlayFabStandIn.CloudScriptCalls.Count}, urls {Host.OpenedUrls.Count}");
+        Host.Step();
+        Console.WriteLine($"under MainUI at the end: {Children()}");
+    }
+
+    static Animator Glow(WindowDetail window) => window.RootGameObject.GetComponentInChildren<Animator>();
+
+    // The Glow clip reaches its end: the engine calls the event's method on the scripts of the Animator's object.
+    static void ClipEnds(WindowDetail window, string method)
+    {
+        Console.WriteLine($"  the Glow clip ends (animation event {method})");
+        Glow(window).FireEvent(method);
     }
 
     static T Window<T>(WindowID id, string name, WindowPreloadSetting preload) where T : ABaseWindowController
@@ -163,7 +179,8 @@ public static class WindowsScene
         Console.WriteLine($"  WaitForSecondsWindow(1 s) done after {Time.realtimeSinceStartup - start:0.0} s real (scale 0 for 1 s, then 2)");
     }
 
-    // Credits occludes since opened; its root scales and fades, its title fades; the Animator lacks "isOpen"; a chest view and a button view.
+    // Credits occludes since opened; its root scales and fades, its title fades, its Glow Animator (controller with "isOpen" and
+    // "skipAnim") plays open/close clips that end with an event; a chest view and a button view.
     static void Credits(DefaultWindowController controller)
     {
         controller.WindowOccludesView = WindowOccludingView.SinceOpened;
@@ -178,6 +195,7 @@ public static class WindowsScene
         titleFade.OpenAnimDuration = titleFade.CloseAnimDuration = 0.5f;
         var bridge = Host.CreatePrefab("Glow", root.transform, typeof(Animator), typeof(WindowAnimationBridge)).GetComponent<WindowAnimationBridge>();
         bridge.Animator = bridge.GetComponent<Animator>();
+        bridge.Animator.SetParameters("isOpen", "skipAnim");
         root.AddComponent<WindowAnimationController>().AnimationSegments = new AWindowAnimationSegment[]
             { Segment(root, root, scale), Segment(root, root, fade), Segment(root, title, titleFade), bridge };
         var chest = Host.CreatePrefab("Chest", root.transform, typeof(Button), typeof(ChestRewardsDisplay));

@@ -1,4 +1,4 @@
-// Stand-in for Unity's built-in components: Animator (parameters and a host-set current state, reset on deactivation), Rigidbody, SpriteRenderer, CanvasGroup, Canvas, Camera.
+// Stand-in for Unity's built-in components: Animator (host-given controller parameters, values and current state reset on deactivation, animation events), Rigidbody, SpriteRenderer, CanvasGroup, Canvas, Camera.
 using System;
 using System.Collections.Generic;
 
@@ -16,7 +16,8 @@ namespace UnityEngine
         public bool IsName(string name) => state == name;
     }
 
-    /// <summary>No animation runs: parameters are stored, the host sets the current state (<see cref="SetState"/>).</summary>
+    /// <summary>No animation runs: parameter values are stored; the host gives the controller's parameters
+    /// (<see cref="SetParameters"/>), sets the current state (<see cref="SetState"/>) and fires animation events (<see cref="FireEvent"/>).</summary>
     public partial class Animator : Behaviour
     {
         List<AnimatorControllerParameter> controllerParameters = new List<AnimatorControllerParameter>();
@@ -27,6 +28,18 @@ namespace UnityEngine
 
         public float speed { get; set; } = 1f;
         public AnimatorControllerParameter[] parameters => controllerParameters.ToArray();
+
+        /// <summary>Host side: the parameters that the Animator's controller defines (as its asset would).</summary>
+        public void SetParameters(params string[] names) =>
+            controllerParameters = new List<AnimatorControllerParameter>(Array.ConvertAll(names, n => new AnimatorControllerParameter { name = n }));
+
+        /// <summary>Host side: an animation event of the playing clip (e.g. at its end): like the engine, calls the named
+        /// method on every script of the Animator's object; nothing plays while the Animator is inactive or disabled.</summary>
+        public void FireEvent(string functionName)
+        {
+            if (!enabled || !go.activeInHierarchy) return;
+            foreach (var script in go.GetComponents<MonoBehaviour>()) Host.Call(script, functionName);
+        }
 
         /// <summary>Host side: sets the current state (e.g. when an animation ends).</summary>
         public void SetState(string stateName) => state = stateName;

@@ -596,7 +596,7 @@ namespace Assets.Scripts.WindowsV2
                 _timeChangeSignal.RemoveListener(UpdateTimeCounter);
             }
 
-            if (_offers.SpecialOffer != null)
+            if (_offers != null && _offers.SpecialOffer != null)
             {
                 OfferManager.SpecialOfferTimerRef.SignalOnTimerStateChange.RemoveListener(
                     OnSpecialOfferTimerStateChange);

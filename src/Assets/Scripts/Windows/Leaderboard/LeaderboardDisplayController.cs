@@ -308,9 +308,8 @@ namespace Assets.Scripts.Windows.Leaderboard
             if (leaderboard != null)
             {
                 int overridePosition = 0;
-                // Only the Global board gets a rank-change arrow on the pinned player row, while
-                // setData also gives one on YourPos.
-                if (_shownLeaderboard == LeaderboardType.Global)
+                // The pinned player row gets the rank-change arrow on Global and YourPos, as in setData.
+                if (_shownLeaderboard == LeaderboardType.Global || _shownLeaderboard == LeaderboardType.YourPos)
                 {
                     if (PlayfabManager.Instance.LastPlayerPosition != -1)
                     {

@@ -34,9 +34,10 @@ namespace Assets.Scripts.Windows.Leaderboard
 
         public void Initialize(PlayerLeaderboardEntry entry, Color? backgroundColor = null, Sprite positionBg = null, int overridePosition = 0)
         {
-            // A null entry leaves the row exactly as it was.
+            // A null entry (no entry for the player on this board) builds the "---" row.
             if (entry == null)
             {
+                Initialize(-1, PlayfabManager.Instance.PlayerName, -1, PlayfabManager.Instance.PlayfabId, "---", backgroundColor, positionBg, overridePosition, null);
                 return;
             }
             string country = string.Empty;

@@ -137,15 +137,17 @@ namespace DorlaVia.View.Window.Animation
         /// </summary>
         public override void FinishAnimation()
         {
-            // Jumps straight to the idle state. This sets the state without dispatching a finished
-            // signal.
+            // Jumps straight to the idle state, then finishes through the finished handler so the
+            // finished signal still fires.
             if (_windowAnimationState == WindowAnimationState.Opening)
             {
                 SetToOpenedState();
+                OnOpenAnimationFinished();
             }
             else if (_windowAnimationState == WindowAnimationState.Closing)
             {
                 SetToClosedState();
+                OnCloseAnimationFinished();
             }
         }
 

@@ -239,8 +239,8 @@ namespace DorlaVia.View.Window.Animation
         /// </summary>
         public void FinishAnimation()
         {
-            // Only forwards the request. Each segment decides whether finishing sends its finished
-            // signal.
+            // Only forwards the request. Each segment finishes through its finished signal, which
+            // completes the count.
             if (Animating && AnimationSegments != null && AnimationSegments.Length > 0)
             {
                 for (int index = 0; index < AnimationSegments.Length; ++index)

@@ -76,8 +76,8 @@ namespace Assets.ExternalAssets.DorlaVia.View.Window
 		public bool WindowsPreladDone { get; private set; }
 
 		/// <summary>
-		/// At most one stored instance per WindowID. While a window's ID has an entry here, closing
-		/// that window disables it and marks it Pooled instead of destroying it.
+		/// At most one stored instance per WindowID. Closing a stored instance disables it and marks
+		/// it Pooled instead of destroying it; other instances of that WindowID are destroyed.
 		/// </summary>
 		readonly Dictionary<WindowID, WindowDetail> _preloadedWindows = new Dictionary<WindowID, WindowDetail>();
 
@@ -802,8 +802,8 @@ namespace Assets.ExternalAssets.DorlaVia.View.Window
 			// MainUI.
 			windowDetail.WindowRectTransform.SetAsFirstSibling();
 
-			// Pooling is decided by WindowID alone, not by which instance is being closed.
-			if (_preloadedWindows.ContainsKey(windowDetail.WindowId))
+			// Only the stored instance is pooled; any other instance is destroyed.
+			if (_preloadedWindows.ContainsValue(windowDetail))
 			{
 				windowDetail.DisableWindow();
 				windowDetail.State = WindowDetail.WindowState.Pooled;

@@ -58,7 +58,7 @@ namespace Assets.Scripts.Core.View.Window
                 }
                 else
                 {
-                    GlobalAnalytics.LogShopScreenShow(ShopWindowController.Tab.Chests.ToString(), Game.ScreenMgr.CurrentScreenID);
+                    GlobalAnalytics.LogShopScreenShow(ShopWindowController.Tab.Offers.ToString(), Game.ScreenMgr.CurrentScreenID);
                     Game.WindowExt.ShowShop(ShopWindowController.Tab.Offers);
                 }
                 // The shop path returns before OnCloseWindow is registered, so ClosedWindow is
