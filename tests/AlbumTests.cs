@@ -19,8 +19,8 @@ public class AlbumTests : EngineTest
     WindowManager _wm;
     GameObject _root;
 
-    // Logs in owning the cards (of six presets) with team slot 1 saved; the album root stays inactive.
-    void Login(string cards, CardID slot1 = CardID.Undefined)
+    // Logs in owning the cards (of six presets, and `more` from Paladin on) with team slot 1 saved; the album root stays inactive.
+    void Login(string cards, CardID slot1 = CardID.Undefined, int more = 0)
     {
         PlayFabStandIn.Reset();
         PlayFabStandIn.LocalPlayerId = "P";
@@ -33,7 +33,7 @@ public class AlbumTests : EngineTest
         game.AddComponent<LeveledCardPresets>().Cards = new[]
         {
             (CardID.Wizzard, 0, 2), (CardID.Genie, 1, 0), (CardID.Cyclop, 0, 1), (CardID.Minotaur, 2, 0), (CardID.Goblin, 3, 3), (CardID.Ogre, 2, 2),
-        }.Select(c => new CardDefinition { CardID = c.Item1, RarityTag = (PlayerRarityTag)c.Item2, AvailableFromArena = c.Item3 }).ToList();
+        }.Concat(Enumerable.Range(7, more).Select(i => ((CardID)i, i % 4, i % 3))).Select(c => new CardDefinition { CardID = c.Item1, RarityTag = (PlayerRarityTag)c.Item2, AvailableFromArena = c.Item3 }).ToList();
         Host.RegisterPrefab("Windows/Up", Host.CreatePrefab("Up", null, typeof(RectTransform)));
         _wm = new GameObject("WM").AddComponent<WindowManager>();
         _wm.WindowPrefabLinks.Add(new WindowPrefabLink { Type = WindowID.PlayerUpgradeWindow, PathToPrefab = "Up", Preload = WindowPreloadSetting.LoadAndDestroy });
@@ -92,6 +92,9 @@ public class AlbumTests : EngineTest
     static CardID[] Ids(Transform group, bool shownOnly = false) =>
         group.Cast<Transform>().Where(t => !shownOnly || t.gameObject.activeSelf).Select(t => t.GetComponent<CardController>().LinkedCardID).ToArray();
 
+    static (int rarity, int arena)[] Keys(Transform group) =>
+        Ids(group).Select(id => LeveledCardPresets.Instance.Cards.Find(c => c.CardID == id)).Select(d => ((int)d.RarityTag, d.AvailableFromArena)).ToArray();
+
     [Fact]
     public void StackLinksOwnedCardsByRarityAndLockedByArenaThenMovesThem()
     {
@@ -111,19 +114,27 @@ public class AlbumTests : EngineTest
         stack.UpdateCardsState();
         Assert.Equal(new[] { CardID.Genie, CardID.Goblin, CardID.Minotaur, CardID.Cyclop, CardID.Ogre }, Ids(stack.FoundCardsLayoutGroup, true));
         Assert.False(stack.LockedCardsLayoutGroup.gameObject.activeSelf);
-        Assert.Equal("5/6", stack.CardStats.text);
+        Assert.Equal("6/6", stack.CardStats.text);
     }
 
     [Fact]
-    public void StackWithMoreCardsThanPresetsDisablesTheExtrasWithAnError()
+    public void StackWithMoreCardsThanPresetsDisablesTheExtrasWithAnErrorAndSortsPast16CardsWithTieBreaks()
     {
-        Login("{}");
-        var stack = Stack(8);
+        Login("{}", more: 20);
+        var stack = Stack(28);
         _root.SetActive(true);
 
-        Assert.Equal(6, stack.AttachedCards.Count);
+        Assert.Equal(26, stack.AttachedCards.Count);
         Assert.Equal(2, stack.GetComponentsInChildren<CardController>(true).Count(c => !c.gameObject.activeSelf));
         Assert.Contains(Host.Logs, l => l.type == LogType.Error && l.message.StartsWith("Too many cards"));
+        // List.Sort is not stable past 16 items: only a tie-break in the comparison keeps ties in order.
+        var locked = Keys(stack.LockedCardsLayoutGroup);
+        Assert.Equal(locked.OrderBy(k => k.arena).ThenByDescending(k => k.rarity), locked);
+        _root.SetActive(false);
+        CardUtils.UnlockAndAddCards(stack.AttachedCards.Select(c => new CardAmount(c.LinkedCardID, 1)).ToList(), false);
+        var found = Stack(1).FoundCardsLayoutGroup;
+        _root.SetActive(true);
+        Assert.Equal(Keys(found).OrderBy(k => k.rarity).ThenByDescending(k => k.arena), Keys(found));
     }
 
     [Fact]
@@ -178,7 +189,7 @@ public class AlbumTests : EngineTest
     }
 
     [Fact]
-    public void ScrollerScrollsToTheFirstNewCardSelectsItAndHidesWhenNoneAreLeft()
+    public void ScrollerDropsTheCancelledCardScrollsToTheFirstNewCardSelectsItAndHidesWhenNoneAreLeft()
     {
         Login("{'Wizzard':{'IsNew':true},'Cyclop':{'IsNew':true}}");
         var scroll = Child(_root, "Scroll").AddComponent<ScrollRect>();
@@ -196,6 +207,9 @@ public class AlbumTests : EngineTest
         Assert.False(scroller.gameObject.activeSelf);
         scroller.gameObject.SetActive(true);
         scroller.SetNewCards(new List<CardController> { first, second });
+        // The second new card is selected elsewhere: it leaves the list.
+        CardData.GetCachedCardData(CardID.Cyclop).CancelNewState();
+        Assert.Equal(new[] { first }, scroller.NewCards);
         Host.Click(scroller.GetComponent<Button>());
         Host.Step(0.1f);
         Assert.Equal(70f, content.anchoredPosition.y, 3);
@@ -203,9 +217,6 @@ public class AlbumTests : EngineTest
         Assert.InRange(content.anchoredPosition.y, 1000f - 140f - 10f, 1000f - 140f);
         Assert.False(CardData.GetCachedCardData(CardID.Wizzard).IsNew);
         Assert.Single(_wm.OpenedWindows);
-        Assert.Equal(new[] { second }, scroller.NewCards);
-
-        CardData.GetCachedCardData(CardID.Cyclop).CancelNewState();
         Assert.Empty(scroller.NewCards);
         Assert.False(scroller.gameObject.activeSelf);
     }

@@ -155,7 +155,7 @@ public class ChestTests : EngineTest
         (bool, bool) Videos() => (Root<RewardedPerkCardController>().VideoButton.gameObject.activeSelf, Root<AfterLevelVideoReward>().VideoButton.gameObject.activeSelf);
         Assert.Equal((true, true), Videos());
         GlobalData.StatsData.MatchesPlayedTotal = 2;
-        Set(cards: 0, perks: 1, coins: 10);
+        Assert.Equal(2, Set(cards: 0, perks: 1, coins: 10)); // no gift value: the kept gift card is left out
         Assert.Equal((false, false), Videos());
         GlobalData.StatsData.MatchesPlayedTotal = 3;
         GlobalData.HintsData.SoftCheckAllTutorialsPlayed = false;
@@ -188,6 +188,8 @@ public class ChestTests : EngineTest
         d.ChestButton.onClick.Invoke();
         d.ChestAnimationControll.OnOpenAnimationEnd();
         Assert.Empty(SoundManager.Played);
+        Advertisement.MakeReadyForTest();
+        Assert.Equal(2, Set(cards: 1, gift: 30)); // the watched gift card is offered again
     }
 
     [Fact]
@@ -196,6 +198,7 @@ public class ChestTests : EngineTest
         Open();
         Set(cards: 1, perks: 1);
         Play();
+        Set(cards: 1, coins: 5, gift: 3); // hidden displays in the preview container
         d.ClearRewards();
         Assert.Equal(2, Set(cards: 1, perks: 1));
         Play();

@@ -112,19 +112,21 @@ public static class AlbumScene
         Layout();
         scroller.SetNewCards(_stack.AttachedCards.Where(c => CardData.GetCachedCardData(c.LinkedCardID).IsNew).ToList());
         Console.WriteLine("scroller new cards: " + string.Join(", ", scroller.NewCards.Select(c => $"{c.LinkedCardID} (y {c.transform.position.y})")));
-        for (int n = 0; n < 2; n++)
+        // The player taps the second new card in the album, then the scroller button.
+        CardController tapped = scroller.NewCards[1];
+        Host.Click(tapped.View.Button);
+        Console.WriteLine($"tap on {tapped.LinkedCardID}: upgrade windows {wm.OpenedWindows.Count}, still new {CardData.GetCachedCardData(tapped.LinkedCardID).IsNew}, "
+            + $"list [{string.Join(", ", scroller.NewCards.Select(c => c.LinkedCardID))}], scroller shown {scrollerGo.activeSelf}");
+        Host.Click(scrollerGo.GetComponent<Button>());
+        int frames = 0;
+        while (wm.OpenedWindows.Count == 1 && frames < 600)
         {
-            Host.Click(scrollerGo.GetComponent<Button>());
-            int frames = 0;
-            while (wm.OpenedWindows.Count == n && frames < 600)
-            {
-                Host.Step();
-                frames++;
-            }
-            Console.WriteLine($"click {n + 1}: scrolled to {scroller.CardToScrollTo.LinkedCardID} in {frames} frames, content y {scroll.content.anchoredPosition.y:0.#}, "
-                + $"upgrade windows {wm.OpenedWindows.Count}, still new {CardData.GetCachedCardData(scroller.CardToScrollTo.LinkedCardID).IsNew}, "
-                + $"list [{string.Join(", ", scroller.NewCards.Select(c => c.LinkedCardID))}], scroller shown {scrollerGo.activeSelf}");
+            Host.Step();
+            frames++;
         }
+        Console.WriteLine($"scroller click: scrolled to {scroller.CardToScrollTo.LinkedCardID} in {frames} frames, content y {scroll.content.anchoredPosition.y:0.#}, "
+            + $"upgrade windows {wm.OpenedWindows.Count}, still new {CardData.GetCachedCardData(scroller.CardToScrollTo.LinkedCardID).IsNew}, "
+            + $"list [{string.Join(", ", scroller.NewCards.Select(c => c.LinkedCardID))}], scroller shown {scrollerGo.activeSelf}");
         foreach (var log in Host.Logs.Where(l => l.type != LogType.Log)) Console.WriteLine($"log {log.type}: {log.message}");
     }
 

@@ -87,6 +87,9 @@ public static class ChestScene
 
         Console.WriteLine("sounds played: " + string.Join(" ", SoundManager.Played.Select(c => c.name)));
         var rewards = display.RewardPreviewContainerTransform.Cast<Transform>().Concat(display.RewardContainerTransform.Cast<Transform>()).ToList();
+        display.ClearRewards();
+        Host.Step();
+        Console.WriteLine($"ClearRewards (a fresh round): preview [{List(display.RewardPreviewContainerTransform)}], summary [{List(display.RewardContainerTransform)}]");
         wm.CloseWindow(window);
         Host.Step();
         Console.WriteLine($"window closed (OnHideView, then OnDestroy -> DeleteRewards): {rewards.Count(t => t)} of {rewards.Count} reward objects left");

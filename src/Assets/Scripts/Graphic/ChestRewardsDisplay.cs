@@ -244,7 +244,7 @@ namespace Assets.Scripts.Graphic
 			{
 				for (int i = 0; i < _cardRewardsList.Count; i++)
 				{
-					Destroy(_cardRewardsList[i]);
+					Destroy(_cardRewardsList[i].gameObject);
 				}
 			}
 
@@ -254,7 +254,7 @@ namespace Assets.Scripts.Graphic
 			{
 				for (int i = 0; i < _currencyRewardsList.Count; i++)
 				{
-					Destroy(_currencyRewardsList[i]);
+					Destroy(_currencyRewardsList[i].gameObject);
 				}
 			}
 
@@ -263,7 +263,7 @@ namespace Assets.Scripts.Graphic
 
 			if (_giftReward != null)
 			{
-				Destroy(_giftReward);
+				Destroy(_giftReward.gameObject);
 				_giftReward = null;
 			}
 
@@ -663,9 +663,9 @@ namespace Assets.Scripts.Graphic
 			if (giftValue > 0 || _giftReward != null)
 			{
                 PrepareGiftReward(giftValue);
-                // The gift joins the reveal only when it can be activated. Otherwise it stays
-                // hidden in the preview container.
-                if (_giftReward.CanBeActivated())
+                // The gift joins the reveal only when the round has a gift value and it can be
+                // activated. Otherwise it stays hidden in the preview container.
+                if (giftValue > 0 && _giftReward.CanBeActivated())
                 {
                     displayedRewardsGameObjectList.Add(_giftReward.gameObject);
                 }

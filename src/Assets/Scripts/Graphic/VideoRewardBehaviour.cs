@@ -59,7 +59,6 @@ namespace Assets.Scripts.Graphic
         private void ShowVideo()
         {
             VideoButton.gameObject.SetActive(false);
-            AutoActivateSelfAllowed = false;
             Advertisement.Show(PlacementId, new ShowOptions { resultCallback = OnVideoResult });
         }
 

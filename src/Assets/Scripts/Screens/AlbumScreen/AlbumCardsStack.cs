@@ -42,8 +42,8 @@ namespace Assets.Scripts.Screens.AlbumScreen
 		}
 
 		/// <summary>
-		/// Cards in the team are skipped: they keep their parent and count in neither group.
-		/// Example: 10 cards, 6 owned outside the team, 1 in the team gives "6/10".
+		/// Cards in the team keep their parent and stay out of both groups, but count as owned.
+		/// Example: 10 cards, 6 owned outside the team, 1 in the team gives "7/10".
 		/// </summary>
 		private void RefreshCardsState()
 		{
@@ -65,6 +65,10 @@ namespace Assets.Scripts.Screens.AlbumScreen
 						this.AttachedCards[i].transform.SetParent(this.LockedCardsLayoutGroup);
 						num2++;
 					}
+				}
+				else if (cachedCardData != null && cachedCardData.Owned)
+				{
+					num++;
 				}
 			}
 			if (this.CardStats != null)
@@ -128,13 +132,10 @@ namespace Assets.Scripts.Screens.AlbumScreen
 					}
 				}
 			}
-			// In each pair the second sort sets the final order: owned cards by RarityTag
-			// ascending, locked cards by AvailableFromArena ascending. List.Sort is not stable, so
-			// the first sort does not act as a tie-break.
-			list.Sort((Card a, Card b) => b.Definition.AvailableFromArena.CompareTo(a.Definition.AvailableFromArena));
-			list.Sort((Card a, Card b) => a.Definition.RarityTag.CompareTo(b.Definition.RarityTag));
-			list2.Sort((Card a, Card b) => b.Definition.RarityTag.CompareTo(a.Definition.RarityTag));
-			list2.Sort((Card a, Card b) => a.Definition.AvailableFromArena.CompareTo(b.Definition.AvailableFromArena));
+			// Owned cards by RarityTag ascending, then AvailableFromArena descending; locked cards by
+			// AvailableFromArena ascending, then RarityTag descending.
+			list.Sort((Card a, Card b) => a.Definition.RarityTag != b.Definition.RarityTag ? a.Definition.RarityTag.CompareTo(b.Definition.RarityTag) : b.Definition.AvailableFromArena.CompareTo(a.Definition.AvailableFromArena));
+			list2.Sort((Card a, Card b) => a.Definition.AvailableFromArena != b.Definition.AvailableFromArena ? a.Definition.AvailableFromArena.CompareTo(b.Definition.AvailableFromArena) : b.Definition.RarityTag.CompareTo(a.Definition.RarityTag));
 			// Owned cards fill controllers 0..list.Count-1 and locked cards follow from index
 			// list.Count. Team cards are hidden here because their slots show them.
 			for (int k = 0; k < list.Count; k++)

@@ -96,8 +96,7 @@ namespace Assets.Scripts.Screens.AlbumScreen
 
 		private void OnNewStateCancle(CardData data)
 		{
-			// Any card's event drops the head of the list, whichever card the data belongs to.
-			this.NewCards.RemoveAt(0);
+			this.NewCards.RemoveAll((CardController c) => c.LinkedCardID == data.ID);
 			if (this.NewCards.Count == 0)
 			{
 				base.gameObject.SetActive(false);
