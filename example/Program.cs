@@ -38,13 +38,6 @@ public static class Program
             }
             Console.WriteLine($"== scene {name}");
             Host.Reset();
-            PhotonStandIn.Reset();
-            PlayFab.PlayFabStandIn.Reset();
-            Assets.SimpleAndroidNotifications.NotificationManager.Sent.Clear();
-            Assets.SimpleAndroidNotifications.NotificationManager.CancelAllCount = 0;
-            Assets.SimpleAndroidNotifications.NotificationManager.LaunchCallback = null;
-            SoundManager.Played.Clear();
-            Firebase.Analytics.FirebaseAnalytics.Logged.Clear();
             run();
             foreach (var (type, message) in Host.Logs)
             {

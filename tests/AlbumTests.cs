@@ -22,9 +22,8 @@ public class AlbumTests : EngineTest
     // Logs in owning the cards (of six presets) with team slot 1 saved; the album root stays inactive.
     void Login(string cards, CardID slot1 = CardID.Undefined)
     {
-        PlayFabStandIn.Reset();
-        PlayFabStandIn.LocalPlayerId = "P";
-        PlayFabStandIn.AddPlayer("P", "P").UserData["Cards"] = cards;
+        Host.DeviceId = "D";
+        PlayFabStandIn.AddPlayer("P", "P", customId: "D").UserData["Cards"] = cards;
         GlobalData.Load();
         GlobalData.MultiplayerGlobalData.Slot1ID = slot1;
         var game = new GameObject("Game", typeof(Game), typeof(PlayfabManager), typeof(SoundModel));

@@ -22,12 +22,6 @@ public class ChestTests : EngineTest
     ChestRewardsDisplay d;
     WindowDetail window;
 
-    // A readied ad outlives Host.Reset.
-    public ChestTests()
-    {
-        while (Advertisement.IsReady()) Advertisement.Show(null, null);
-    }
-
     // The chest window opened through WindowManager (the chest is the display's object); reward prefabs.
     void Open(int matches = 5)
     {

@@ -39,9 +39,8 @@ public class FormationTests : EngineTest
     /// <summary>Logs a level-3 player with the coins in, then opens a window holding the formations board.</summary>
     static List<FormationItemController> Board(int coins)
     {
-        PlayFabStandIn.Reset();
-        PlayFabStandIn.LocalPlayerId = "P";
-        PlayerAccount account = PlayFabStandIn.AddPlayer("P", "Ivo");
+        Host.DeviceId = "D";
+        PlayerAccount account = PlayFabStandIn.AddPlayer("P", "Ivo", customId: "D");
         account.Statistics["Level"] = 3;
         account.VirtualCurrency["CO"] = coins;
         PlayFabStandIn.TitleData["Formations"] = TitleFormations;

@@ -29,7 +29,7 @@ public class LeaderboardTests : EngineTest
             Account("P" + (i + 1), crowns[i], countries[i]).NoProfile = i == 3;
         PlayFabStandIn.Find("P2").Tags.Add("title.X.TournamentWinnerWeekly");
         PlayFabStandIn.Find("P1").Statistics["TournamentDaily"] = 7;
-        PlayFabStandIn.LocalPlayerId = "P5";
+        Host.DeviceId = PlayFabStandIn.Find("P5").CustomId = "D";
         Host.RegisterSprite("Flags/Flag_ES");
         new GameObject("Game", typeof(Game), typeof(PlayfabManager), typeof(Leaderboards));
         wm = new GameObject("WM").AddComponent<WindowManager>();

@@ -36,8 +36,6 @@ public class MatchTests : EngineTest
     // A match scene (formation: unit i at (i+1, -i-2)); pvp: as client in the peer's room.
     T Match<T>(bool pvp = false) where T : GlobalGameManager
     {
-        PhotonStandIn.Reset();
-        SoundManager.Played.Clear();
         (MultiplayerData.PvP, MultiplayerData.MatchType) = (pvp, MatchType.Multiplayer);
         Add<PlayfabManager>();
         Add<FormationManager>().Formations = new List<Formation> { new Formation { Player4Positions = Enumerable.Range(1, 4).Select(i => V(i, -1 - i)).ToList() } };

@@ -25,8 +25,8 @@ public class MatchmakingTests : EngineTest
     // 300 crowns (2nd league: range .5..1.5), the rival, windows, the Game object with PhotonManager.
     public MatchmakingTests()
     {
-        PlayFabStandIn.LocalPlayerId = "me";
-        PlayFabStandIn.AddPlayer("me", "Me").Statistics["Crowns"] = 300;
+        Host.DeviceId = "D";
+        PlayFabStandIn.AddPlayer("me", "Me", customId: "D").Statistics["Crowns"] = 300;
         PlayerAccount r = PlayFabStandIn.AddPlayer("rival", "Rival");
         r.UserData["Heroes"] = "{\"Heroes\":[{\"CardID\":1,\"Level\":3}]}";
         r.UserData["FormationID"] = "2";

@@ -14,15 +14,11 @@ using Xunit;
 public class NotificationsTests : EngineTest
 {
     private readonly TimerManagerCore timers;
-    private List<NotificationParams> Sent => NotificationManager.Sent;
+    private List<NotificationParams> Sent => NotificationManager.Pending;
 
     public NotificationsTests()
     {
         GlobalData.Load();
-        Sent.Clear();
-        NotificationManager.CancelAllCount = 0;
-        NotificationManager.LaunchCallback = null;
-        FirebaseAnalytics.Logged.Clear();
         timers = new GameObject("TimerManager").AddComponent<TimerManager>().tm;
     }
 
@@ -105,15 +101,17 @@ public class NotificationsTests : EngineTest
     [Fact]
     public void StartAndReturnCancelEveryPendingNotificationAndReadTheLaunchingOne()
     {
+        NotificationManager.SendCustom(new NotificationParams()); // left by the last run
         var m = Launch(null, Base(1));
-        Assert.Equal(1, NotificationManager.CancelAllCount);
+        Assert.Empty(Sent);
         Assert.Null(m.NotificationCallback);
         Host.Pause(true);
+        Assert.Single(Sent);
 
         NotificationManager.LaunchCallback = new NotificationCallback { Id = 1, Data = "b1" };
         Host.Pause(false);
 
-        Assert.Equal(2, NotificationManager.CancelAllCount);
+        Assert.Empty(Sent);
         Assert.Equal("b1", m.NotificationCallback.Data);
     }
 

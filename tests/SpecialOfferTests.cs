@@ -49,8 +49,8 @@ public class SpecialOfferTests : EngineTest
         T Part<T>(params System.Type[] more) => Host.CreatePrefab("P", root.transform, more.Append(typeof(T)).ToArray()).GetComponent<T>();
         var c = root.GetComponent<SpecialOfferWindowController>();
         c.Title = Part<Localize>(typeof(TextMeshProUGUI));
-        c.SpecialOfferTerm.Term = "Special";
-        c.StarterPackTerm.Term = "Starter";
+        c.SpecialOfferTerm.Term = "Offers/SpecialOffer";
+        c.StarterPackTerm.Term = "Offers/StarterPack";
         c.TimeText = Part<TextMeshProUGUI>();
         c.PercentualDiscount = Part<TextMeshProUGUI>();
         c.CloseButton = Part<Button>();
@@ -115,7 +115,7 @@ public class SpecialOfferTests : EngineTest
         Assert.Equal(O.CoinsDiamonds, Assert.Single(w.OfferButtons).Type);
         Assert.Equal(new long[] { 500, 10 }, new[] { w.Item1, w.Item2 }.Select(i => i.Display.Amount.Value));
         Assert.Contains(Host.Logs, l => l.type == LogType.Error && l.message.Contains("Bundle p"));
-        Assert.Equal(("Special", "-30%", "p", true, true), (w.Title.GetComponent<TMP_Text>().text, w.PercentualDiscount.text,
+        Assert.Equal(("Special offer", "-30%", "p", true, true), (w.Title.GetComponent<TMP_Text>().text, w.PercentualDiscount.text,
             w.IAPPurchaseButton.ProductID, w.IAPPurchaseButton.enabled, w.PurchaseButton.interactable));
         Assert.Equal("2h 00m", w.TimeText.text);
         Run(61);
@@ -130,7 +130,7 @@ public class SpecialOfferTests : EngineTest
         Host.Click(w.CloseButton);
         Open(Pack(RewardPack.RewardPackType.StarterPack));
         Host.Step();
-        Assert.Equal(("Starter", "1h 58m"), (w.Title.Term, w.TimeText.text));
+        Assert.Equal(("Starter pack", "1h 58m"), (w.Title.GetComponent<TMP_Text>().text, w.TimeText.text));
     }
 
     [Fact]
@@ -204,6 +204,7 @@ public class SpecialOfferTests : EngineTest
     {
         timers.StartTimer("a", 5);
         Open(Wrap(Pack(), ("a", Kind.Card)));
+        Host.Step();
         Host.Click(w.PurchaseButton);
         Run(6);
         Assert.Equal((S.Opened, 2), (d.State, w.OfferButtons.Count));
@@ -214,6 +215,7 @@ public class SpecialOfferTests : EngineTest
     public void PaidPurchaseReturnsToScreenAndCloses()
     {
         Open(Pack());
+        Host.Step();
         PurchasingStandIn.PayNextPurchaseForTest();
         Host.Click(w.PurchaseButton);
         Host.Step();

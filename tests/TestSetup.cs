@@ -1,6 +1,3 @@
-using Assets.SimpleAndroidNotifications;
-using Firebase.Analytics;
-using PlayFab;
 using UnityEngine;
 using Xunit;
 
@@ -12,13 +9,6 @@ public abstract class EngineTest : System.IDisposable
     protected EngineTest()
     {
         Host.Reset();
-        PhotonStandIn.Reset();
-        PlayFabStandIn.Reset();
-        NotificationManager.Sent.Clear();
-        NotificationManager.CancelAllCount = 0;
-        NotificationManager.LaunchCallback = null;
-        SoundManager.Played.Clear();
-        FirebaseAnalytics.Logged.Clear();
     }
 
     // The engine logs an exception thrown in a message, coroutine or callback instead of throwing it.

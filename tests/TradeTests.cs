@@ -28,8 +28,8 @@ public class TradeTests : EngineTest
     // Commons Wizzard x25, Goblin x110, Peasant, Zombie; rare Genie x3, Mummy; epic Cyclop x1. 1150 coins, 30 diamonds.
     public TradeTests()
     {
-        PlayFabStandIn.LocalPlayerId = "P";
-        PlayerAccount a = PlayFabStandIn.AddPlayer("P", "Ivo");
+        Host.DeviceId = "D";
+        PlayerAccount a = PlayFabStandIn.AddPlayer("P", "Ivo", customId: "D");
         a.VirtualCurrency["CO"] = 1150;
         a.VirtualCurrency["DI"] = 30;
         a.UserData["Cards"] = "{\"Wizzard\":{\"NumOfCardsOwned\":25},\"Goblin\":{\"NumOfCardsOwned\":110},\"Genie\":{\"NumOfCardsOwned\":3},\"Cyclop\":{\"NumOfCardsOwned\":1}}";

@@ -25,9 +25,8 @@ public static class AlbumScene
     public static void Run()
     {
         // The server: a level 2 player owning five of the eight cards (Genie has copies enough for an upgrade).
-        PlayFabStandIn.Reset();
-        PlayFabStandIn.LocalPlayerId = "A1";
-        PlayerAccount account = PlayFabStandIn.AddPlayer("A1", "Mara");
+        Host.DeviceId = "mara-phone";
+        PlayerAccount account = PlayFabStandIn.AddPlayer("A1", "Mara", customId: "mara-phone");
         account.Statistics["Level"] = 2;
         account.UserData["Cards"] = "{'Wizzard':{'Level':3,'NumOfCardsOwned':5},'Genie':{'Level':2,'NumOfCardsOwned':6},"
             + "'Goblin':{'Level':1},'Minotaur':{'Level':1},'Peasant':{'Level':4,'NumOfCardsOwned':3}}";

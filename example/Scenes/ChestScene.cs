@@ -27,12 +27,11 @@ public static class ChestScene
     public static void Run()
     {
         // The account owns Wizzard (level 2, 3 copies); saved data: 5 matches played, tutorials done.
-        PlayFabStandIn.LocalPlayerId = "A1";
-        PlayFabStandIn.AddPlayer("A1", "Mara").UserData["Cards"] = "{\"Wizzard\":{\"Level\":2,\"NumOfCardsOwned\":3}}";
+        Host.DeviceId = "mara-phone";
+        PlayFabStandIn.AddPlayer("A1", "Mara", customId: "mara-phone").UserData["Cards"] = "{\"Wizzard\":{\"Level\":2,\"NumOfCardsOwned\":3}}";
         GlobalData.Load();
         GlobalData.StatsData.MatchesPlayedTotal = 5;
         GlobalData.HintsData.SoftCheckAllTutorialsPlayed = true;
-        SoundManager.Played.Clear();
         var game = new GameObject("Game", typeof(PlayfabManager));
         game.AddComponent<LeveledCardPresets>().Cards = new List<CardDefinition> { new CardDefinition { CardID = CardID.Wizzard }, new CardDefinition { CardID = CardID.Genie } };
         SoundModel sounds = game.AddComponent<SoundModel>();

@@ -18,9 +18,8 @@ public static class FormationsScene
     public static void Run()
     {
         // The server: the player's account (level 3, 100 coins) and the formations in the title data.
-        PlayFabStandIn.Reset();
-        PlayFabStandIn.LocalPlayerId = "A1";
-        PlayerAccount account = PlayFabStandIn.AddPlayer("A1", "Mara");
+        Host.DeviceId = "mara-phone";
+        PlayerAccount account = PlayFabStandIn.AddPlayer("A1", "Mara", customId: "mara-phone");
         account.Statistics["Level"] = 3;
         account.VirtualCurrency["CO"] = 100;
         PlayFabStandIn.TitleData["Formations"] = "{\"Formations\":[{\"id\":\"0\",\"reqLvl\":1,\"price\":0},"

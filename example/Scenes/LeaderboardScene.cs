@@ -38,7 +38,7 @@ public static class LeaderboardScene
             if (a[1] != "-" && a[1] != "US") Host.RegisterSprite("Flags/Flag_" + a[1]);
         }
         PlayFabStandIn.Find("P01").Tags.Add("title.5A1B.TournamentWinnerDaily");
-        PlayFabStandIn.LocalPlayerId = "P08";
+        Host.DeviceId = PlayFabStandIn.Find("P08").CustomId = "mara-phone";
         PlayFabStandIn.Find("P08").UserData["LastPosition"] = "9";
 
         new GameObject("Game", typeof(Game), typeof(PlayfabManager), typeof(Leaderboards));

@@ -21,11 +21,8 @@ public static class MatchWorld
     /// <summary>The server account (crowns), the services a match reads, the hero prefab at heroPath and the "BallMP" prefab.</summary>
     public static GameObject Services(string heroPath, int crowns = 120)
     {
-        PhotonStandIn.Reset();
-        PlayFabStandIn.Reset();
-        SoundManager.Played.Clear();
-        PlayFabStandIn.LocalPlayerId = "me";
-        PlayFabStandIn.AddPlayer("me", "Me").Statistics["Crowns"] = crowns;
+        Host.DeviceId = "my-phone";
+        PlayFabStandIn.AddPlayer("me", "Me", customId: "my-phone").Statistics["Crowns"] = crowns;
         new GameObject("PlayfabManager").AddComponent<PlayfabManager>();
         Host.Step();
 

@@ -20,9 +20,8 @@ public static class NotificationsScene
     {
         GlobalData.Load();
         GlobalData.ApplicationData.ChestOpeningNotifEnabled = false;
-        NotificationManager.Sent.Clear();
-        NotificationManager.CancelAllCount = 0;
-        NotificationManager.LaunchCallback = null;
+        // Left pending by the last run of the app.
+        NotificationManager.SendCustom(new NotificationParams { Id = 1, Title = "old" });
 
         // The scene's NotificationsManager as the inspector holds it; each launch of the app instantiates it.
         GameObject scene = Host.CreatePrefab("Notifications", null, typeof(NotificationsManager));
@@ -44,30 +43,34 @@ public static class NotificationsScene
         timers.StartTimer("ChestOpening", 600);
         Console.WriteLine("free chest timer 120 s, chest opening timer 600 s (its notification disabled in ApplicationData)");
 
+        Console.WriteLine($"before the start: {Pending()}");
         NotificationsManager manager = Launch(scene, null);
-        Console.WriteLine($"start: cancel-all calls {NotificationManager.CancelAllCount}, launched from a notification: {manager.NotificationCallback != null}");
+        Console.WriteLine($"start: {Pending()}, launched from a notification: {manager.NotificationCallback != null}");
         Host.RunFor(30f);
         Console.WriteLine($"after 30 s of play the free chest timer has {timers.GetTimerExpirationDuration(timers.GetRunningTimerInfo("FreeChestFirst")):0.#} s left");
 
         Host.Pause(true);
-        Console.WriteLine($"pause: {NotificationManager.Sent.Count} notifications scheduled");
-        foreach (NotificationParams n in NotificationManager.Sent)
+        Console.WriteLine($"pause: {Pending()}");
+        foreach (NotificationParams n in NotificationManager.Pending)
             Console.WriteLine(FormattableString.Invariant(
                 $"  #{n.Id} in {n.Delay.TotalSeconds:0.#} s \"{n.Title}\" / \"{n.Message}\" sound {n.Sound} vibrate {n.Vibrate} light {n.Light} {n.LightColor} icons {n.SmallIcon}/{n.LargeIcon} {n.ExecuteMode} data {n.CallbackData}"));
 
         Host.Pause(false);
-        Console.WriteLine($"resume: cancel-all calls {NotificationManager.CancelAllCount} (every pending notification cancelled), launched from a notification: {manager.NotificationCallback != null}");
+        Console.WriteLine($"resume: {Pending()}, launched from a notification: {manager.NotificationCallback != null}");
 
         manager.DailyRewardOpenedTicks = new DateTime(2024, 5, 1, 12, 0, 0, DateTimeKind.Utc).Ticks;
         GlobalData.ApplicationDS.Save();
+        // The player leaves the app (it goes to the background, then is closed), later taps the second base notification
+        // and the device starts the app from it.
+        Host.Pause(true);
+        Console.WriteLine($"leave: {Pending()}");
         Object.Destroy(manager.gameObject);
         Host.Step();
         GlobalData.Load();
 
-        // The player quits, later taps the second base notification; the device starts the app from it.
-        NotificationParams tapped = NotificationManager.Sent[1];
+        NotificationParams tapped = NotificationManager.Pending[1];
         manager = Launch(scene, new NotificationCallback { Id = tapped.Id, Data = tapped.CallbackData });
-        Console.WriteLine($"launched from #{tapped.Id}: ClickReward {Show(manager.ClickReward)}; analytics {FirebaseAnalytics.Logged.LastOrDefault()}");
+        Console.WriteLine($"launched from #{tapped.Id}: {Pending()}; ClickReward {Show(manager.ClickReward)}; analytics {FirebaseAnalytics.Logged.LastOrDefault()}");
         Console.WriteLine($"DailyRewardOpenedTicks after the restart: {new DateTime(manager.DailyRewardOpenedTicks, DateTimeKind.Utc):u}");
         Object.Destroy(manager.gameObject);
         Host.Step();
@@ -83,6 +86,9 @@ public static class NotificationsScene
         Host.Step();
         return manager;
     }
+
+    private static string Pending() =>
+        $"pending [{string.Join(", ", NotificationManager.Pending.Select(n => $"#{n.Id} \"{n.Title}\""))}]";
 
     private static BaseNotification Base(int id, string data, int delay, string term, MultiReward reward) => new BaseNotification
     {

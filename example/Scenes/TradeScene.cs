@@ -33,8 +33,8 @@ public static class TradeScene
     public static void Run()
     {
         // The server: 1150 coins, 30 diamonds; Wizzard x25 and Goblin x110 (common), Genie x3 (rare), Cyclop x1 (the only epic).
-        PlayFabStandIn.LocalPlayerId = "T1";
-        account = PlayFabStandIn.AddPlayer("T1", "Nika");
+        Host.DeviceId = "nika-phone";
+        account = PlayFabStandIn.AddPlayer("T1", "Nika", customId: "nika-phone");
         account.VirtualCurrency["CO"] = 1150;
         account.VirtualCurrency["DI"] = 30;
         account.UserData["Cards"] = "{\"Wizzard\":{\"Level\":2,\"NumOfCardsOwned\":25},\"Goblin\":{\"NumOfCardsOwned\":110},"

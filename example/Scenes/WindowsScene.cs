@@ -28,7 +28,8 @@ public static class WindowsScene
 
     public static void Run()
     {
-        PlayFabStandIn.AddPlayer("player", "Mara");
+        Host.DeviceId = "mara-phone";
+        PlayFabStandIn.AddPlayer("A1", "Mara", customId: "mara-phone");
         var game = new GameObject("Game");
         game.AddComponent<Game>();
         game.AddComponent<PlayfabManager>();

@@ -25,9 +25,11 @@ namespace PlayFab
         {
             Answer(resultCallback, errorCallback, () =>
             {
-                if (request.CreateAccount == false && PlayFabStandIn.Find(PlayFabStandIn.LocalPlayerId) == null)
+                var account = PlayFabStandIn.Players.Find(a => a.CustomId == request.CustomId);
+                if (account == null && request.CreateAccount != true)
                     throw Fail(PlayFabErrorCode.AccountNotFound, "User not found");
-                var account = Account(null);
+                account ??= PlayFabStandIn.AddPlayer(PlayFabStandIn.NewId(), null, customId: request.CustomId);
+                PlayFabStandIn.LoggedInId = account.PlayFabId;
                 var p = request.InfoRequestParameters;
                 return new LoginResult
                 {
@@ -123,12 +125,11 @@ namespace PlayFab
             });
         }
 
-        /// <summary>The account of that id; null: the local player's, created when missing.</summary>
+        /// <summary>The account of that id; null: the logged-in player's.</summary>
         private static PlayerAccount Account(string playFabId)
         {
-            var id = playFabId ?? (PlayFabStandIn.LocalPlayerId ??= PlayFabStandIn.NewId());
-            return PlayFabStandIn.Find(id)
-                   ?? (playFabId == null ? PlayFabStandIn.AddPlayer(id, null) : throw Fail(PlayFabErrorCode.AccountNotFound, "User not found: " + id));
+            var id = playFabId ?? PlayFabStandIn.LoggedInId ?? throw new InvalidOperationException("Must be logged in to call this method");
+            return PlayFabStandIn.Find(id) ?? throw Fail(PlayFabErrorCode.AccountNotFound, "User not found: " + id);
         }
 
         private static Dictionary<string, UserDataRecord> Records(Dictionary<string, string> data, List<string> keys)

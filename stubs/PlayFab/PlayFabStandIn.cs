@@ -9,6 +9,8 @@ namespace PlayFab
     public class PlayerAccount
     {
         public string PlayFabId;
+        /// <summary>The custom id linked to the account (LoginWithCustomID finds the account by it).</summary>
+        public string CustomId;
         public string DisplayName;
         public string CountryCode;
         /// <summary>Leaderboard entries of this account carry no Profile.</summary>
@@ -26,8 +28,8 @@ namespace PlayFab
         /// <summary>Every account, in the order added (leaderboard ties keep this order).</summary>
         public static readonly List<PlayerAccount> Players = new List<PlayerAccount>();
 
-        /// <summary>The account LoginWithCustomID logs into (created if missing; a new id when null).</summary>
-        public static string LocalPlayerId;
+        /// <summary>The account the last LoginWithCustomID logged into; calls without a PlayFabId act for it.</summary>
+        internal static string LoggedInId;
 
         public static readonly Dictionary<string, string> TitleData = new Dictionary<string, string>();
 
@@ -42,16 +44,16 @@ namespace PlayFab
         public static void Reset()
         {
             Players.Clear();
-            LocalPlayerId = null;
+            LoggedInId = null;
             TitleData.Clear();
             RefuseCloudScript = false;
             CloudScriptResult = null;
             CloudScriptCalls.Clear();
         }
 
-        public static PlayerAccount AddPlayer(string playFabId, string displayName, string countryCode = null)
+        public static PlayerAccount AddPlayer(string playFabId, string displayName, string countryCode = null, string customId = null)
         {
-            var account = new PlayerAccount { PlayFabId = playFabId, DisplayName = displayName, CountryCode = countryCode };
+            var account = new PlayerAccount { PlayFabId = playFabId, CustomId = customId, DisplayName = displayName, CountryCode = countryCode };
             Players.Add(account);
             return account;
         }

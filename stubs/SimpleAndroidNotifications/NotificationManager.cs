@@ -1,4 +1,4 @@
-// Stand-in for Simple Android Notifications: records scheduled and cancelled notifications; the host sets the one that launched the app.
+// Stand-in for Simple Android Notifications: keeps the pending (scheduled, not cancelled) notifications; the host sets the one that launched the app.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -29,11 +29,8 @@ namespace Assets.SimpleAndroidNotifications
     {
         private static int _lastId;
 
-        /// <summary>Every notification scheduled, in order (host side).</summary>
-        public static readonly List<NotificationParams> Sent = new List<NotificationParams>();
-
-        /// <summary>How many times CancelAll was called (host side).</summary>
-        public static int CancelAllCount;
+        /// <summary>The notifications scheduled and not cancelled, in order (host side).</summary>
+        public static readonly List<NotificationParams> Pending = new List<NotificationParams>();
 
         /// <summary>The notification that launched the app, set by the host (null: not launched from one). It is the plugin's
         /// NotificationCallback, whose source ships with the game (src/Assets/SimpleAndroidNotifications), hence object/dynamic here.</summary>
@@ -44,12 +41,19 @@ namespace Assets.SimpleAndroidNotifications
         {
             if (notificationParams.Id == 0)
                 notificationParams.Id = ++_lastId;
-            Sent.Add(notificationParams);
+            Pending.Add(notificationParams);
             return notificationParams.Id;
         }
 
-        public static void CancelAll() => CancelAllCount++;
+        public static void CancelAll() => Pending.Clear();
 
         public static dynamic GetNotificationCallback() => LaunchCallback;
+
+        internal static void Reset()
+        {
+            _lastId = 0;
+            Pending.Clear();
+            LaunchCallback = null;
+        }
     }
 }

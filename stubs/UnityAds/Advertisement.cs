@@ -28,5 +28,7 @@ namespace UnityEngine.Advertisements
 
         /// <summary>Test hook: readies one ad.</summary>
         public static void MakeReadyForTest() => _ready++;
+
+        internal static void Reset() => _ready = 0;
     }
 }

@@ -35,10 +35,13 @@ namespace UnityEngine
         public static readonly List<string> OpenedUrls = new List<string>();
         /// <summary>Application.version.</summary>
         public static string AppVersion = "1.0.0";
+        /// <summary>SystemInfo.deviceUniqueIdentifier (Reset gives a new one).</summary>
+        public static string DeviceId = Guid.NewGuid().ToString("N");
         /// <summary>Raised once per Step with the scaled delta time (survives Reset).</summary>
         public static event Action<float> FrameTick;
 
-        /// <summary>Destroys every object, clears registries, logs and time; Screen 1080x1920, a fresh persistentDataPath.</summary>
+        /// <summary>Destroys every object, clears registries, logs and time; Screen 1080x1920, an empty persistentDataPath, a new
+        /// device id; resets every library stand-in (Photon, PlayFab, IAP, ads, notifications, sounds, analytics).</summary>
         public static void Reset()
         {
             foreach (var g in objects.ToArray())
@@ -53,13 +56,21 @@ namespace UnityEngine
             Logs.Clear();
             OpenedUrls.Clear();
             AppVersion = "1.0.0";
+            DeviceId = Guid.NewGuid().ToString("N");
             Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = Time.realtimeSinceStartup = fixedTime = 0f;
             Time.frameCount = 0;
             Time.timeScale = 1f;
             Time.fixedDeltaTime = 0.02f;
             SetScreen(1080, 1920);
-            Application.NewDataPath();
+            Application.ClearDataPath();
             Random.InitState(0);
+            PhotonStandIn.Reset();
+            PlayFab.PlayFabStandIn.Reset();
+            Purchasing.PurchasingStandIn.Reset();
+            Advertisements.Advertisement.Reset();
+            Assets.SimpleAndroidNotifications.NotificationManager.Reset();
+            SoundManager.Played.Clear();
+            Firebase.Analytics.FirebaseAnalytics.Logged.Clear();
         }
 
         public static void SetScreen(int width, int height)

@@ -1,4 +1,4 @@
-// Stand-in for Unity's static services: Time, Debug, Application, Screen, Resources, JsonUtility, GUILayout.
+// Stand-in for Unity's static services: Time, Debug, Application, SystemInfo, Screen, Resources, JsonUtility, GUILayout.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,27 +38,33 @@ namespace UnityEngine
 
     public static partial class Application
     {
-        static string dataPath;
+        static readonly string dataPath = Path.Combine(Path.GetTempPath(), "unity-standin-" + Environment.ProcessId);
 
         public static string version => Host.AppVersion;
 
-        /// <summary>A fresh temporary folder per Host.Reset.</summary>
+        /// <summary>One temporary folder per process, emptied by Host.Reset and removed when the process exits.</summary>
         public static string persistentDataPath
         {
             get
             {
-                if (dataPath == null) NewDataPath();
+                Directory.CreateDirectory(dataPath);
                 return dataPath;
             }
         }
 
-        internal static void NewDataPath()
+        static Application() => AppDomain.CurrentDomain.ProcessExit += (s, e) => ClearDataPath();
+
+        internal static void ClearDataPath()
         {
-            dataPath = Path.Combine(Path.GetTempPath(), "unity-standin-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dataPath);
+            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }
 
         public static void OpenURL(string url) => Host.OpenedUrls.Add(url);
+    }
+
+    public static partial class SystemInfo
+    {
+        public static string deviceUniqueIdentifier => Host.DeviceId;
     }
 
     public static partial class Screen

@@ -6,17 +6,23 @@ using UnityEngine.UI;
 namespace DorlaVia.Purchasing.TMPro
 {
     /// <summary>
-    /// While enabled, its Button buys ProductID from the store and reports the validation result
-    /// to the SpecialOfferWindowController above it.
+    /// While enabled, its Button buys ProductID from the store (initialised with ProductID when the
+    /// component is enabled) and reports the store's answer to the SpecialOfferWindowController above it.
     /// </summary>
     [RequireComponent(typeof(Button))]
-    public class PurchaseButtonTMP : MonoBehaviour
+    public class PurchaseButtonTMP : MonoBehaviour, IStoreListener
     {
         public string ProductID;
+
+        private IStoreController _store;
 
         private void OnEnable()
         {
             GetComponent<Button>().onClick.AddListener(Purchase);
+            _store = null;
+            ConfigurationBuilder builder = ConfigurationBuilder.Instance(StandardPurchasingModule.Instance());
+            builder.AddProduct(ProductID, ProductType.Consumable);
+            UnityPurchasing.Initialize(this, builder);
         }
 
         private void OnDisable()
@@ -26,7 +32,31 @@ namespace DorlaVia.Purchasing.TMPro
 
         private void Purchase()
         {
-            PurchasingStandIn.InitiatePurchase(ProductID, OnValidationResult);
+            if (_store != null)
+            {
+                _store.InitiatePurchase(ProductID);
+            }
+        }
+
+        public void OnInitialized(IStoreController controller, IExtensionProvider extensions)
+        {
+            _store = controller;
+        }
+
+        public void OnInitializeFailed(InitializationFailureReason error)
+        {
+            Debug.LogError("Store initialisation failed: " + error);
+        }
+
+        public PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e)
+        {
+            OnValidationResult(e.purchasedProduct, true, null);
+            return PurchaseProcessingResult.Complete;
+        }
+
+        public void OnPurchaseFailed(Product product, PurchaseFailureReason reason)
+        {
+            OnValidationResult(product, false, reason.ToString());
         }
 
         private void OnValidationResult(Product product, bool successful, string errorMessage)

@@ -11,14 +11,14 @@ using UnityEngine;
 namespace DorlaVia.Server.Playfab
 {
     /// <summary>
-    /// Logs in when it starts and keeps what the account holds. Account convention: statistics
-    /// "Level" and "Crowns"; virtual currencies "CO" (coins) and "DI" (diamonds); user data
-    /// "Cards" (the card collection JSON, see CardData), "Position" and "LastPosition"
-    /// (leaderboard places, -1 when absent); title data "Formations" (FormationsDefinition JSON).
+    /// Logs in with the device's id when it starts and keeps what the account holds. Account
+    /// convention: statistics "Level" and "Crowns"; virtual currencies "CO" (coins) and "DI"
+    /// (diamonds); user data "Cards" (the card collection JSON, see CardData), "Position" and
+    /// "LastPosition" (leaderboard places, -1 when absent); title data "Formations"
+    /// (FormationsDefinition JSON).
     /// </summary>
     public class PlayfabManager : Singleton<PlayfabManager>
     {
-        public string CustomId = "player";
         public CloudScriptRevisionOption CloudScriptRevision = CloudScriptRevisionOption.Live;
 
         public bool IsLoading { get; private set; } = true;
@@ -39,7 +39,7 @@ namespace DorlaVia.Server.Playfab
         {
             var request = new LoginWithCustomIDRequest
             {
-                CustomId = CustomId,
+                CustomId = SystemInfo.deviceUniqueIdentifier,
                 CreateAccount = true,
                 InfoRequestParameters = new GetPlayerCombinedInfoRequestParams
                 {
