@@ -98,7 +98,6 @@ public static class FootballScene
                     + $"Player2Trail {ball.transform.Find("Player2Trail").gameObject.activeSelf}, circle {C(ball.transform.Find("BallColorCircle").GetComponent<SpriteRenderer>().color)}");
             }
         }
-        PhotonStandIn.Reset();
         MultiplayerData.PvP = false;
     }
 

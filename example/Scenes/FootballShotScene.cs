@@ -99,7 +99,6 @@ public static class FootballShotScene
         }
         Console.WriteLine($"end positions applied: shooter {V(replayShooter.position)} (sent {V(ends[1])}), ball {V(replayBall.position)} (sent {V(ends[sims.Length - 1])})");
         Console.WriteLine($"buffers cleared: frame 0 held {sims.Count(s => s.HasFrame(0))}, end positions held {sims.Count(s => s.HasEndPos)}; my turn {m.RoundTurnManager.IsMyTurn}");
-        PhotonStandIn.Reset();
         MultiplayerData.PvP = false;
     }
 
