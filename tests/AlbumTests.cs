@@ -160,6 +160,20 @@ public class AlbumTests : EngineTest
     }
 
     [Fact]
+    public void SlotBelowItsUnlockLevelLocksAndStaysEmpty()
+    {
+        Login("{'Wizzard':{},'Cyclop':{}}");
+        var team = Team();
+        team.Slot2.UnlockLevel = 2;
+        team.Slot2.LockedSlot = Child(team.Slot2.gameObject, "Lock");
+        team.UpdateLockedSlots();
+        _root.SetActive(true);
+        Assert.True(team.Slot2.LockedSlot.activeSelf);
+        var saved = GlobalData.MultiplayerGlobalData;
+        Assert.Equal((CardID.Wizzard, CardID.Undefined, CardID.Cyclop), (saved.Slot1ID, saved.Slot2ID, saved.Slot3ID));
+    }
+
+    [Fact]
     public void ChangeModeClickSignalsTheSlotCardAndChangeTeamCardStoresTheNewOne()
     {
         Login("{'Wizzard':{},'Cyclop':{},'Genie':{},'Goblin':{},'Ogre':{}}", CardID.Genie);

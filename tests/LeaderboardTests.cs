@@ -121,7 +121,7 @@ public class LeaderboardTests : EngineTest
         Assert.False(d.LoadingPopUp.activeSelf);
         Assert.Single(d._displayedEntries);
         var rows = Rows();
-        Assert.Equal(new[] { "1 N1 900 DE", "2 N2 800 DE", "3 N5 500 Flag_ES", "4 N3 500 Flag_ES", "5 N4 400 N4", "6 N6 100 Flag_ES" }, rows.Select(Text));
+        Assert.Equal(new[] { "1 N1 900 DE", "2 N2 800 DE", "3 N5 500 Flag_ES", "4 N3 500 Flag_ES", "5 N4 400 ", "6 N6 100 Flag_ES" }, rows.Select(Text));
         Assert.Equal(new[] { Color.black, Color.white, Color.red, Color.white, Color.black, Color.white }, rows.Select(r => r.Background.color));
         Assert.Equal("Gold", rows[0].PositionBg.sprite.name);
         Assert.False(rows[1].PositionBg.gameObject.activeSelf);
@@ -170,7 +170,7 @@ public class LeaderboardTests : EngineTest
         Host.Steps(2);
         Assert.Equal(2, PlayfabManager.Instance.PlayerPosition);
         Assert.Equal("3 N5 500 Flag_ES" + arrow, Text(d.PlayerEntryDisplay));
-        Assert.Equal(new[] { "3 N5 500 Flag_ES" + arrow, "4 N3 500 Flag_ES", "5 N4 400 N4" }, Rows().Skip(2).Take(3).Select(Text));
+        Assert.Equal(new[] { "3 N5 500 Flag_ES" + arrow, "4 N3 500 Flag_ES", "5 N4 400 " }, Rows().Skip(2).Take(3).Select(Text));
     }
 
     [Fact]

@@ -54,14 +54,17 @@ namespace Assets.Scripts.Screens.AlbumScreen
 		}
 
 		/// <summary>
-		/// Sums Damage over all four slots, so every slot needs an AttachedCard.
+		/// Sums Damage over the occupied slots; an emptied slot keeps its last card linked but adds nothing.
 		/// </summary>
 		public float GetTeamAttack()
 		{
 			float num = 0f;
 			for (int i = 0; i < 4; i++)
 			{
-				num += CardUpgradeConstants.GetFighterLevelStats(this.GetCardFromTeam(i).LinkedCardID).Damage;
+				if (this._teamSlots[i].Occupied)
+				{
+					num += CardUpgradeConstants.GetFighterLevelStats(this.GetCardFromTeam(i).LinkedCardID).Damage;
+				}
 			}
 			return num;
 		}

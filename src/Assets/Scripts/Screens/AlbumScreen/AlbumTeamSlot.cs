@@ -145,6 +145,7 @@ namespace Assets.Scripts.Screens.AlbumScreen
 
 		public void UpdateLockedSlot(int level)
 		{
+			this._locked = level < this.UnlockLevel;
 			if (this.LockedSlot)
 			{
 				this.LockedSlot.SetActive(this._locked);
@@ -238,6 +239,8 @@ namespace Assets.Scripts.Screens.AlbumScreen
 		public GameObject LockedSlot;
 
 		public TextMeshProUGUI UnlockText;
+
+		public int UnlockLevel;
 
 		public RectMask2D RectMask;
 

@@ -374,6 +374,12 @@ namespace Assets.Scripts.Windows.Leaderboard
             }
 
             ClearDisplayedEntries();
+            // Stops any population pass still running, also when the new board is not loaded yet.
+            // Otherwise two passes would append rows to the list just cleared.
+            if (handler != null)
+            {
+                StopCoroutine(handler);
+            }
             if (LoadingPopUp != null)
             {
                 LoadingPopUp.SetActive(!leaderboard.IsLoadedAndRecent);
@@ -403,12 +409,6 @@ namespace Assets.Scripts.Windows.Leaderboard
                     }
                 }
 
-                // Stops any population pass still running. Otherwise two passes would append rows
-                // to the list just cleared.
-                if (handler != null)
-                {
-                    StopCoroutine(handler);
-                }
                 handler = StartCoroutine(setData(leaderboard, statisticIcon));
             }
         }
@@ -534,6 +534,7 @@ namespace Assets.Scripts.Windows.Leaderboard
                 {
                     UnityEngine.Object.Destroy(_displayedEntries[i].gameObject);
                 }
+                _displayedEntries.Clear();
             }
 
             // Creates 100 inactive placeholder rows from the editor context menu. Names are

@@ -56,7 +56,7 @@ namespace Assets.Scripts.Windows.Leaderboard
                 }
                 // Tapping does nothing until OnEnable adds the listener again.
                 ClickButton.onClick.RemoveListener(OnClicked);
-                country = entry.DisplayName;
+                country = string.Empty;
                 name = entry.DisplayName;
 
             }
