@@ -127,7 +127,7 @@ public class ChestTests : EngineTest
     }
 
     [Fact]
-    public void ANewRoundReusesTheDisplaysHidesSurplusOnesAndNeedsEveryPrefab()
+    public void ANewRoundReusesTheDisplaysHidesSurplusOnesAndNeedsEveryPrefabButTheGifts()
     {
         Open();
         Set(cards: 3, coins: 10);
@@ -135,6 +135,8 @@ public class ChestTests : EngineTest
         Assert.Equal(1, Set(cards: 1));
         Assert.Equal(3, d.RewardPreviewContainerTransform.GetComponentsInChildren<RewardedCardController>(true).Length);
         Assert.Equal(("1", null), (d.CounterText.text, Shown));
+        d.GiftRewardDisplayPrefab = null;
+        Assert.Equal(1, Set(cards: 1, gift: 30));
         d.CardRewardDisplayPrefab = null;
         Assert.Throws<System.Exception>(() => Set(cards: 1));
     }
@@ -187,12 +189,28 @@ public class ChestTests : EngineTest
     }
 
     [Fact]
+    public void GiftCoinsStartingTheSummaryDisableTheChest()
+    {
+        Open();
+        Advertisement.MakeReadyForTest();
+        d.OpenChestVideoReward.AutoActivateSelfAllowed = false; // no open-chest bonus
+        Set(cards: 1, gift: 30);
+        OpenChest();
+        Tap();
+        Assert.True(Host.Click(Shown.GetComponent<RewardVideoGiftCard>().VideoButton));
+        Host.RunFor(0.2f);
+        Assert.False(Tap());
+        Host.RunFor(1f);
+        Assert.Equal(new[] { "Card(Clone)", "C(Clone)" }, Summary(true).Select(o => o.name));
+    }
+
+    [Fact]
     public void ClearRewardsStartsAFreshRoundAndDeleteRewardsDestroysEveryRewardObject()
     {
         Open();
         Set(cards: 1, perks: 1);
         Play();
-        Set(cards: 1, coins: 5, gift: 3); // hidden displays in the preview container
+        Set(cards: 1, perks: 1, coins: 5, gift: 3); // hidden displays in the preview container
         d.ClearRewards();
         Assert.Equal(2, Set(cards: 1, perks: 1));
         Play();

@@ -259,6 +259,7 @@ namespace Assets.Scripts.Graphic
 			}
 
 			_currencyRewardsList = new List<CurrencyDisplay>();
+			_perkCardRewardsList.ForEach(perk => Destroy(perk.gameObject));
 			_perkCardRewardsList = new List<RewardedPerkCardController>();
 
 			if (_giftReward != null)
@@ -665,7 +666,7 @@ namespace Assets.Scripts.Graphic
                 PrepareGiftReward(giftValue);
                 // The gift joins the reveal only when the round has a gift value and it can be
                 // activated. Otherwise it stays hidden in the preview container.
-                if (giftValue > 0 && _giftReward.CanBeActivated())
+                if (giftValue > 0 && _giftReward != null && _giftReward.CanBeActivated())
                 {
                     displayedRewardsGameObjectList.Add(_giftReward.gameObject);
                 }
@@ -801,6 +802,7 @@ namespace Assets.Scripts.Graphic
 
             _rewardsToSummarize.Add(reward);
 
+            ChestInteractable = false;
             SummarizeCards();
         }
 
