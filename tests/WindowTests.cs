@@ -142,6 +142,9 @@ public class WindowTests : EngineTest
         Assert.Equal(new[] { false, true, false }, new[] { parent.HasFocus, top.HasFocus, child.WindowController.HasFocus });
         wm.CloseWindow(top);
         Assert.True(child.HasFocus);
+        var second = wm.OpenWindow(ShopWindow, parent);
+        Assert.Equal(child.WindowRectTransform.GetSiblingIndex() + 1, second.WindowRectTransform.GetSiblingIndex());
+        Assert.True(second.HasFocus);
         wm.CloseAllWindows();
         Assert.Null(wm.FocusWindowDetail);
     }
@@ -162,6 +165,39 @@ public class WindowTests : EngineTest
         wm.CloseWindow(anim);
         Assert.False(wm.ViewOccludedByWindow || never.WindowController.IsOccluded);
         Assert.True(wm.BottomUI.GetComponent<Canvas>().enabled);
+    }
+
+    [Fact]
+    public void PreloadAfterAnOpenKeepsTheStoredWindow()
+    {
+        var lazy = new GameObject("Lazy").AddComponent<WindowManager>();
+        (lazy.PreloadWindowsOnStart, lazy.WindowPrefabLinks) = (false, wm.WindowPrefabLinks);
+        Host.Step();
+        var first = lazy.OpenWindow(TestWnd, null);
+        lazy.PreloadWindows();
+        lazy.CloseWindow(first);
+        Assert.Same(first, lazy.OpenWindow(TestWnd, null));
+    }
+
+    [Fact]
+    public void AnimationCallbacksChainAndLateOpenIsDropped()
+    {
+        var prefab = Host.CreatePrefab("Anim");
+        prefab.AddComponent<WindowAnimationController>().AnimationSegments = new[] { Child<WindowAnimationBridge>(prefab.transform, typeof(Animator)) };
+        var anim = Object.Instantiate(prefab).GetComponent<WindowAnimationController>();
+        var bridge = anim.GetComponentInChildren<WindowAnimationBridge>();
+        var (clip, calls) = (bridge.GetComponent<Animator>(), new List<string>());
+        anim.StartOpenAnimation(() => anim.StartOpenAnimation(() => calls.Add("reopen")));
+        Host.Steps(8);
+        anim.StartOpenAnimation(() => calls.Add("late"));
+        anim.StartCloseAnimation(null);
+        Host.Steps(4);
+        (bridge.Animator = clip).SetParameters("isOpen", "skipAnim");
+        anim.StartCloseAnimation(() => anim.StartCloseAnimation(() => calls.Add("reclose")));
+        clip.FireEvent("OnCloseAnimationFinished");
+        clip.FireEvent("OnCloseAnimationFinished");
+        Assert.Equal(new[] { "reopen", "reclose" }, calls);
+        Assert.False(anim.IsOpened || anim.Animating);
     }
 
     [Fact]

@@ -32,11 +32,22 @@ namespace DorlaVia.Helpers
             }
 
             // ReadPixels copies a pixel rectangle from the lower-left of the active target and
-            // does not resample it.
+            // does not resample it. So the whole screen is read first, then drawn into a render
+            // texture of the requested size and read from there.
             if (captureMethod == CaptureMethod.Standard)
             {
+                Texture2D screenTex = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
+                screenTex.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
+                screenTex.Apply();
+                RenderTexture renderTex = new RenderTexture(width, height, 24);
+                Graphics.Blit(screenTex, renderTex);
+                RenderTexture.active = renderTex;
                 Texture2D bitmap = new Texture2D(width, height, TextureFormat.RGB24, false);
                 bitmap.ReadPixels(new Rect(0, 0, width, height), 0, 0);
+                bitmap.Apply();
+                RenderTexture.active = null;
+                UnityEngine.Object.Destroy(renderTex);
+                UnityEngine.Object.Destroy(screenTex);
                 return bitmap;
 
             }
@@ -51,11 +62,12 @@ namespace DorlaVia.Helpers
                 for (int i = 0; i < Camera.allCamerasCount; i++)
                 {
                     Camera c = Camera.allCameras[i];
+                    RenderTexture cameraTarget = c.targetTexture;
                     c.targetTexture = renderTex;
                     c.Render();
-                    // The target is reset right after rendering so each camera draws to the screen
-                    // again on following frames.
-                    c.targetTexture = null;
+                    // The target is restored right after rendering so each camera draws where it
+                    // did before on following frames.
+                    c.targetTexture = cameraTarget;
                 }
                 // ReadPixels reads from RenderTexture.active, so this must be set before the read.
                 RenderTexture.active = renderTex;

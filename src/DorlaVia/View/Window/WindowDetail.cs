@@ -212,6 +212,7 @@ namespace DorlaVia.View.Window
               Debug.LogErrorFormat("[WindowDetail] \"{0}\" at \"{1}\" does not contain WindowController - window will not load!",
                 windowDefinition.ID, windowDefinition.ResourcePath);
                 // UniqueID and WindowDefinition are left unchanged when loading fails.
+                UnityEngine.Object.Destroy(RootGameObject);
                 RootGameObject    = null;
                 RootRectTransform = null;
                 return false;

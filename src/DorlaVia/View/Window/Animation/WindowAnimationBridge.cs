@@ -42,11 +42,11 @@ namespace DorlaVia.View.Window.Animation
             {
                 // The bool is set before Play so the controller's transitions do not pull the
                 // state straight back. The states "OpenIdle" and "ClosedIdle" must exist in the
-                // controller. With no Animator the segment's state is left unchanged.
+                // controller. With no Animator only the segment's state is set.
                 Animator.SetBool(AnimatorOpenParam, true);
                 Animator.Play("OpenIdle");
-                _windowAnimationState = WindowAnimationState.Opened;
             }
+            _windowAnimationState = WindowAnimationState.Opened;
         }
 
         /// <summary>
@@ -58,8 +58,8 @@ namespace DorlaVia.View.Window.Animation
             {
                 Animator.SetBool(AnimatorOpenParam, false);
                 Animator.Play("ClosedIdle");
-                _windowAnimationState = WindowAnimationState.Closed;
             }
+            _windowAnimationState = WindowAnimationState.Closed;
         }
 
         /// <summary>

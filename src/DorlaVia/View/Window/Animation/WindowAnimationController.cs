@@ -18,7 +18,7 @@ namespace DorlaVia.View.Window.Animation
     public class WindowAnimationController : MonoBehaviour
     {
         /// <summary>
-        /// Each callback is cleared after it runs, so it fires at most once per start call.
+        /// Each callback is cleared as it runs, so it fires at most once per start call.
         /// </summary>
         public Action CloseFinishedCallback;
 
@@ -147,6 +147,8 @@ namespace DorlaVia.View.Window.Animation
             // segments give 3: the call at the end drops it to 2, and each segment signal takes it
             // down to 0.
             _animationsFinishedCounter = 1;
+            // A delayed open still pending from an earlier call must not start the segments later.
+            StopAllCoroutines();
 
             OpenFinishedCallback = openFinishedCallback;
 
@@ -199,6 +201,7 @@ namespace DorlaVia.View.Window.Animation
         {
             // Same counting scheme as the open path.
             _animationsFinishedCounter = 1;
+            StopAllCoroutines();
 
             CloseFinishedCallback = closeFinishedCallback;
 
@@ -293,8 +296,10 @@ namespace DorlaVia.View.Window.Animation
             if (OpenFinishedCallback != null)
             {
                 // On open the callback runs before the signal. On close the order is the reverse.
-                OpenFinishedCallback();
+                // It is cleared first, so a callback that starts another open keeps the new one.
+                Action callback = OpenFinishedCallback;
                 OpenFinishedCallback = null;
+                callback();
             }
 
             _onOpenAnimationFinishedSignal.Dispatch();
@@ -315,8 +320,9 @@ namespace DorlaVia.View.Window.Animation
             _onCloseAnimationFinishedSignal.Dispatch();
             if (CloseFinishedCallback != null)
             {
-                CloseFinishedCallback();
+                Action callback = CloseFinishedCallback;
                 CloseFinishedCallback = null;
+                callback();
             }
         }
     }

@@ -259,7 +259,8 @@ namespace Assets.ExternalAssets.DorlaVia.View.Window
 			for(int i = 0; i < WindowPrefabLinks.Count; i++)
 			{
 				var windowRef = WindowPrefabLinks[i];
-				if (windowRef.Preload == WindowPreloadSetting.Preload)
+				// A window opened before this call is already stored.
+				if (windowRef.Preload == WindowPreloadSetting.Preload && !_preloadedWindows.ContainsKey(windowRef.Type))
 				{
 					PreloadWindow(windowRef);
 				}
@@ -429,14 +430,16 @@ namespace Assets.ExternalAssets.DorlaVia.View.Window
 			}
 			else
 			{
-				parent.WindowController.AddChildView(windowDetail.WindowController);
 				var siblingController = parent.WindowController;
+				var lastController = siblingController;
 
 				while ((siblingController = GetLastSiblingController(siblingController)) != null)
 				{
+					lastController = siblingController;
 				}
-				// A child window is placed directly above its parent in draw order.
-				windowDetail.WindowRectTransform.SetSiblingIndex(parent.WindowRectTransform.GetSiblingIndex() + 1);
+				parent.WindowController.AddChildView(windowDetail.WindowController);
+				// A child window is placed directly above its parent and the parent's earlier child windows.
+				windowDetail.WindowRectTransform.SetSiblingIndex(lastController.transform.GetSiblingIndex() + 1);
 			}
 		}
 
@@ -690,7 +693,7 @@ namespace Assets.ExternalAssets.DorlaVia.View.Window
 			{
 				_mainCanvasScaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
 				_mainCanvasScaler.screenMatchMode = CanvasScaler.ScreenMatchMode.Expand;
-				_mainCanvasScaler.referenceResolution = new Vector2();
+				_mainCanvasScaler.referenceResolution = new Vector2(1080, 1920);
 			}
 
 			if (DontDestroyMainUI)
@@ -722,7 +725,7 @@ namespace Assets.ExternalAssets.DorlaVia.View.Window
 			{
 				_bottomCanvasScaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
 				_bottomCanvasScaler.screenMatchMode = CanvasScaler.ScreenMatchMode.Expand;
-				_bottomCanvasScaler.referenceResolution = new Vector2();
+				_bottomCanvasScaler.referenceResolution = new Vector2(1080, 1920);
 			}
 
 			if (DontDestroyBottomUI)
@@ -754,7 +757,7 @@ namespace Assets.ExternalAssets.DorlaVia.View.Window
 			{
 				_topCanvasScaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
 				_topCanvasScaler.screenMatchMode = CanvasScaler.ScreenMatchMode.Expand;
-				_topCanvasScaler.referenceResolution = new Vector2();
+				_topCanvasScaler.referenceResolution = new Vector2(1080, 1920);
 			}
 
 			if (DontDestroyTopUI)
