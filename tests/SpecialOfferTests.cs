@@ -161,6 +161,16 @@ public class SpecialOfferTests : EngineTest
     }
 
     [Fact]
+    public void PooledWindowKeepsNoDestroyedTabsAfterNoContext()
+    {
+        wm.WindowPrefabLinks[0].Preload = WindowPreloadSetting.LoadAndStore;
+        Open(Pack());
+        Host.Click(w.CloseButton);
+        Open(null);
+        Assert.Empty(w.OfferButtons);
+    }
+
+    [Fact]
     public void SecondServerOfferExpiringFirstDropsItsTab()
     {
         timers.StartTimer("a", 20);
@@ -202,15 +212,15 @@ public class SpecialOfferTests : EngineTest
     }
 
     [Fact]
-    public void UnpaidPurchaseStaysOpen_ExpiryStops()
+    public void UnpaidPurchaseStaysOpen_ExpiryActs()
     {
         timers.StartTimer("a", 5);
         Open(Wrap(Pack(), ("a", Kind.Card)));
         Host.Step();
         Host.Click(w.PurchaseButton);
         Run(6);
-        Assert.Equal((S.Opened, 2), (d.State, w.OfferButtons.Count));
-        Assert.Empty(events);
+        Assert.Equal((S.Opened, 1), (d.State, w.OfferButtons.Count));
+        Assert.Single(events);
     }
 
     [Fact]

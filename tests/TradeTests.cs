@@ -161,6 +161,33 @@ public class TradeTests : EngineTest
     }
 
     [Fact]
+    public void ClaimGivesTheCardOnce()
+    {
+        Open(CardID.Wizzard);
+        CardID won = Won;
+        Click(w.TradeButton);
+        Rolled();
+        Host.Click(w.ClaimButton);
+        Host.Click(w.ClaimButton);
+        Assert.Equal(1, Copies(won));
+    }
+
+    [Fact]
+    public void ADoubleRetryPaysOnce_APaymentAfterCloseRollsNothing()
+    {
+        Open(CardID.Wizzard);
+        Click(w.TradeButton);
+        Rolled();
+        Host.Click(w.RetryButton);
+        Host.Click(w.RetryButton);
+        wm.CloseWindow(WindowID.TestWnd);
+        Host.Steps(2);
+        Assert.Equal(25, Currency.Instance.Diamonds);
+        Open(CardID.Goblin);
+        Assert.True(On(w.TradeButton));
+    }
+
+    [Fact]
     public void RetrySpendsDiamondsOnTheServerAndRollsAgain()
     {
         Open(CardID.Wizzard);

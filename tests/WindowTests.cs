@@ -274,6 +274,19 @@ public class WindowTests : EngineTest
     }
 
     [Fact]
+    public void UpdateVersionButtonOpensTheDevicesStoreLink()
+    {
+        var c = (UpdateVersionWindowControllerV2)wm.OpenWindow(UpdateVersionWindow, null).WindowController;
+        c.IOSLink = "itms-apps://i";
+        Host.Platform = RuntimePlatform.IPhonePlayer;
+        c.UpdateAppButton.onClick.Invoke();
+        c.AndroidLink = "https://a";
+        Host.Platform = RuntimePlatform.Android;
+        c.UpdateAppButton.onClick.Invoke();
+        Assert.Equal(new[] { "itms-apps://i", "https://a" }, Host.OpenedUrls);
+    }
+
+    [Fact]
     public void UpdateVersionButtonWorksOnlyWhileShown()
     {
         var window = wm.OpenWindow(UpdateVersionWindow, null);

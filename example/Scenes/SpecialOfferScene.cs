@@ -96,7 +96,7 @@ public static class SpecialOfferScene
         Host.Click(w.PurchaseButton);
         Host.Step();
         Console.WriteLine($"  window {window.State}");
-        Console.WriteLine("the card offer's timer ends after the purchase click: expiry does not act");
+        Console.WriteLine("the card offer's timer ends after the unpaid purchase: its tab goes");
         Host.RunFor(90f, 0.5f);
         Console.WriteLine($"  card offer timer {PSLTimerManager.ServerSpecialOfferTimersRef.gameObject.GetComponents<TimerController>().Last().State}; tabs {Tabs()}");
         Console.WriteLine("click close");

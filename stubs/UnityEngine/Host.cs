@@ -33,13 +33,15 @@ namespace UnityEngine
         public static readonly List<string> OpenedUrls = new List<string>();
         /// <summary>Application.version.</summary>
         public static string AppVersion = "1.0.0";
+        /// <summary>Application.platform (Reset: Android).</summary>
+        public static RuntimePlatform Platform = RuntimePlatform.Android;
         /// <summary>SystemInfo.deviceUniqueIdentifier (Reset gives a new one).</summary>
         public static string DeviceId = Guid.NewGuid().ToString("N");
         /// <summary>Raised once per Step with the delta time (survives Reset).</summary>
         public static event Action<float> FrameTick;
 
-        /// <summary>Destroys every object, clears registries, logs and time; Screen 1080x1920, an empty persistentDataPath, a new
-        /// device id; resets every library stand-in (Photon, PlayFab, IAP, ads, notifications, sounds, analytics).</summary>
+        /// <summary>Destroys every object, clears registries, logs and time; Screen 1080x1920, Android, an empty persistentDataPath,
+        /// a new device id; resets every library stand-in (Photon, PlayFab, IAP, ads, notifications, sounds, analytics).</summary>
         public static void Reset()
         {
             foreach (var g in objects.ToArray())
@@ -54,6 +56,7 @@ namespace UnityEngine
             Logs.Clear();
             OpenedUrls.Clear();
             AppVersion = "1.0.0";
+            Platform = RuntimePlatform.Android;
             DeviceId = Guid.NewGuid().ToString("N");
             Time.time = Time.deltaTime = Time.unscaledTime = Time.realtimeSinceStartup = fixedTime = 0f;
             Time.frameCount = 0;

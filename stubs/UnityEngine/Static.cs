@@ -21,6 +21,8 @@ namespace UnityEngine
 
     public enum LogType { Error, Warning, Log, Exception }
 
+    public enum RuntimePlatform { IPhonePlayer = 8, Android = 11 }
+
     /// <summary>Every message goes to Host.Logs.</summary>
     public static partial class Debug
     {
@@ -39,6 +41,8 @@ namespace UnityEngine
         static readonly string dataPath = Path.Combine(Path.GetTempPath(), "unity-standin-" + Environment.ProcessId);
 
         public static string version => Host.AppVersion;
+
+        public static RuntimePlatform platform => Host.Platform;
 
         /// <summary>One temporary folder per process, emptied by Host.Reset and removed when the process exits.</summary>
         public static string persistentDataPath

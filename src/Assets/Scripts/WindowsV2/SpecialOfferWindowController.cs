@@ -101,7 +101,7 @@ namespace Assets.Scripts.WindowsV2
 
         /// <summary>
         /// Only a successful validation closes the window and reports the after-purchase screen. A
-        /// failure leaves the window open for another try.
+        /// failure leaves the window open for another try, and expiring offers act again.
         /// </summary>
         public void OnValidationResult(Product product, bool successful, string errorMessage)
         {
@@ -112,6 +112,10 @@ namespace Assets.Scripts.WindowsV2
 
                 CloseWindow();
                 RemoveTimerListeners();
+            }
+            else
+            {
+                _purchaseMade = false;
             }
         }
 
@@ -130,6 +134,7 @@ namespace Assets.Scripts.WindowsV2
                     button.RemoveCallback();
                     Destroy(button.gameObject);
                 }
+                OfferButtons.Clear();
             }
 
             // A RewardPack opens with just the local bundle. A null context expires a running
@@ -317,7 +322,7 @@ namespace Assets.Scripts.WindowsV2
                     break;
                 case TimerController.TimerState.NotRunning:
                     break;
-                // Expiry is ignored once purchase was clicked. Otherwise the last remaining tab
+                // Expiry is ignored while a purchase is in progress. Otherwise the last remaining tab
                 // closes the window and any other tab is removed on its own.
                 case TimerController.TimerState.Expired:
                     if (_purchaseMade == false)
@@ -431,7 +436,7 @@ namespace Assets.Scripts.WindowsV2
         private void OnPurchaseClick()
         {
             // This stops expiring timers from closing the window or removing tabs while a purchase
-            // is in progress. ShowWindow clears it again.
+            // is in progress. ShowWindow and a failed purchase clear it again.
             _purchaseMade = true;
         }
 

@@ -112,6 +112,9 @@ namespace Assets.Scripts.WindowsV2
 				ClaimButton.onClick.RemoveListener(OnClaimClicked);
 			if(RetryButton)
 				RetryButton.onClick.RemoveListener(OnRetryClicked);
+			// A retry still waiting for its diamonds is dropped with the window.
+			if(Singleton<PlayfabManager>.Instance)
+				Singleton<PlayfabManager>.Instance.SignalOnCurrencySubtract.RemoveListener(RetryCurrencySpend);
 		}
 
 		/// <summary>
@@ -444,6 +447,9 @@ namespace Assets.Scripts.WindowsV2
 			CardUtils.UnlockAndAddCards(new List<CardAmount>() { new CardAmount(_selectedCard.CardID, claimAmount) }, false);
 			_retryAmount = 1;
 			trading10 = false;
+			// One claim per roll: both choices go until the window resets.
+			ClaimButton.gameObject.SetActive(false);
+			RetryButton.gameObject.SetActive(false);
 			
 			StartCoroutine(ShowClaimedCardCoroutine());
 		}
@@ -462,7 +468,9 @@ namespace Assets.Scripts.WindowsV2
 				return;
 			}
 
-			// The retry only runs once the subtraction is signalled, through RetryCurrencySpend.
+			// The retry only runs once the subtraction is signalled, through RetryCurrencySpend; the
+			// button goes so that one retry is paid once.
+			RetryButton.gameObject.SetActive(false);
 			Singleton<PlayfabManager>.Instance.SignalOnCurrencySubtract.AddListener(RetryCurrencySpend);
 			Currency.Instance.SpendCurrency(new CurrencyAmount(CurrencyID.Diamonds, _retryAmount*retryPrice));
 		}

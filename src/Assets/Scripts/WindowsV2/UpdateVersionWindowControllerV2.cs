@@ -15,7 +15,7 @@ namespace Assets.Scripts.WindowsV2
         [Space(10)]
         public Button UpdateAppButton;
         public TextMeshProUGUI Display;
-        public string AndroidLink;
+        public string AndroidLink = "market://details?id=com.example.game";
         public string IOSLink;
 
         protected internal override void PrepareToOpenWindow(object context)
@@ -40,11 +40,11 @@ namespace Assets.Scripts.WindowsV2
 
         private void OnUpdateAppClicked()
         {
-            // The reward is requested before the store opens. On Android the market scheme opens
-            // the Play Store app.
+            // The reward is requested before the store opens: IOSLink on iOS, else AndroidLink (the
+            // market scheme by default, which opens the Play Store app).
             SoundManager.PlaySFX(SoundModel.Instance.ButtonClick);
             Singleton<PlayfabManager>.Instance.RequestAppUpdateReward();
-            Application.OpenURL("market://details?id=com.example.game");
+            Application.OpenURL(Application.platform == RuntimePlatform.IPhonePlayer ? IOSLink : AndroidLink);
         }
     }
 }
