@@ -553,29 +553,29 @@ public class FootballGlobalGameManager : GlobalGameManager
     }
 
     //Called on event arrival
-    protected override void DetermineEvent(byte i_eventcode, object i_content)
+    protected override void DetermineEvent(byte eventCode, object content)
     {
         bool invoked = true;
         //decide which action to take based on incoming event
-        switch ((EEventType)i_eventcode)
+        switch ((EEventType)eventCode)
         {
             case EEventType.ShootBall:
                 {
                     // Shoot ball
-                    object[] objects = (object[])i_content;
+                    object[] objects = (object[])content;
 
                     DisableBallMarker();
                     break;
                 }
             case EEventType.Goal:
                 // Goal received
-                object[] datac = (object[])i_content;
+                object[] goalData = (object[])content;
 
                 // Receiver side of the Goal event. A normal goal by the sender means the opponent
                 // scored from this client's view.
                 ball.GoalHappened = true;
 
-                selfGoal = (bool)datac[5];
+                selfGoal = (bool)goalData[5];
                 if (!selfGoal)
                 {
                     SignalOpponentScored.Dispatch();
@@ -585,7 +585,7 @@ public class FootballGlobalGameManager : GlobalGameManager
                     SignalLocalPlayerScored.Dispatch();
                 }
 
-                VisualizeGoal((bool)datac[4]);
+                VisualizeGoal((bool)goalData[4]);
                 Camera.SetTrigger("GoalTrigger");
                 SoundManager.PlaySFX(SoundModel.Instance.GetRandomClip(SoundModel.Instance.GoalsHappened));
 
@@ -593,14 +593,14 @@ public class FootballGlobalGameManager : GlobalGameManager
 
             case EEventType.ShowGoalDamage: 
                 // Show damage from goal
-                object[] data2 = (object[])i_content;
-                DisplayGoalDamage((string)data2[0], (int) data2[1]);
+                object[] damageData = (object[])content;
+                DisplayGoalDamage((string)damageData[0], (int) damageData[1]);
                 break;
 
             case EEventType.HideGoalDamage:
                 // Hide damage from goal
-                object[] data3 = (object[])i_content;
-                HideGoalDamage((string)data3[0]);
+                object[] hideDamageData = (object[])content;
+                HideGoalDamage((string)hideDamageData[0]);
                 break;
         
             case EEventType.AfterGoal:
@@ -619,7 +619,7 @@ public class FootballGlobalGameManager : GlobalGameManager
 
             case EEventType.ChangePalisadeState:
                 // Repose palisade after perk
-                float offsetX = (float)i_content;
+                float offsetX = (float)content;
 
                 if(offsetX > 0)
                 {
@@ -639,7 +639,7 @@ public class FootballGlobalGameManager : GlobalGameManager
 
         if (!invoked)
         {
-            base.DetermineEvent(i_eventcode, i_content);
+            base.DetermineEvent(eventCode, content);
         }
     }
 

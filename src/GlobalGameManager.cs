@@ -294,9 +294,9 @@ public abstract class GlobalGameManager : Photon.PunBehaviour
         DetermineEvent(eventCode, content);
     }
 
-    protected virtual void DetermineEvent(byte eventcode, object content)
+    protected virtual void DetermineEvent(byte eventCode, object content)
     {
-        Debug.LogWarning("Unhandled Photon event " + eventcode);
+        Debug.LogWarning("Unhandled Photon event " + eventCode);
     }
 
     #endregion
