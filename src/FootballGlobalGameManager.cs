@@ -129,15 +129,15 @@ public class FootballGlobalGameManager : GlobalGameManager
         BallPhotonController.MarkStartSimPos();
     }
 
-    protected override void AddFrameToSimulationList(int i, bool sendToClient)
+    protected override void AddFrameToSimulationList(int simFrame, bool sendToClient)
     {
-        base.AddFrameToSimulationList(i, sendToClient);
+        base.AddFrameToSimulationList(simFrame, sendToClient);
 
         // Ball frames are recorded only after a hit. Before that the ball cannot keep
         // _allObjectsHaveStopped false.
         if (ball.wasHitted)
         {
-            bool isSenderStopped = BallPhotonController.AddFrameToSimulationList(i, sendToClient);
+            bool isSenderStopped = BallPhotonController.AddFrameToSimulationList(simFrame, sendToClient);
             if (!isSenderStopped)
             {
                 _allObjectsHaveStopped = false;
@@ -230,9 +230,9 @@ public class FootballGlobalGameManager : GlobalGameManager
         myPV.RPC("InitializeBall", PhotonTargets.All);
     }
 
-    protected override void ApplySimulation(bool interpolate, int _currentSimFrame)
+    protected override void ApplySimulation(bool interpolate, int currentSimFrame)
     {
-        base.ApplySimulation(interpolate, _currentSimFrame);
+        base.ApplySimulation(interpolate, currentSimFrame);
 
         if (interpolate)
         {
@@ -240,7 +240,7 @@ public class FootballGlobalGameManager : GlobalGameManager
         }
         else
         {
-            BallPhotonController.ApplySimulationFrame(_currentSimFrame);
+            BallPhotonController.ApplySimulationFrame(currentSimFrame);
         }
     }
     protected override void ApplyEndSimPos()

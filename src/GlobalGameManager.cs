@@ -363,11 +363,11 @@ public abstract class GlobalGameManager : Photon.PunBehaviour
         }
     }
 
-    protected virtual void AddFrameToSimulationList(int i, bool sendToClient)
+    protected virtual void AddFrameToSimulationList(int simFrame, bool sendToClient)
     {
         foreach (BaseHeroController hero in AllHeroes)
         {
-            if (!hero.SimController.AddFrameToSimulationList(i, sendToClient))
+            if (!hero.SimController.AddFrameToSimulationList(simFrame, sendToClient))
             {
                 _allObjectsHaveStopped = false;
             }
