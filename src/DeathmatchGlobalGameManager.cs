@@ -20,9 +20,9 @@ public class DeathmatchGlobalGameManager : GlobalGameManager
         return playerPrefabType;
     }
 
-    protected override void FillTheUI(List<UniqueUnitID> plejas1List, List<UniqueUnitID> plejas2List, List<HeroStats> plejas1stats, List<HeroStats> plejas2stats)
+    protected override void FillTheUI(List<UniqueUnitID> masterIds, List<UniqueUnitID> clientIds, List<HeroStats> masterStats, List<HeroStats> clientStats)
     {
-        base.FillTheUI(plejas1List, plejas2List, plejas1stats, plejas2stats);
+        base.FillTheUI(masterIds, clientIds, masterStats, clientStats);
 
         // This runs after the base fill, so the opponent's deathmatch points set here are the
         // crowns shown.

@@ -213,10 +213,10 @@ public abstract class GlobalGameManager : Photon.PunBehaviour
     }
 
     /// <summary>Sets each team's goal damage from its heroes' stats.</summary>
-    protected virtual void FillTheUI(List<UniqueUnitID> p1, List<UniqueUnitID> p2, List<HeroStats> s1, List<HeroStats> s2)
+    protected virtual void FillTheUI(List<UniqueUnitID> masterIds, List<UniqueUnitID> clientIds, List<HeroStats> masterStats, List<HeroStats> clientStats)
     {
-        MasterPlayerTeamDamage = s1.Sum(s => s.Damage);
-        ClientPlayerTeamDamage = s2.Sum(s => s.Damage);
+        MasterPlayerTeamDamage = masterStats.Sum(s => s.Damage);
+        ClientPlayerTeamDamage = clientStats.Sum(s => s.Damage);
     }
 
     public virtual void SpawnBall()
