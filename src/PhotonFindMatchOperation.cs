@@ -278,15 +278,15 @@ public class PhotonFindMatchOperation : Photon.PunBehaviour
         _currentSearchRange.High = Mathf.MoveTowards(_currentSearchRange.High, _maxSearchRange.High, highStepSize);
     }
 
-    private static string GetSearchString(PhotonManager.SearchRange windowSize)
+    private static string GetSearchString(PhotonManager.SearchRange searchRange)
     {
         int playerCrowns = Singleton<DorlaVia.Server.Playfab.PlayfabManager>.Instance.Crowns;
-        int spread = (int) (playerCrowns * windowSize.High) + 1;
-               var minCrowns = Mathf.Clamp(spread, 50, int.MaxValue);
-               var maxCrowns = (int) (playerCrowns * windowSize.Low) - 1;
+        int upperCrowns = (int) (playerCrowns * searchRange.High) + 1;
+               var maxCrowns = Mathf.Clamp(upperCrowns, 50, int.MaxValue);
+               var minCrowns = (int) (playerCrowns * searchRange.Low) - 1;
 
         // sqlLobbyFilter allows matching against the lobby properties we set when creating the room.
         // Any property we want to filter on needs to be set as custom property for lobby.
-        return $"{minCrowns} > C0 AND C0 > {maxCrowns}";
+        return $"{maxCrowns} > C0 AND C0 > {minCrowns}";
     }
 }
