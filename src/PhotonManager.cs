@@ -130,7 +130,7 @@ public class PhotonManager : Photon.PunBehaviour
     public IEnumerator ConnectionReconnect()
     {
         yield return new WaitForSecondsRealtime(0.5f);
-        bool connected = Game.PhotonMM.Connect();
+        Game.PhotonMM.Connect();
     }
 
     public override void OnCustomAuthenticationFailed(string debugMessage)
