@@ -191,23 +191,23 @@ public class PhotonManager : Photon.PunBehaviour
     {
         base.OnPhotonCustomRoomPropertiesChanged(propertiesThatChanged);
 
-        bool receivedFlag = propertiesThatChanged.ContainsKey("MU") &&
+        bool masterFlagSetLast = propertiesThatChanged.ContainsKey("MU") &&
                             PhotonNetwork.room.CustomProperties.ContainsKey("CU") &&
                             (string) propertiesThatChanged["MU"] == "true" &&
                             (string) PhotonNetwork.room.CustomProperties["CU"] == "true";
-        bool senderFlag = propertiesThatChanged.ContainsKey("CU") &&
+        bool clientFlagSetLast = propertiesThatChanged.ContainsKey("CU") &&
                           PhotonNetwork.room.CustomProperties.ContainsKey("MU") &&
                           (string) propertiesThatChanged["CU"] == "true" &&
                           (string) PhotonNetwork.room.CustomProperties["MU"] == "true";
 
-        if (receivedFlag)
+        if (masterFlagSetLast)
         {
             PhotonPlayfab.Instance.CallValidator(
                 (string) PhotonNetwork.room.CustomProperties["MP"],
                 (string) PhotonNetwork.room.CustomProperties["CP"]);
         }
 
-        if (senderFlag)
+        if (clientFlagSetLast)
         {
             PhotonPlayfab.Instance.CallValidator(
                 (string) PhotonNetwork.room.CustomProperties["MP"],
