@@ -361,12 +361,12 @@ public class FootballGlobalGameManager : GlobalGameManager
         }
     }
 
-    public override void SetRigidBodies(bool val)
+    public override void SetRigidBodies(bool kinematic)
     {
-        base.SetRigidBodies(val);
+        base.SetRigidBodies(kinematic);
 
-        ball.RBody.isKinematic = val;
-        ball.RBody.useGravity = !val;
+        ball.RBody.isKinematic = kinematic;
+        ball.RBody.useGravity = !kinematic;
     }
 
     /// <summary>

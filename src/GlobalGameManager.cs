@@ -428,11 +428,11 @@ public abstract class GlobalGameManager : Photon.PunBehaviour
         }
     }
 
-    public virtual void SetRigidBodies(bool val)
+    public virtual void SetRigidBodies(bool kinematic)
     {
         foreach (BaseHeroController hero in AllHeroes)
         {
-            hero.RBody.isKinematic = val;
+            hero.RBody.isKinematic = kinematic;
         }
     }
 
