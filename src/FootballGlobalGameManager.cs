@@ -81,10 +81,10 @@ public class FootballGlobalGameManager : GlobalGameManager
 
     protected override MultiplayerLeague InstantiateArena()
     {
-        MultiplayerLeague ml = base.InstantiateArena();
-        GameObject go = Instantiate(ml.ArenaSettings.Arena, ArenaParent);
+        MultiplayerLeague league = base.InstantiateArena();
+        GameObject go = Instantiate(league.ArenaSettings.Arena, ArenaParent);
         go.transform.SetAsFirstSibling();
-        return ml;
+        return league;
     }
 
     protected override void InstantiateTeamControllers()
@@ -225,9 +225,9 @@ public class FootballGlobalGameManager : GlobalGameManager
 
         //spawn ball
         ballObj = PhotonNetwork.Instantiate("BallMP", new Vector3(0f, 0f, 0f), Quaternion.Euler(0f, 90f, 90f), 0);
-        PhotonView myPV = ballObj.GetComponent<PhotonView>();
+        PhotonView ballPV = ballObj.GetComponent<PhotonView>();
         BallPhotonController = ballObj.GetComponent<PhotonSimulationController>();
-        myPV.RPC("InitializeBall", PhotonTargets.All);
+        ballPV.RPC("InitializeBall", PhotonTargets.All);
     }
 
     protected override void ApplySimulation(bool interpolate, int currentSimFrame)
