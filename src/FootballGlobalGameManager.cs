@@ -137,8 +137,8 @@ public class FootballGlobalGameManager : GlobalGameManager
         // _allObjectsHaveStopped false.
         if (ball.wasHitted)
         {
-            bool isSenderStopped = BallPhotonController.AddFrameToSimulationList(simFrame, sendToClient);
-            if (!isSenderStopped)
+            bool ballStopped = BallPhotonController.AddFrameToSimulationList(simFrame, sendToClient);
+            if (!ballStopped)
             {
                 _allObjectsHaveStopped = false;
             }
