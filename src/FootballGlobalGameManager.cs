@@ -81,10 +81,10 @@ public class FootballGlobalGameManager : GlobalGameManager
 
     protected override MultiplayerLeague InstantiateArena()
     {
-        MultiplayerLeague ml = base.InstantiateArena();
-        GameObject go = Instantiate(ml.ArenaSettings.Arena, ArenaParent);
+        MultiplayerLeague league = base.InstantiateArena();
+        GameObject go = Instantiate(league.ArenaSettings.Arena, ArenaParent);
         go.transform.SetAsFirstSibling();
-        return ml;
+        return league;
     }
 
     protected override void InstantiateTeamControllers()
@@ -129,16 +129,16 @@ public class FootballGlobalGameManager : GlobalGameManager
         BallPhotonController.MarkStartSimPos();
     }
 
-    protected override void AddFrameToSimulationList(int i, bool sendToClient)
+    protected override void AddFrameToSimulationList(int simFrame, bool sendToClient)
     {
-        base.AddFrameToSimulationList(i, sendToClient);
+        base.AddFrameToSimulationList(simFrame, sendToClient);
 
         // Ball frames are recorded only after a hit. Before that the ball cannot keep
         // _allObjectsHaveStopped false.
         if (ball.wasHitted)
         {
-            bool isSenderStopped = BallPhotonController.AddFrameToSimulationList(i, sendToClient);
-            if (!isSenderStopped)
+            bool ballStopped = BallPhotonController.AddFrameToSimulationList(simFrame, sendToClient);
+            if (!ballStopped)
             {
                 _allObjectsHaveStopped = false;
             }
@@ -225,14 +225,14 @@ public class FootballGlobalGameManager : GlobalGameManager
 
         //spawn ball
         ballObj = PhotonNetwork.Instantiate("BallMP", new Vector3(0f, 0f, 0f), Quaternion.Euler(0f, 90f, 90f), 0);
-        PhotonView myPV = ballObj.GetComponent<PhotonView>();
+        PhotonView ballPV = ballObj.GetComponent<PhotonView>();
         BallPhotonController = ballObj.GetComponent<PhotonSimulationController>();
-        myPV.RPC("InitializeBall", PhotonTargets.All);
+        ballPV.RPC("InitializeBall", PhotonTargets.All);
     }
 
-    protected override void ApplySimulation(bool interpolate, int _currentSimFrame)
+    protected override void ApplySimulation(bool interpolate, int currentSimFrame)
     {
-        base.ApplySimulation(interpolate, _currentSimFrame);
+        base.ApplySimulation(interpolate, currentSimFrame);
 
         if (interpolate)
         {
@@ -240,7 +240,7 @@ public class FootballGlobalGameManager : GlobalGameManager
         }
         else
         {
-            BallPhotonController.ApplySimulationFrame(_currentSimFrame);
+            BallPhotonController.ApplySimulationFrame(currentSimFrame);
         }
     }
     protected override void ApplyEndSimPos()
@@ -361,12 +361,12 @@ public class FootballGlobalGameManager : GlobalGameManager
         }
     }
 
-    public override void SetRigidBodies(bool val)
+    public override void SetRigidBodies(bool kinematic)
     {
-        base.SetRigidBodies(val);
+        base.SetRigidBodies(kinematic);
 
-        ball.RBody.isKinematic = val;
-        ball.RBody.useGravity = !val;
+        ball.RBody.isKinematic = kinematic;
+        ball.RBody.useGravity = !kinematic;
     }
 
     /// <summary>
@@ -553,29 +553,29 @@ public class FootballGlobalGameManager : GlobalGameManager
     }
 
     //Called on event arrival
-    protected override void DetermineEvent(byte i_eventcode, object i_content)
+    protected override void DetermineEvent(byte eventCode, object content)
     {
         bool invoked = true;
         //decide which action to take based on incoming event
-        switch ((EEventType)i_eventcode)
+        switch ((EEventType)eventCode)
         {
             case EEventType.ShootBall:
                 {
                     // Shoot ball
-                    object[] objects = (object[])i_content;
+                    object[] objects = (object[])content;
 
                     DisableBallMarker();
                     break;
                 }
             case EEventType.Goal:
                 // Goal received
-                object[] datac = (object[])i_content;
+                object[] goalData = (object[])content;
 
                 // Receiver side of the Goal event. A normal goal by the sender means the opponent
                 // scored from this client's view.
                 ball.GoalHappened = true;
 
-                selfGoal = (bool)datac[5];
+                selfGoal = (bool)goalData[5];
                 if (!selfGoal)
                 {
                     SignalOpponentScored.Dispatch();
@@ -585,7 +585,7 @@ public class FootballGlobalGameManager : GlobalGameManager
                     SignalLocalPlayerScored.Dispatch();
                 }
 
-                VisualizeGoal((bool)datac[4]);
+                VisualizeGoal((bool)goalData[4]);
                 Camera.SetTrigger("GoalTrigger");
                 SoundManager.PlaySFX(SoundModel.Instance.GetRandomClip(SoundModel.Instance.GoalsHappened));
 
@@ -593,14 +593,14 @@ public class FootballGlobalGameManager : GlobalGameManager
 
             case EEventType.ShowGoalDamage: 
                 // Show damage from goal
-                object[] data2 = (object[])i_content;
-                DisplayGoalDamage((string)data2[0], (int) data2[1]);
+                object[] damageData = (object[])content;
+                DisplayGoalDamage((string)damageData[0], (int) damageData[1]);
                 break;
 
             case EEventType.HideGoalDamage:
                 // Hide damage from goal
-                object[] data3 = (object[])i_content;
-                HideGoalDamage((string)data3[0]);
+                object[] hideDamageData = (object[])content;
+                HideGoalDamage((string)hideDamageData[0]);
                 break;
         
             case EEventType.AfterGoal:
@@ -619,7 +619,7 @@ public class FootballGlobalGameManager : GlobalGameManager
 
             case EEventType.ChangePalisadeState:
                 // Repose palisade after perk
-                float offsetX = (float)i_content;
+                float offsetX = (float)content;
 
                 if(offsetX > 0)
                 {
@@ -639,7 +639,7 @@ public class FootballGlobalGameManager : GlobalGameManager
 
         if (!invoked)
         {
-            base.DetermineEvent(i_eventcode, i_content);
+            base.DetermineEvent(eventCode, content);
         }
     }
 

@@ -213,10 +213,10 @@ public abstract class GlobalGameManager : Photon.PunBehaviour
     }
 
     /// <summary>Sets each team's goal damage from its heroes' stats.</summary>
-    protected virtual void FillTheUI(List<UniqueUnitID> p1, List<UniqueUnitID> p2, List<HeroStats> s1, List<HeroStats> s2)
+    protected virtual void FillTheUI(List<UniqueUnitID> masterIds, List<UniqueUnitID> clientIds, List<HeroStats> masterStats, List<HeroStats> clientStats)
     {
-        MasterPlayerTeamDamage = s1.Sum(s => s.Damage);
-        ClientPlayerTeamDamage = s2.Sum(s => s.Damage);
+        MasterPlayerTeamDamage = masterStats.Sum(s => s.Damage);
+        ClientPlayerTeamDamage = clientStats.Sum(s => s.Damage);
     }
 
     public virtual void SpawnBall()
@@ -294,9 +294,9 @@ public abstract class GlobalGameManager : Photon.PunBehaviour
         DetermineEvent(eventCode, content);
     }
 
-    protected virtual void DetermineEvent(byte eventcode, object content)
+    protected virtual void DetermineEvent(byte eventCode, object content)
     {
-        Debug.LogWarning("Unhandled Photon event " + eventcode);
+        Debug.LogWarning("Unhandled Photon event " + eventCode);
     }
 
     #endregion
@@ -363,11 +363,11 @@ public abstract class GlobalGameManager : Photon.PunBehaviour
         }
     }
 
-    protected virtual void AddFrameToSimulationList(int i, bool sendToClient)
+    protected virtual void AddFrameToSimulationList(int simFrame, bool sendToClient)
     {
         foreach (BaseHeroController hero in AllHeroes)
         {
-            if (!hero.SimController.AddFrameToSimulationList(i, sendToClient))
+            if (!hero.SimController.AddFrameToSimulationList(simFrame, sendToClient))
             {
                 _allObjectsHaveStopped = false;
             }
@@ -428,11 +428,11 @@ public abstract class GlobalGameManager : Photon.PunBehaviour
         }
     }
 
-    public virtual void SetRigidBodies(bool val)
+    public virtual void SetRigidBodies(bool kinematic)
     {
         foreach (BaseHeroController hero in AllHeroes)
         {
-            hero.RBody.isKinematic = val;
+            hero.RBody.isKinematic = kinematic;
         }
     }
 
