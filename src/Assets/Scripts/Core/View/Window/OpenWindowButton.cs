@@ -66,15 +66,15 @@ namespace Assets.Scripts.Core.View.Window
                 return;
             }
             
-            // ClosedWindow fires with the window's detail and context when this window closes.
+            // ClosedWindow fires with the window's detail and result when this window closes.
             Singleton<WindowManager>.Instance.OpenWindow(WindowID, null, null, OnCloseWindow);
         }
 
-        private void OnCloseWindow(WindowDetail detail, object context)
+        private void OnCloseWindow(WindowDetail detail, object result)
         {
             if (ClosedWindow != null)
             {
-                ClosedWindow.Invoke(detail, context);
+                ClosedWindow.Invoke(detail, result);
             }
         }
     }
