@@ -6,14 +6,14 @@ namespace Assets.Scripts.Core.View.Window
     public class WaitForSecondsWindow : CustomYieldInstruction
     {
         private float waitTime;
-        private float _previousRTime = 0f;
-        private float _currentTime;
+        private float _previousRealTime = 0f;
+        private float _elapsedTime;
         private ABaseWindowController _windowController;
 
         public WaitForSecondsWindow(ABaseWindowController windowController, float time)
         {
             // Starts from the real clock at construction, so time before the first check counts.
-            this._previousRTime = Time.realtimeSinceStartup;
+            this._previousRealTime = Time.realtimeSinceStartup;
             this._windowController = windowController;
             this.waitTime = time;
         }
@@ -25,10 +25,10 @@ namespace Assets.Scripts.Core.View.Window
                 var currTime = Time.realtimeSinceStartup;
                 // Real time is scaled by the window's own time scale; 0.5 s at scale 2 adds 1 s,
                 // and scale 0 pauses the wait.
-                this._currentTime += (currTime - this._previousRTime) * _windowController.WindowTimeScale;
-                this._previousRTime = currTime;
+                this._elapsedTime += (currTime - this._previousRealTime) * _windowController.WindowTimeScale;
+                this._previousRealTime = currTime;
 
-                return this._currentTime < this.waitTime;
+                return this._elapsedTime < this.waitTime;
             }
         }
     }
