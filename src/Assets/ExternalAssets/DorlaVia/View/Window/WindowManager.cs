@@ -705,10 +705,10 @@ namespace Assets.ExternalAssets.DorlaVia.View.Window
 			// find or create bottom UI
 			if (BottomUI == null)
 			{
-				var main = GameObject.Find("BottomUI");
-				if (main == null)
-					main = new GameObject("BottomUI", typeof(Canvas));
-				BottomUI = main.transform as RectTransform;
+				var bottom = GameObject.Find("BottomUI");
+				if (bottom == null)
+					bottom = new GameObject("BottomUI", typeof(Canvas));
+				BottomUI = bottom.transform as RectTransform;
 			}
 			else
 			{
@@ -737,10 +737,10 @@ namespace Assets.ExternalAssets.DorlaVia.View.Window
 			// find or create top UI
 			if (TopUI == null)
 			{
-				var main = GameObject.Find("TopUI");
-				if (main == null)
-					main = new GameObject("TopUI", typeof(Canvas));
-				TopUI = main.transform as RectTransform;
+				var top = GameObject.Find("TopUI");
+				if (top == null)
+					top = new GameObject("TopUI", typeof(Canvas));
+				TopUI = top.transform as RectTransform;
 			}
 			else
 			{
