@@ -708,7 +708,6 @@ namespace Assets.Scripts.Graphic
                 return 0;
             }
 
-            int hiddenRewards = _rewardsToDisplay.Length;
             int i = 0;
             for (; i < _rewardsToDisplay.Length; i++)
             {
@@ -746,9 +745,7 @@ namespace Assets.Scripts.Graphic
                 break;
             }
 
-            hiddenRewards = _rewardsToDisplay.Length - i - 1;
-            
-            return hiddenRewards;
+            return _rewardsToDisplay.Length - i - 1;
         }
 
         /// <summary>
@@ -757,7 +754,6 @@ namespace Assets.Scripts.Graphic
         /// </summary>
         public int GetHiddenCardsCount()
         {
-            int hiddenRewards = _rewardsToDisplay.Length;
             int i = 0;
             for (; i < _rewardsToDisplay.Length; i++)
             {
@@ -769,9 +765,7 @@ namespace Assets.Scripts.Graphic
                 }
             }
 
-            hiddenRewards = _rewardsToDisplay.Length - i;
-
-            return hiddenRewards;
+            return _rewardsToDisplay.Length - i;
         }
 
         /// <summary>
