@@ -401,11 +401,11 @@ namespace Assets.Scripts.Graphic
                 GameObject rewardDisplayObject = Instantiate(PerkCardRewardDisplayPrefab, RewardPreviewContainerTransform);
                 rewardDisplayObject.SetActive(false);
 
-                RewardedPerkCardController rewardedCardController = rewardDisplayObject.GetComponent<RewardedPerkCardController>();
+                RewardedPerkCardController rewardedPerkCardController = rewardDisplayObject.GetComponent<RewardedPerkCardController>();
 
-                if (rewardedCardController != null)
+                if (rewardedPerkCardController != null)
                 {
-                    _perkCardRewardsList.Add(rewardedCardController);
+                    _perkCardRewardsList.Add(rewardedPerkCardController);
                 }
                 else
                 {
@@ -570,35 +570,35 @@ namespace Assets.Scripts.Graphic
 
                 for (int i = 0; i < _perkCardRewardsList.Count; i++)
                 {
-                    RewardedPerkCardController rewardedCardController = _perkCardRewardsList[i];
+                    RewardedPerkCardController rewardedPerkCardController = _perkCardRewardsList[i];
 
                     if (i < perkRewards.Count)
                     {
-                        PerkCardAmount cardAmount = shuffledPerks[i];
+                        PerkCardAmount perkCardAmount = shuffledPerks[i];
 
-                        rewardedCardController.LinkCard(cardAmount.PerkID);
-                        rewardedCardController.SetNumOfRewardedCards(cardAmount.Value);
-                        rewardedCardController.gameObject.SetActive(false);
+                        rewardedPerkCardController.LinkCard(perkCardAmount.PerkID);
+                        rewardedPerkCardController.SetNumOfRewardedCards(perkCardAmount.Value);
+                        rewardedPerkCardController.gameObject.SetActive(false);
                         // The double-reward video is offered only once total matches played
                         // reaches NumMatchesBeforeShowDouble. Before that, the button is hidden
                         // and auto activation is blocked.
                         if (GlobalData.ApplicationDataLoaded.NumMatchesBeforeShowDouble <= GlobalData.StatsData.MatchesPlayedTotal)
                         {
-                            rewardedCardController.ActivateIfReady(false);
+                            rewardedPerkCardController.ActivateIfReady(false);
                         }
                         else
                         {
-                            rewardedCardController.AutoActivateSelfAllowed = false;
-                            if (rewardedCardController.VideoButton)
+                            rewardedPerkCardController.AutoActivateSelfAllowed = false;
+                            if (rewardedPerkCardController.VideoButton)
                             {
-                                rewardedCardController.VideoButton.gameObject.SetActive(false);
+                                rewardedPerkCardController.VideoButton.gameObject.SetActive(false);
                             }
                         }
-                        displayedRewardsGameObjectList.Add(rewardedCardController.gameObject);
+                        displayedRewardsGameObjectList.Add(rewardedPerkCardController.gameObject);
                     }
                     else
                     {
-                        rewardedCardController.gameObject.SetActive(false);
+                        rewardedPerkCardController.gameObject.SetActive(false);
                     }
                 }
             }
