@@ -401,11 +401,11 @@ namespace Assets.Scripts.Graphic
                 GameObject rewardDisplayObject = Instantiate(PerkCardRewardDisplayPrefab, RewardPreviewContainerTransform);
                 rewardDisplayObject.SetActive(false);
 
-                RewardedPerkCardController rewardedCardController = rewardDisplayObject.GetComponent<RewardedPerkCardController>();
+                RewardedPerkCardController rewardedPerkCardController = rewardDisplayObject.GetComponent<RewardedPerkCardController>();
 
-                if (rewardedCardController != null)
+                if (rewardedPerkCardController != null)
                 {
-                    _perkCardRewardsList.Add(rewardedCardController);
+                    _perkCardRewardsList.Add(rewardedPerkCardController);
                 }
                 else
                 {
@@ -570,35 +570,35 @@ namespace Assets.Scripts.Graphic
 
                 for (int i = 0; i < _perkCardRewardsList.Count; i++)
                 {
-                    RewardedPerkCardController rewardedCardController = _perkCardRewardsList[i];
+                    RewardedPerkCardController rewardedPerkCardController = _perkCardRewardsList[i];
 
                     if (i < perkRewards.Count)
                     {
-                        PerkCardAmount cardAmount = shuffledPerks[i];
+                        PerkCardAmount perkCardAmount = shuffledPerks[i];
 
-                        rewardedCardController.LinkCard(cardAmount.PerkID);
-                        rewardedCardController.SetNumOfRewardedCards(cardAmount.Value);
-                        rewardedCardController.gameObject.SetActive(false);
+                        rewardedPerkCardController.LinkCard(perkCardAmount.PerkID);
+                        rewardedPerkCardController.SetNumOfRewardedCards(perkCardAmount.Value);
+                        rewardedPerkCardController.gameObject.SetActive(false);
                         // The double-reward video is offered only once total matches played
                         // reaches NumMatchesBeforeShowDouble. Before that, the button is hidden
                         // and auto activation is blocked.
                         if (GlobalData.ApplicationDataLoaded.NumMatchesBeforeShowDouble <= GlobalData.StatsData.MatchesPlayedTotal)
                         {
-                            rewardedCardController.ActivateIfReady(false);
+                            rewardedPerkCardController.ActivateIfReady(false);
                         }
                         else
                         {
-                            rewardedCardController.AutoActivateSelfAllowed = false;
-                            if (rewardedCardController.VideoButton)
+                            rewardedPerkCardController.AutoActivateSelfAllowed = false;
+                            if (rewardedPerkCardController.VideoButton)
                             {
-                                rewardedCardController.VideoButton.gameObject.SetActive(false);
+                                rewardedPerkCardController.VideoButton.gameObject.SetActive(false);
                             }
                         }
-                        displayedRewardsGameObjectList.Add(rewardedCardController.gameObject);
+                        displayedRewardsGameObjectList.Add(rewardedPerkCardController.gameObject);
                     }
                     else
                     {
-                        rewardedCardController.gameObject.SetActive(false);
+                        rewardedPerkCardController.gameObject.SetActive(false);
                     }
                 }
             }
@@ -708,7 +708,6 @@ namespace Assets.Scripts.Graphic
                 return 0;
             }
 
-            int hiddenRewards = _rewardsToDisplay.Length;
             int i = 0;
             for (; i < _rewardsToDisplay.Length; i++)
             {
@@ -746,9 +745,7 @@ namespace Assets.Scripts.Graphic
                 break;
             }
 
-            hiddenRewards = _rewardsToDisplay.Length - i - 1;
-            
-            return hiddenRewards;
+            return _rewardsToDisplay.Length - i - 1;
         }
 
         /// <summary>
@@ -757,7 +754,6 @@ namespace Assets.Scripts.Graphic
         /// </summary>
         public int GetHiddenCardsCount()
         {
-            int hiddenRewards = _rewardsToDisplay.Length;
             int i = 0;
             for (; i < _rewardsToDisplay.Length; i++)
             {
@@ -769,9 +765,7 @@ namespace Assets.Scripts.Graphic
                 }
             }
 
-            hiddenRewards = _rewardsToDisplay.Length - i;
-
-            return hiddenRewards;
+            return _rewardsToDisplay.Length - i;
         }
 
         /// <summary>
