@@ -78,7 +78,7 @@ namespace Assets.Scripts.WindowsV2
 		private bool retryInLateUpdate;
 
 		private Vector3 _defaultCardTransformPosition;
-		private bool defaultCardTransfromPositionSet;
+		private bool defaultCardTransformPositionSet;
 
 		protected int _retryAmount;
 		protected int _cardCount;
@@ -154,10 +154,10 @@ namespace Assets.Scripts.WindowsV2
 			if(LoadingTrade10ButtonGO)
 				LoadingTrade10ButtonGO.SetActive(false);
 			
-			if(!defaultCardTransfromPositionSet)
+			if(!defaultCardTransformPositionSet)
 			{
 				_defaultCardTransformPosition = Cards.transform.position;
-				defaultCardTransfromPositionSet = true;
+				defaultCardTransformPositionSet = true;
 			}
 			else
 				Cards.transform.position = _defaultCardTransformPosition;
@@ -292,14 +292,14 @@ namespace Assets.Scripts.WindowsV2
 		{
 			_card = Card.GetCachedCard(cardID);
 			noAvailableCards = false;
-			CardID selcetedCardID = LeveledCardPresets.Instance.GetRandomCardForTradeAtRarity(_card.Definition.RarityTag);
+			CardID selectedCardID = LeveledCardPresets.Instance.GetRandomCardForTradeAtRarity(_card.Definition.RarityTag);
 			// _selectedCard and _price keep their previous values here.
-			if(selcetedCardID == CardID.Undefined)
+			if(selectedCardID == CardID.Undefined)
 			{
 				noAvailableCards = true;
 				return;
 			}
-			_selectedCard = Card.GetCachedCard(selcetedCardID);
+			_selectedCard = Card.GetCachedCard(selectedCardID);
 			_price = CardUpgradeConstants.GetTradePrice(_card.Definition.RarityTag);
 		}
 
@@ -345,8 +345,8 @@ namespace Assets.Scripts.WindowsV2
 			// trading.
 			if(Currency.Instance.Coins < _price)
 			{
-				var parenWindow = WindowManager.GetParentWindowDetail(gameObject);
-				parenWindow.ShowShop(ShopWindow.ShopWindowController.Tab.Coins);
+				var parentWindow = WindowManager.GetParentWindowDetail(gameObject);
+				parentWindow.ShowShop(ShopWindow.ShopWindowController.Tab.Coins);
 				return;
 			}
 
@@ -369,8 +369,8 @@ namespace Assets.Scripts.WindowsV2
 			// A batch costs ten single trades, e.g. a price of 50 needs 500 coins.
 			if(Currency.Instance.Coins < _price * 10)
 			{
-				var parenWindow = WindowManager.GetParentWindowDetail(gameObject);
-				parenWindow.ShowShop(ShopWindow.ShopWindowController.Tab.Coins);
+				var parentWindow = WindowManager.GetParentWindowDetail(gameObject);
+				parentWindow.ShowShop(ShopWindow.ShopWindowController.Tab.Coins);
 				return;
 			}
 
@@ -463,8 +463,8 @@ namespace Assets.Scripts.WindowsV2
 				retryPrice *= 10;
 			if(Currency.Instance.Diamonds < _retryAmount*retryPrice)
 			{
-				var parenWindow = WindowManager.GetParentWindowDetail(gameObject);
-				parenWindow.ShowShop(ShopWindow.ShopWindowController.Tab.Diamonds);
+				var parentWindow = WindowManager.GetParentWindowDetail(gameObject);
+				parentWindow.ShowShop(ShopWindow.ShopWindowController.Tab.Diamonds);
 				return;
 			}
 
