@@ -393,7 +393,7 @@ namespace Assets.Scripts.Windows.Leaderboard
             else
             {
                 ReorderTiedEntries(leaderboard);
-                PosInSroll(leaderboard.Entries.FindIndex(e => e.PlayFabId == PlayfabManager.Instance.PlayfabId), leaderboard.Entries.Count, 5);
+                PosInScroll(leaderboard.Entries.FindIndex(e => e.PlayFabId == PlayfabManager.Instance.PlayfabId), leaderboard.Entries.Count, 5);
 
                 Sprite statisticIcon = null;
 
@@ -450,7 +450,7 @@ namespace Assets.Scripts.Windows.Leaderboard
                             overridePosition = PlayfabManager.Instance.PlayerPosition - PlayfabManager.Instance.LastPlayerPosition;
                         }
                     }
-                    PosInSroll(i, leaderboard.Entries.Count, 5);
+                    PosInScroll(i, leaderboard.Entries.Count, 5);
                 }
 
                 // Insert medal icons depending on position
@@ -506,7 +506,7 @@ namespace Assets.Scripts.Windows.Leaderboard
         /// within offset of either end snap to that end. Otherwise the value is 1 - pos/max; pos 30
         /// of 100 gives 0.7.
         /// </summary>
-        void PosInSroll(int pos, int max, int offset)
+        void PosInScroll(int pos, int max, int offset)
         {
             if (pos + offset >= max - 1)
             {
