@@ -167,15 +167,15 @@ namespace Assets.Scripts.Windows.Leaderboard
                     // Only the last dot-separated segment is compared, so
                     // "a.b.TournamentWinnerDaily" gives TournamentWinnerDaily. Crowns are only
                     // switched on here, and nothing in this method hides them.
-                    string[] TagSplitter = tag.TagValue.Split('.');
-                    string TagName = TagSplitter[TagSplitter.Length - 1];
-                    if (TagName == "TournamentWinnerDaily" && CrownsDaily != null)
+                    string[] tagParts = tag.TagValue.Split('.');
+                    string tagName = tagParts[tagParts.Length - 1];
+                    if (tagName == "TournamentWinnerDaily" && CrownsDaily != null)
                     {
                         CrownsDaily.SetActive(true);
-                    } else if (TagName == "TournamentWinnerWeekly" && CrownsWeekly != null)
+                    } else if (tagName == "TournamentWinnerWeekly" && CrownsWeekly != null)
                     {
                         CrownsWeekly.SetActive(true);
-                    } else if (TagName == "TournamentWinnerMonthly" && CrownsMonthly != null)
+                    } else if (tagName == "TournamentWinnerMonthly" && CrownsMonthly != null)
                     {
                         CrownsMonthly.SetActive(true);
                     }
