@@ -414,8 +414,7 @@ namespace Assets.Scripts.WindowsV2
 
         private void UpdateTimeCounter(double remainingTime)
         {
-            string timeString = DateTimeHelper.TimeToStringHighest2(remainingTime);
-            TimeText.text = timeString;
+            TimeText.text = DateTimeHelper.TimeToStringHighest2(remainingTime);
         }
 
         #endregion
