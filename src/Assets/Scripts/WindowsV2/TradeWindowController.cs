@@ -89,7 +89,7 @@ namespace Assets.Scripts.WindowsV2
 		protected virtual void OnEnable()
 		{
 			if(CloseButton)
-				CloseButton.onClick.AddListener(OncloseClick);
+				CloseButton.onClick.AddListener(OnCloseClick);
 			if(TradeButton)
 				TradeButton.onClick.AddListener(OnTradeClick);
 			if(Trade10Button)
@@ -107,7 +107,7 @@ namespace Assets.Scripts.WindowsV2
 			if(Trade10Button)
 				Trade10Button.onClick.RemoveListener(OnTrade10Click);
 			if(CloseButton)
-				CloseButton.onClick.RemoveListener(OncloseClick);
+				CloseButton.onClick.RemoveListener(OnCloseClick);
 			if(ClaimButton)
 				ClaimButton.onClick.RemoveListener(OnClaimClicked);
 			if(RetryButton)
@@ -136,7 +136,7 @@ namespace Assets.Scripts.WindowsV2
 			}
 		}
 		
-		void OncloseClick()
+		void OnCloseClick()
 		{
 			CloseWindow();
 		}
