@@ -47,8 +47,8 @@ namespace Assets.Scripts.Screens.AlbumScreen
 		/// </summary>
 		private void RefreshCardsState()
 		{
-			int num = 0;
-			int num2 = 0;
+			int ownedCount = 0;
+			int lockedCount = 0;
 			for (int i = 0; i < this.AttachedCards.Count; i++)
 			{
 				this.AttachedCards[i].LinkSelf();
@@ -57,51 +57,51 @@ namespace Assets.Scripts.Screens.AlbumScreen
 				{
 					if (cachedCardData != null && cachedCardData.Owned)
 					{
-						num++;
+						ownedCount++;
 						this.AttachedCards[i].transform.SetParent(this.FoundCardsLayoutGroup);
 					}
 					else
 					{
 						this.AttachedCards[i].transform.SetParent(this.LockedCardsLayoutGroup);
-						num2++;
+						lockedCount++;
 					}
 				}
 				else if (cachedCardData != null && cachedCardData.Owned)
 				{
-					num++;
+					ownedCount++;
 				}
 			}
 			if (this.CardStats != null)
 			{
 				this.CardStats.text = string.Concat(new object[]
 				{
-					num,
+					ownedCount,
 					"/",
 					this.AttachedCards.Count
 				});
 			}
 			// The locked group is hidden when no card outside the team is unowned.
-			this.LockedCardsLayoutGroup.gameObject.SetActive(num2 > 0);
+			this.LockedCardsLayoutGroup.gameObject.SetActive(lockedCount > 0);
 		}
 
 		private void InitializeCardsState()
 		{
 			// GetComponentsInChildren without includeInactive collects only active children.
 			this.AttachedCards = base.transform.GetComponentsInChildren<CardController>().ToList<CardController>();
-			List<Card> list = new List<Card>();
-			List<Card> list2 = new List<Card>();
+			List<Card> ownedCards = new List<Card>();
+			List<Card> lockedCards = new List<Card>();
 			List<CardID> allAvailableCardIDs = Singleton<LeveledCardPresets>.Instance.GetAllAvailableCardIDs();
 			// The stack must start with at least one CardController child, because extra cards are
 			// cloned from the first one under the same parent.
 			if (this.AttachedCards.Count < allAvailableCardIDs.Count)
 			{
-				GameObject gameObject = this.AttachedCards[0].gameObject;
-				Transform parent = gameObject.transform.parent;
-				int num = allAvailableCardIDs.Count - this.AttachedCards.Count;
-				for (int i = 0; i < num; i++)
+				GameObject template = this.AttachedCards[0].gameObject;
+				Transform parent = template.transform.parent;
+				int missingCount = allAvailableCardIDs.Count - this.AttachedCards.Count;
+				for (int i = 0; i < missingCount; i++)
 				{
-					GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(gameObject, parent, false);
-					this.AttachedCards.Add(gameObject2.GetComponent<CardController>());
+					GameObject clone = UnityEngine.Object.Instantiate<GameObject>(template, parent, false);
+					this.AttachedCards.Add(clone.GetComponent<CardController>());
 				}
 			}
 			else if (this.AttachedCards.Count > allAvailableCardIDs.Count)
@@ -115,54 +115,54 @@ namespace Assets.Scripts.Screens.AlbumScreen
 					this.AttachedCards.Remove(cardController);
 				}
 			}
-			foreach (CardID key in allAvailableCardIDs)
+			foreach (CardID cardID in allAvailableCardIDs)
 			{
 				// IDs without a cached Card are skipped, so they are linked to no controller here.
-				Card cachedCard = Card.GetCachedCard(key);
+				Card cachedCard = Card.GetCachedCard(cardID);
 				if (cachedCard != null)
 				{
 					CardData data = cachedCard.Data;
 					if (data.Owned)
 					{
-						list.Add(cachedCard);
+						ownedCards.Add(cachedCard);
 					}
 					else
 					{
-						list2.Add(cachedCard);
+						lockedCards.Add(cachedCard);
 					}
 				}
 			}
 			// Owned cards by RarityTag ascending, then AvailableFromArena descending; locked cards by
 			// AvailableFromArena ascending, then RarityTag descending.
-			list.Sort((Card a, Card b) => a.Definition.RarityTag != b.Definition.RarityTag ? a.Definition.RarityTag.CompareTo(b.Definition.RarityTag) : b.Definition.AvailableFromArena.CompareTo(a.Definition.AvailableFromArena));
-			list2.Sort((Card a, Card b) => a.Definition.AvailableFromArena != b.Definition.AvailableFromArena ? a.Definition.AvailableFromArena.CompareTo(b.Definition.AvailableFromArena) : b.Definition.RarityTag.CompareTo(a.Definition.RarityTag));
-			// Owned cards fill controllers 0..list.Count-1 and locked cards follow from index
-			// list.Count. Team cards are hidden here because their slots show them.
-			for (int k = 0; k < list.Count; k++)
+			ownedCards.Sort((Card a, Card b) => a.Definition.RarityTag != b.Definition.RarityTag ? a.Definition.RarityTag.CompareTo(b.Definition.RarityTag) : b.Definition.AvailableFromArena.CompareTo(a.Definition.AvailableFromArena));
+			lockedCards.Sort((Card a, Card b) => a.Definition.AvailableFromArena != b.Definition.AvailableFromArena ? a.Definition.AvailableFromArena.CompareTo(b.Definition.AvailableFromArena) : b.Definition.RarityTag.CompareTo(a.Definition.RarityTag));
+			// Owned cards fill controllers 0..ownedCards.Count-1 and locked cards follow from index
+			// ownedCards.Count. Team cards are hidden here because their slots show them.
+			for (int k = 0; k < ownedCards.Count; k++)
 			{
-				this.AttachedCards[k].LinkCard(list[k].CardID);
+				this.AttachedCards[k].LinkCard(ownedCards[k].CardID);
 				this.AttachedCards[k].transform.SetParent(this.FoundCardsLayoutGroup);
 				if (this.AttachedCards[k].InTeam)
 				{
 					this.AttachedCards[k].gameObject.SetActive(false);
 				}
 			}
-			for (int l = 0; l < list2.Count; l++)
+			for (int l = 0; l < lockedCards.Count; l++)
 			{
-				this.AttachedCards[l + list.Count].LinkCard(list2[l].CardID);
-				this.AttachedCards[l + list.Count].transform.SetParent(this.LockedCardsLayoutGroup);
+				this.AttachedCards[l + ownedCards.Count].LinkCard(lockedCards[l].CardID);
+				this.AttachedCards[l + ownedCards.Count].transform.SetParent(this.LockedCardsLayoutGroup);
 			}
 			// Here the owned count includes cards in the team.
 			if (this.CardStats != null)
 			{
 				this.CardStats.text = string.Concat(new object[]
 				{
-					list.Count,
+					ownedCards.Count,
 					"/",
 					this.AttachedCards.Count
 				});
 			}
-			this.LockedCardsLayoutGroup.gameObject.SetActive(list2.Count > 0);
+			this.LockedCardsLayoutGroup.gameObject.SetActive(lockedCards.Count > 0);
 		}
 
 		/// <summary>
@@ -171,16 +171,16 @@ namespace Assets.Scripts.Screens.AlbumScreen
 		/// </summary>
 		public int GetNumOfUpgrades()
 		{
-			int num = 0;
+			int upgrades = 0;
 			for (int i = 0; i < this.AttachedCards.Count; i++)
 			{
 				CardData cachedCardData = CardData.GetCachedCardData(this.AttachedCards[i].LinkedCardID);
 				if (cachedCardData != null && cachedCardData.Owned)
 				{
-					num += cachedCardData.Level - 1;
+					upgrades += cachedCardData.Level - 1;
 				}
 			}
-			return num;
+			return upgrades;
 		}
 
 		public List<CardController> AttachedCards { get; private set; }
