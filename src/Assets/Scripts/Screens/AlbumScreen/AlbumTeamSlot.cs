@@ -50,13 +50,13 @@ namespace Assets.Scripts.Screens.AlbumScreen
 		/// <summary>
 		/// Only an unlocked slot with no stored ID gets filled automatically.
 		/// </summary>
-		private void CheckInitValue(CardID gloabalySeted)
+		private void CheckInitValue(CardID storedID)
 		{
 			if (this._locked)
 			{
 				return;
 			}
-			if (gloabalySeted == CardID.Undefined)
+			if (storedID == CardID.Undefined)
 			{
 				this.AddRandomCardToSlot();
 			}
@@ -69,21 +69,21 @@ namespace Assets.Scripts.Screens.AlbumScreen
 		private void AddRandomCardToSlot()
 		{
 			CardID cardID = CardID.Undefined;
-			PlayerRarityTag[] array = new PlayerRarityTag[]
+			PlayerRarityTag[] rarities = new PlayerRarityTag[]
 			{
 				PlayerRarityTag.Common,
 				PlayerRarityTag.Rare,
 				PlayerRarityTag.Epic,
 				PlayerRarityTag.Legendary
 			};
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < rarities.Length; i++)
 			{
-				foreach (CardID cardID2 in CardUtils.GetCardOwnedWithRarity(array[i]))
+				foreach (CardID ownedCardID in CardUtils.GetCardOwnedWithRarity(rarities[i]))
 				{
 					// Keeps the first match; later cards of the same rarity are ignored.
-					if (cardID == CardID.Undefined && !this.IsInTeam(cardID2))
+					if (cardID == CardID.Undefined && !this.IsInTeam(ownedCardID))
 					{
-						cardID = cardID2;
+						cardID = ownedCardID;
 					}
 				}
 				if (cardID != CardID.Undefined)
@@ -109,9 +109,9 @@ namespace Assets.Scripts.Screens.AlbumScreen
 			}
 		}
 
-		private bool IsInTeam(CardID LinkedCardID)
+		private bool IsInTeam(CardID cardID)
 		{
-			return MultiplayerGlobalData.Slot1ID == LinkedCardID || MultiplayerGlobalData.Slot2ID == LinkedCardID || MultiplayerGlobalData.Slot3ID == LinkedCardID || MultiplayerGlobalData.Slot4ID == LinkedCardID;
+			return MultiplayerGlobalData.Slot1ID == cardID || MultiplayerGlobalData.Slot2ID == cardID || MultiplayerGlobalData.Slot3ID == cardID || MultiplayerGlobalData.Slot4ID == cardID;
 		}
 
 		/// <summary>
