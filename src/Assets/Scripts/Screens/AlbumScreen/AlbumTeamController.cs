@@ -58,15 +58,15 @@ namespace Assets.Scripts.Screens.AlbumScreen
 		/// </summary>
 		public float GetTeamAttack()
 		{
-			float num = 0f;
+			float attack = 0f;
 			for (int i = 0; i < 4; i++)
 			{
 				if (this._teamSlots[i].Occupied)
 				{
-					num += CardUpgradeConstants.GetFighterLevelStats(this.GetCardFromTeam(i).LinkedCardID).Damage;
+					attack += CardUpgradeConstants.GetFighterLevelStats(this.GetCardFromTeam(i).LinkedCardID).Damage;
 				}
 			}
-			return num;
+			return attack;
 		}
 
 		public CardController GetCardFromTeam(CardID cardID)
@@ -124,7 +124,7 @@ namespace Assets.Scripts.Screens.AlbumScreen
 
 		public void UpdateLockedSlots()
 		{
-			int level = (int)Singleton<PlayfabManager>.Instance.Player.Level;
+			int level = Singleton<PlayfabManager>.Instance.Player.Level;
 			this.OnPlayerLevelChange(level);
 		}
 
