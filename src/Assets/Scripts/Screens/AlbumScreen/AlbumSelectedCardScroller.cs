@@ -62,14 +62,14 @@ namespace Assets.Scripts.Screens.AlbumScreen
 			{
 				return;
 			}
-			RectTransform component = this.CardToScrollTo.GetComponent<RectTransform>();
+			RectTransform cardRect = this.CardToScrollTo.GetComponent<RectTransform>();
 			// Layout is forced first so that card and content positions are current before they
 			// are measured.
 			Canvas.ForceUpdateCanvases();
-			Vector2 b = this.Scroller.transform.InverseTransformPoint(this.ContentPanel.position) - this.Scroller.transform.InverseTransformPoint(component.position);
-			// The target puts the card 0.7 of its height below the offset point. Example: b.y =
+			Vector2 offset = this.Scroller.transform.InverseTransformPoint(this.ContentPanel.position) - this.Scroller.transform.InverseTransformPoint(cardRect.position);
+			// The target puts the card 0.7 of its height below the offset point. Example: offset.y =
 			// 500 and height 200 give y = 360.
-			base.StartCoroutine(this.ScrollTowardsTheCard(this.ContentPanel.anchoredPosition.WithY(b.y - 0.7f * component.rect.height), this.CardToScrollTo));
+			base.StartCoroutine(this.ScrollTowardsTheCard(this.ContentPanel.anchoredPosition.WithY(offset.y - 0.7f * cardRect.rect.height), this.CardToScrollTo));
 		}
 
 		private IEnumerator ScrollTowardsTheCard(Vector2 to, CardController selectedCard)
