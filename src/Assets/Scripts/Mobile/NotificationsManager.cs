@@ -55,12 +55,12 @@ namespace Assets.Scripts.Mobile
 			{
 				for (int i = 0; i < BaseNotifications.Length; i++)
 				{
-					var notifi = BaseNotifications[i];
+					var notification = BaseNotifications[i];
 					// UniqueID values must be distinct across all notifications, or the first
 					// match in array order decides the reward.
-					if (notifi.UniqueID == _notificationCallback.Id)
+					if (notification.UniqueID == _notificationCallback.Id)
 					{
-						ClickReward = notifi.ClickReward;
+						ClickReward = notification.ClickReward;
 						break;
 					}
 				}
