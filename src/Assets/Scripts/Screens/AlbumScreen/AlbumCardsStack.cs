@@ -73,12 +73,7 @@ namespace Assets.Scripts.Screens.AlbumScreen
 			}
 			if (this.CardStats != null)
 			{
-				this.CardStats.text = string.Concat(new object[]
-				{
-					ownedCount,
-					"/",
-					this.AttachedCards.Count
-				});
+				this.CardStats.text = ownedCount + "/" + this.AttachedCards.Count;
 			}
 			// The locked group is hidden when no card outside the team is unowned.
 			this.LockedCardsLayoutGroup.gameObject.SetActive(lockedCount > 0);
@@ -155,12 +150,7 @@ namespace Assets.Scripts.Screens.AlbumScreen
 			// Here the owned count includes cards in the team.
 			if (this.CardStats != null)
 			{
-				this.CardStats.text = string.Concat(new object[]
-				{
-					ownedCards.Count,
-					"/",
-					this.AttachedCards.Count
-				});
+				this.CardStats.text = ownedCards.Count + "/" + this.AttachedCards.Count;
 			}
 			this.LockedCardsLayoutGroup.gameObject.SetActive(lockedCards.Count > 0);
 		}
