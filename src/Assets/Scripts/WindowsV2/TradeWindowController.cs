@@ -359,7 +359,7 @@ namespace Assets.Scripts.WindowsV2
 				Trade10Button.gameObject.SetActive(false);
 
 			GlobalAnalytics.LogCardTrade(_card.CardID.ToString(), _card.Data.Level);
-			CardPlayfab.Instance.TradeInCardOnServer(_card, new Action<ExecuteCloudScriptResult>(TradeInResponse));
+			CardPlayfab.Instance.TradeInCardOnServer(_card, TradeInResponse);
 		}
 
 		void OnTrade10Click()
@@ -383,7 +383,7 @@ namespace Assets.Scripts.WindowsV2
 				TradeButton.gameObject.SetActive(false);
 
 			GlobalAnalytics.LogCardTrade(_card.CardID.ToString(), _card.Data.Level);
-			CardPlayfab.Instance.TradeIn10CardOnServer(_card, new Action<ExecuteCloudScriptResult>(TradeInResponse));
+			CardPlayfab.Instance.TradeIn10CardOnServer(_card, TradeInResponse);
 		}
 
 		void TradeInResponse(ExecuteCloudScriptResult result)

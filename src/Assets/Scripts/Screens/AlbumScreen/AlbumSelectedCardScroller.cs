@@ -31,13 +31,13 @@ namespace Assets.Scripts.Screens.AlbumScreen
 		{
 			// Listeners are added in OnEnable and removed in OnDisable, so a disabled scroller
 			// gets neither clicks nor state events.
-			this._button.onClick.AddListener(new UnityAction(this.ScrollToObject));
+			this._button.onClick.AddListener(this.ScrollToObject);
 			CardData.OnNewStateCancle += this.OnNewStateCancle;
 		}
 
 		private void OnDisable()
 		{
-			this._button.onClick.RemoveListener(new UnityAction(this.ScrollToObject));
+			this._button.onClick.RemoveListener(this.ScrollToObject);
 			CardData.OnNewStateCancle -= this.OnNewStateCancle;
 		}
 
@@ -91,7 +91,6 @@ namespace Assets.Scripts.Screens.AlbumScreen
 				yield return null;
 			}
 			selectedCard.SelectCard();
-			yield break;
 		}
 
 		private void OnNewStateCancle(CardData data)

@@ -169,8 +169,7 @@ namespace Assets.Scripts.Screens.AlbumScreen
 			}
 			if (this.Occupied && this.AttachedCard.View != null)
 			{
-				CardView view = this.AttachedCard.View;
-				view.OnClickEvent = (Action)Delegate.Combine(view.OnClickEvent, new Action(this.SlotCardChanged));
+				this.AttachedCard.View.OnClickEvent += this.SlotCardChanged;
 				this.AttachedCard.DeattachClickEvent();
 				this.AttachedCard.View.Selector.SetActive(true);
 			}
@@ -180,8 +179,7 @@ namespace Assets.Scripts.Screens.AlbumScreen
 		{
 			if (this.AttachedCard.View != null)
 			{
-				CardView view = this.AttachedCard.View;
-				view.OnClickEvent = (Action)Delegate.Remove(view.OnClickEvent, new Action(this.SlotCardChanged));
+				this.AttachedCard.View.OnClickEvent -= this.SlotCardChanged;
 				this.AttachedCard.AttachClickEvent();
 				this.AttachedCard.View.Selector.SetActive(false);
 			}
