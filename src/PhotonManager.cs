@@ -192,13 +192,13 @@ public class PhotonManager : Photon.PunBehaviour
         base.OnPhotonCustomRoomPropertiesChanged(propertiesThatChanged);
 
         bool masterFlagSetLast = propertiesThatChanged.ContainsKey("MU") &&
-                            PhotonNetwork.room.CustomProperties.ContainsKey("CU") &&
-                            (string) propertiesThatChanged["MU"] == "true" &&
-                            (string) PhotonNetwork.room.CustomProperties["CU"] == "true";
+                                 PhotonNetwork.room.CustomProperties.ContainsKey("CU") &&
+                                 (string) propertiesThatChanged["MU"] == "true" &&
+                                 (string) PhotonNetwork.room.CustomProperties["CU"] == "true";
         bool clientFlagSetLast = propertiesThatChanged.ContainsKey("CU") &&
-                          PhotonNetwork.room.CustomProperties.ContainsKey("MU") &&
-                          (string) propertiesThatChanged["CU"] == "true" &&
-                          (string) PhotonNetwork.room.CustomProperties["MU"] == "true";
+                                 PhotonNetwork.room.CustomProperties.ContainsKey("MU") &&
+                                 (string) propertiesThatChanged["CU"] == "true" &&
+                                 (string) PhotonNetwork.room.CustomProperties["MU"] == "true";
 
         if (masterFlagSetLast)
         {
