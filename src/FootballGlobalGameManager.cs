@@ -392,9 +392,8 @@ public class FootballGlobalGameManager : GlobalGameManager
     {
         shootHappened = false;
 
-        int damage;
         // The damage is picked by which side scored, in PvP as against AI.
-        damage = goalBy == "Player" ? (int) MasterPlayerTeamDamage : (int) ClientPlayerTeamDamage;
+        int damage = goalBy == "Player" ? (int) MasterPlayerTeamDamage : (int) ClientPlayerTeamDamage;
 
         PhotonView ballPV = ball.gameObject.GetComponent<PhotonView>();
         if(IsPvPMatch())
